@@ -1,0 +1,424 @@
+using Utilities;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+
+namespace torsaFen
+{
+    /// <summary>
+    /// Downloads one log to a file. The packet handler is attached in the constructor and detached
+    /// when DownloadToFile returns or the download is aborted.
+    /// </summary>
+    public class LogDownloadController
+    {
+        /// <summary>
+        /// This is the LOG_DATA payload size. Chunk index = byte offset / 90; for example, offset
+        /// 180 is chunk 2.
+        /// </summary>
+        private const int MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN = 90;
+
+        private MAVLinkInterface mavInterface = null;
+        private FileStream ms;
+        private ushort logID;
+        private uint offset;
+
+        private volatile bool isFinished;
+        private volatile uint totalBytesDownloaded;
+
+        /// <summary>
+        /// Keys are chunk indexes as decimal strings; a present key means that chunk has been
+        /// written.
+        /// </summary>
+        private Hashtable chunk_table;
+
+        private DateTime timeOutCounter = DateTime.MinValue;
+
+        /// <summary>
+        /// Reset to 5 on every LOG_DATA packet that matches logID, so the limit counts consecutive
+        /// silent 5 s periods.
+        /// </summary>
+        private int retryCount = 5;
+
+        public LogDownloadController(MAVLinkInterface mavInterface) {
+            this.mavInterface = mavInterface;
+
+            this.mavInterface.MAV.OnPacketReceived += new EventHandler<MAVLink.MAVLinkMessage>(MAV_OnPacketReceived);
+        }
+
+        /// <summary>
+        /// Blocks until the log is complete, the dialog aborts, or 5 timeouts pass without data.
+        /// The chunk count is logsize / 90 + 1; for example, logsize 1000 gives chunks 0..11, the
+        /// last one holding 10 bytes.
+        /// </summary>
+        public void DownloadToFile(IProgressReporterDialog progress_sender, ushort logID, string fullPath, uint logsize = 0) {
+            chunk_table = new Hashtable();
+            ms = new FileStream(fullPath, FileMode.Create, FileAccess.Write);
+            this.logID = logID;
+            offset = 0;
+            isFinished = false;
+            timeOutCounter = DateTime.Now;
+
+            retryCount = 5;
+
+            // A count of uint.MaxValue asks the vehicle to stream everything from offset onward.
+            RequestLogData(this.logID, offset, uint.MaxValue);
+
+            progress_sender.Aborted += (s, e) => {
+                    ms.Close();
+                    mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
+                    isFinished = true;
+                 };
+
+            uint seconbackup1 = 0;
+            uint bytescountsec = 0;
+            DateTime lasttimecheck = DateTime.Now;
+            while (!isFinished) {
+
+                // Once a second, seconbackup1 becomes the bytes received in the last second.
+                // Multiplying by 0.008 gives kbit/s; for example, 5000 B gives 40 kbps.
+                if (DateTime.Now > lasttimecheck.AddSeconds(1)) {
+                    seconbackup1 = totalBytesDownloaded - bytescountsec;
+                    bytescountsec = totalBytesDownloaded;
+                    lasttimecheck = DateTime.Now;
+                }
+
+                // After 5 s with no matching packet, the request is resent from offset.
+                if (DateTime.Now > timeOutCounter.AddSeconds(5)) {
+                    if (retryCount-- > 0) {
+                        RequestLogData(this.logID, offset, uint.MaxValue);
+                    } else {
+                        break;
+                    }
+                }
+
+                progress_sender.UpdateStatus(string.Format("Downloading: {0} kb / {1} kb ({2} kbps)",
+                            Math.Round((float)totalBytesDownloaded/1024, 2),
+                            Math.Round((float)logsize/1024),
+                            Math.Round((double)seconbackup1*0.008, 2)
+                ));
+
+
+                // isFinished only means a short packet arrived. Packets lost earlier still have to
+                // be checked for.
+                if (isFinished) {
+                    // The download is done only when the file length equals logsize and every
+                    // chunk index has been seen.
+                    if (logsize == ms.Length &&
+                        !(chunk_table.Count < ((logsize / 90) + 1))) {
+                        // stop
+                        ms.Close();
+                        mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
+                        return;
+                    } else {
+                        // request missing data packets
+                        var startindex = -1;
+                        var missingpackets = 0;
+                        // Counts the gaps and records the byte offset of the first missing chunk.
+                        for (int a = 0; a < ((logsize / 90) + 1); a++) {
+                            if (!chunk_table.ContainsKey(a.ToString())) {
+                                missingpackets++;
+                                if (startindex < 0)
+                                    startindex = a * MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN;
+                            }
+                            // something has broken - reset data
+                            if (missingpackets > 100) {
+                                RequestLogData(this.logID, (uint)startindex, uint.MaxValue);
+                                break;
+                            }
+
+                        }
+
+                        if (missingpackets > 100) {
+                            // Returns to the streaming loop; the next short packet repeats this
+                            // check.
+                            isFinished = false;
+                        } else {
+                            // With few gaps, each missing chunk is requested as 90 bytes and
+                            // polled every 100 ms until the handler records it.
+                            for (int packetno = 0; packetno < ((logsize / 90) + 1); packetno++) {
+                                while (!chunk_table.ContainsKey(packetno.ToString())) {
+                                    var xx = 90u;
+                                    RequestLogData(this.logID, (uint)(packetno * MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN), xx);
+                                    System.Threading.Thread.Sleep(100);
+                                }
+                                progress_sender.UpdateStatus(string.Format("Fetching chunks: {0} / {1}", packetno, logsize / 90 + 1));
+                            }
+                            ms.Close();
+                            mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
+                            return;
+                        }
+                    }
+
+                }
+            }
+            ms.Close();
+            mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
+        }
+
+        private void RequestLogData(ushort id, uint offset, uint count)
+        {
+            MAVLink.mavlink_log_request_data_t req = new MAVLink.mavlink_log_request_data_t();
+
+            req.target_component = this.mavInterface.MAV.compid;
+            req.target_system = this.mavInterface.MAV.sysid;
+
+            req.id = id;
+            req.ofs = offset;
+            req.count = count;
+
+            mavInterface.generatePacket((byte)MAVLink.MAVLINK_MSG_ID.LOG_REQUEST_DATA, req, this.mavInterface.MAV.sysid, this.mavInterface.MAV.compid);
+        }
+
+        void MAV_OnPacketReceived(object sender, MAVLink.MAVLinkMessage message)
+        {
+            switch ((MAVLink.MAVLINK_MSG_ID)message.msgid)
+            {
+                case MAVLink.MAVLINK_MSG_ID.LOG_DATA:
+                    handleLogData(message);
+                    break;
+            }
+        }
+
+        private void handleLogData(MAVLink.MAVLinkMessage message) {
+            var logpacket = message.ToStructure<MAVLink.mavlink_log_data_t>();
+            // Packets for any other log ID are ignored and do not reset the timeout.
+            if (logpacket.id == logID) {
+                timeOutCounter = DateTime.Now;
+                retryCount = 5;
+                // Duplicates from re-requests are neither rewritten nor added to
+                // totalBytesDownloaded.
+                if (!chunk_table.ContainsKey((logpacket.ofs / MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN).ToString())) {
+                    chunk_table[(logpacket.ofs / MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN).ToString()] = 1;
+                    // Seeking to the packet offset lets out-of-order or refetched chunks land in
+                    // place. Writing past the end extends the file.
+                    if (ms.Position != logpacket.ofs)
+                        ms.Seek(logpacket.ofs, SeekOrigin.Begin);
+                    ms.Write(logpacket.data, 0, logpacket.count);
+                    totalBytesDownloaded += logpacket.count;
+                }
+
+                // A payload shorter than 90 bytes marks the end of the log. A log whose size is an
+                // exact multiple of 90 ends with a zero-length packet.
+                if (logpacket.count < MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN || logpacket.count == 0) {
+                    // finished download
+                    isFinished = true;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Wraps a 32-bit sensor bitmask, with one property per bit. seen becomes true once a value is
+    /// assigned.
+    /// </summary>
+    class MAVLinkSensors
+    {
+        BitArray bitArray = new BitArray(32); // 1 bit per sensor
+
+        public bool seen = false;
+
+        public MAVLinkSensors()
+        {
+
+        }
+
+        /// <summary>
+        /// The cast to int keeps bit 31, so all 32 bits reach the BitArray.
+        /// </summary>
+        public MAVLinkSensors(uint p)
+        {
+            seen = true;
+            bitArray = new BitArray(new int[] { (int)p });
+        }
+
+        public bool gyro
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(1)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(1)] = value; }
+        }
+
+        public bool accelerometer
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(2)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(2)] = value; }
+        }
+
+        public bool compass
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(4)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(4)] = value; }
+        }
+
+        public bool barometer
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(8)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(8)] = value; }
+        }
+
+        public bool differential_pressure
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(16)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(16)] = value; }
+        }
+
+        public bool gps
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(32)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(32)] = value; }
+        }
+
+        public bool optical_flow
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(64)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(64)] = value; }
+        }
+
+        public bool VISION_POSITION
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(128)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(128)] = value; }
+        }
+
+        public bool LASER_POSITION
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(256)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(256)] = value; }
+        }
+
+        public bool GROUND_TRUTH
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(512)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(512)] = value; }
+        }
+
+        public bool rate_control
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(1024)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(1024)] = value; }
+        }
+
+        public bool attitude_stabilization
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(2048)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(2048)] = value; }
+        }
+
+        public bool yaw_position
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(4096)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(4096)] = value; }
+        }
+
+        public bool altitude_control
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(8192)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(8192)] = value; }
+        }
+
+        public bool xy_position_control
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(16384)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(16384)] = value; }
+        }
+
+        public bool motor_control
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(32768)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(32768)] = value; }
+        }
+
+        public bool rc_receiver
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(65536)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(65536)] = value; }
+        }
+
+        public bool gyro2
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(131072)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(131072)] = value; }
+        }
+
+        public bool accel2
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(262144)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(262144)] = value; }
+        }
+
+        public bool mag2
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(524288)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(524288)] = value; }
+        }
+
+        public bool geofence
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(1048576)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(1048576)] = value; }
+        }
+
+        public bool ahrs
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(2097152)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(2097152)] = value; }
+        }
+
+        public bool terrain
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(4194304)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(4194304)] = value; }
+        }
+
+        public bool revthrottle
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(8388608)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(8388608)] = value; }
+        }
+
+        public bool logging
+        {
+            get { return bitArray[ConvertValuetoBitmaskOffset(16777216)]; }
+            set { bitArray[ConvertValuetoBitmaskOffset(16777216)] = value; }
+        }
+
+        /// <summary>
+        /// Maps a single-bit mask to its bit index; for example, 4096 gives 12. Any value that is
+        /// not a power of two returns 0, which is the gyro bit.
+        /// </summary>
+        int ConvertValuetoBitmaskOffset(int input)
+        {
+            int current = 0;
+            for (int a = 0; a < 32; a++)
+            {
+                current = 1 << a;
+                if (input == current)
+                    return a;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The round trip through int[] preserves all 32 bits. ToString shows them in binary
+        /// without leading zeros.
+        /// </summary>
+        public uint Value { 
+            get {
+                int[] array = new int[1];
+                bitArray.CopyTo(array, 0);
+                return (uint)array[0];
+            }
+            set
+            {
+                seen = true;
+                bitArray = new BitArray(new int[] { (int)value });
+            }
+        }
+
+        public override string ToString()
+        {
+            return Convert.ToString(Value, 2);
+        }
+    }
+}
