@@ -213,7 +213,7 @@ namespace torsaFen
     /// Wraps a 32-bit sensor bitmask, with one property per bit. seen becomes true once a value is
     /// assigned.
     /// </summary>
-    class MAVLinkSensors
+    public partial class MAVLinkSensors
     {
         BitArray bitArray = new BitArray(32); // 1 bit per sensor
 

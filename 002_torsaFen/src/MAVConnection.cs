@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace torsaFen
 {
-    public class MAVConnection
+    public partial class MAVConnection
     {
         private CONNECTION_TYPE connectionType;
         private MAVLinkInterface connectionInterface;
@@ -40,6 +40,10 @@ namespace torsaFen
                 this.connectionType = CONNECTION_TYPE.SERIAL;
             else if (connectionString.StartsWith("p2p://"))
                 this.connectionType = CONNECTION_TYPE.P2P;
+            else if (connectionString.StartsWith("tlog://")) {
+                OpenTlog(reporter, connectionString.Substring(7), system_id, connectionName);
+                return;
+            }
 
             connectionString = connectionString.Remove(0, connectionString.IndexOf("://") + 3);
             string[] conndetails = connectionString.Split(':');
@@ -91,15 +95,17 @@ namespace torsaFen
                 case CONNECTION_TYPE.UDP:
                     {
                         string pwdHash = string.Empty;
-                        // The optional third field is base64; invalid text throws from
+                        // The optional fourth field is base64; invalid text throws from
                         // FromBase64String.
-                        if (conndetails.Length == 3) {
-                            pwdHash = conndetails[2];
+                        if (conndetails.Length == 4) {
+                            pwdHash = conndetails[3];
                         }
 
                         Communication.CommUdp udpPort = new Communication.CommUdp(Convert.FromBase64String(pwdHash));
                         udpPort.DestIP = conndetails[0];
                         udpPort.DestPort = conndetails[1];
+                        if (conndetails.Length > 2)
+                            udpPort.ListenPort = conndetails[2];
 
                         reporter?.UpdateStatusList(string.Format("Opening UDP connection {0}:{1}", conndetails[0], conndetails[1]), ConnectionProgressReporterDialog.ProgressStatus.OK);
 

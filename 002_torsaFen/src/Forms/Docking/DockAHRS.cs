@@ -1,5 +1,6 @@
 using DarkUI.Forms;
 using torsaFen.Forms.Dialogs;
+using torsaFen.GDMavlink;
 using GMap.NET;
 using MavLinkNet;
 using System;

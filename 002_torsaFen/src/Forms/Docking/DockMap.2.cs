@@ -11,7 +11,6 @@ using GMap.NET.WindowsForms;
 using GMap.NET.WindowsForms.Markers;
 using MavLinkNet;
 using Newtonsoft.Json;
-using OpenTK;
 using SpeechEngine;
 using System;
 using System.Drawing;

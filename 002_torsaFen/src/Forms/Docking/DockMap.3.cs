@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using torsaFen.MissionStorage;
-using XPlanePlugin;
-using Mavlink.Microservices;
 using Translate;
 using DarkUI.Docking;
 using DarkUI.Forms;
@@ -18,7 +16,6 @@ using GMap.NET.WindowsForms;
 using DarkUI.Controls;
 using torsaFen.Forms.Dialogs;
 using GMap.NET.WindowsForms.Markers;
-using Microsoft.WindowsAPICodePack.Dialogs;
 
 namespace torsaFen.Forms.Docking
 {
@@ -62,7 +59,7 @@ namespace torsaFen.Forms.Docking
                                     MainView.MavConnection.CurrentState.VehicleVTOL_Status == MavLinkNet.MavVtolState.MAV_VTOL_STATE_TRANSITION_TO_MC)
                                 {
                                     ConfirmationDialog dialog2 = new ConfirmationDialog(L.GetResourceValue("NEXT WAYPOINT"), L.GetResourceValue("Set next waypoint to LAND?"), L.GetResourceValue("Yes"), L.GetResourceValue("No"));
-                                    if (dialog2.Result == System.Windows.Forms.DialogResult.No) return;
+                                    if (dialog2.Result == System.Windows.Forms.DialogResult.Abort) return;
                                 }
                             }
 
@@ -214,7 +211,7 @@ namespace torsaFen.Forms.Docking
                         {
                             // The point is added with altitude 0 from a background task. A failure
                             // is only reported, and the dialog is already closed.
-                            AddWPToMap(lat, lon, 0, GdPlannerTools.CameraPoint, name: name);
+                            AddWPToMap(lat, lon, 0, GdPlannerTools.POI, name: name);
                         }
                         catch (Exception ex)
                         {
@@ -643,7 +640,7 @@ namespace torsaFen.Forms.Docking
                     {
 
                         //If followUAV
-                        if (FollowUAV != Follow_UAV.Disabled)
+                        if (FollowUAV != Follow_UAV.NotFollow)
                             onFollowUAV_StatusChanged(EventArgs.Empty);
 
                         double latdif = GDMap.MouseDownStart.Lat - p.Lat;

@@ -9,7 +9,6 @@ using GMap.NET.WindowsForms;
 using torsaFen.GDMap.GMapMarkers;
 using torsaFen.Maps;
 using torsaFen.MissionStorage;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Utilities;
 using static torsaFen.Forms.Docking.DockWaypointManager;
 using Control = System.Windows.Forms.Control;

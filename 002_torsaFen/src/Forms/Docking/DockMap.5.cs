@@ -1,5 +1,4 @@
 using DarkUI.Docking;
-using torsaFen.Controls;
 using torsaFen.Forms.CustomControls;
 using torsaFen.Forms.Dialogs;
 using torsaFen.MissionStorage;
@@ -17,13 +16,10 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Localization;
 using System.Drawing.Drawing2D;
-using torsaFen.MissionStorage.SurveyGridGenerator;
 using Translate;
 using System.Collections.Generic;
 using Utilities;
-using torsaFen.GCSViews;
 using torsaFen.Maps;
-using torsaFen.Helpers;
 
 namespace torsaFen.Forms.Docking
 {

@@ -1,16 +1,10 @@
 using DarkUI.Docking;
-using DarkUI.Icons;
 using torsaFen.GDCommon;
-using torsaFen.GDMapTools;
 using torsaFen.GDMavlink;
-using torsaFen.Resources;
 using GMap.NET;
-using GMap.NET.Internals;
 using GMap.NET.WindowsForms;
 using GMap.NET.WindowsForms.Markers;
 using GMap.NET.WindowsForms.ToolTips;
-using torsaFen.Forms.Main;
-using Mavlink;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -19,7 +13,6 @@ using System.Windows.Forms;
 using Utilities;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
 using Localization;
-using static OpenTK.Graphics.OpenGL.GL;
 
 namespace torsaFen.Forms.Docking
 {
@@ -42,24 +35,6 @@ namespace torsaFen.Forms.Docking
             NotFollow,
             FollowUav,
             UavInCenter
-        }
-
-        /// <summary>
-        /// Mission planning tools that can be active on the map, covering route items, area
-        /// patterns, geofence shapes and rally points.
-        /// </summary>
-        public enum GdPlannerTools
-        {
-            WAYPOINT,
-            TAKEOFF,
-            LOITER,
-            SURVEY_GRID_PATTERN,
-            LAND,
-            CORRIDOR_PATTERN,
-            POI,
-            GEOFENCE,
-            GEOFENCE_CIRCLE,
-            RALLY
         }
     }
 }

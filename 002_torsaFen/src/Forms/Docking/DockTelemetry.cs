@@ -1,6 +1,7 @@
 using DarkUI.Forms;
 using torsaFen.Forms.CustomControls;
 using torsaFen.Forms.Dialogs;
+using torsaFen.GDMavlink;
 using torsaFen.IxvaRex;
 using MavLinkNet;
 using Localization;

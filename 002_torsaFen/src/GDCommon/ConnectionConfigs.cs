@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Utilities;
+
+namespace torsaFen.GDCommon
+{
+    /// <summary> The saved connections: every .uav file of the user-data folder. </summary>
+    public class ConnectionConfigs
+    {
+        private static readonly ConnectionConfigs instance = new ConnectionConfigs();
+
+        public static ConnectionConfigs GetInstance() => instance;
+
+        public List<ConnectionConfig> Configs { get; set; } = new List<ConnectionConfig>();
+
+        public int Count => Configs.Count;
+
+        /// <summary> Never null: an unknown name gives an empty config (Name and Uavs null). </summary>
+        public ConnectionConfig GetByName(string name)
+        {
+            return Configs.Find(x => x.Name == name) ?? new ConnectionConfig();
+        }
+
+        public void ReadAllFromDirectory(string path)
+        {
+            var configs = new List<ConnectionConfig>();
+            foreach (string file in Directory.GetFiles(path, "*.uav", SearchOption.TopDirectoryOnly))
+            {
+                try { configs.Add(ReadFromFile(file)); }
+                catch (JsonException) { } // not a connection file
+            }
+            Configs = configs;
+        }
+
+        /// <summary> Reads one .uav file; a missing name is taken from the file name. </summary>
+        public ConnectionConfig ReadFromFile(string fileName)
+        {
+            var config = JsonConvert.DeserializeObject<ConnectionConfig>(File.ReadAllText(fileName)) ?? new ConnectionConfig();
+            if (string.IsNullOrEmpty(config.Name))
+                config.Name = Path.GetFileNameWithoutExtension(fileName);
+            config.Address = config.Address ?? "";
+            config.Port = config.Port ?? "";
+            config.ListeningPort = config.ListeningPort ?? "";
+            config.Key = config.Key ?? "";
+            config.SystemID = config.SystemID ?? "";
+            config.Uavs = config.Uavs ?? new List<UavSystem>();
+            return config;
+        }
+
+        /// <summary> Writes the config as fileName into the user-data folder. </summary>
+        public void WritetoFile(string fileName, ConnectionConfig config)
+        {
+            File.WriteAllText(Path.Combine(Dir.UserData, fileName), JsonConvert.SerializeObject(config, Formatting.Indented));
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using System.Drawing;
+using GMap.NET;
+using Utilities;
+
+namespace torsaFen.GDMap.GMapMarkers
+{
+    /// <summary>A corridor: the line through its bounds and its calibration locations.</summary>
+    public class GMapMarkerCoridor : GMapMarkerBounds
+    {
+        private static readonly Pen Line = new Pen(Color.Cyan, 3);
+        private readonly List<PointLatLngAlt> calibrationLocations;
+
+        public GMapMarkerCoridor(PointLatLng p, List<PointLatLngAlt> bounds, List<PointLatLngAlt> calibrationLocations, bool editable)
+            : base(p, bounds, false)
+        {
+            this.calibrationLocations = calibrationLocations ?? new List<PointLatLngAlt>();
+            ShowHandles = editable;
+        }
+
+        public override void OnRender(Graphics g)
+        {
+            DrawShape(g, Line, null);
+            foreach (var c in calibrationLocations)
+            {
+                var l = MarkerPixels.Local(this, c);
+                g.DrawLine(Pens.Yellow, l.X - 5, l.Y, l.X + 5, l.Y);
+                g.DrawLine(Pens.Yellow, l.X, l.Y - 5, l.X, l.Y + 5);
+            }
+        }
+    }
+}
