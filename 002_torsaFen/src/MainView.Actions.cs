@@ -76,9 +76,9 @@ namespace torsaFen
         {
             ColorTheme colorTheme = new ColorTheme();
             isDayMode = !isDayMode;
-            colorTheme.Theme = isDayMode ? ColorTheme.ColorScheme.Day : ColorTheme.ColorScheme.Night;
+            colorTheme.Theme = isDayMode ? ColorTheme.ColorScheme.Night : ColorTheme.ColorScheme.Day;
             colorTheme.ApplyTheme(Controls);
-            colorTheme.SwitchIcons(isDayMode ? ColorTheme.ColorScheme.Day : ColorTheme.ColorScheme.Night);
+            colorTheme.SwitchIcons(isDayMode ? ColorTheme.ColorScheme.Night : ColorTheme.ColorScheme.Day);
             foreach (DarkDockContent toolWindow in _toolWindows)
                 colorTheme.ApplyTheme(toolWindow.Controls);
             _dockMap.BackColor = colorTheme.BackColor;
@@ -337,7 +337,7 @@ namespace torsaFen
                 return;
             }
             ColorTheme colorTheme = new ColorTheme();
-            colorTheme.Theme = isDayMode ? ColorTheme.ColorScheme.Day : ColorTheme.ColorScheme.Night;
+            colorTheme.Theme = isDayMode ? ColorTheme.ColorScheme.Night : ColorTheme.ColorScheme.Day;
             colorTheme.ApplyTheme(dockContent.Controls);
 
             DockPanel.AddContent(dockContent);

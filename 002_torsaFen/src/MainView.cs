@@ -740,7 +740,7 @@ namespace torsaFen
             var process = new System.Diagnostics.Process();
             process.StartInfo.FileName = gcsFile;
             process.StartInfo.UseShellExecute = true;
-            process.StartInfo.Arguments = "--module_manager";
+            process.StartInfo.Arguments = (Type.GetType("Mono.Runtime") != null ? "\"" + System.Reflection.Assembly.GetEntryAssembly().Location + "\" " : "") + "--module_manager"; // under Mono gcsFile is the mono binary
             process.Start();
             try
             {
@@ -2156,7 +2156,7 @@ namespace torsaFen
                 };
                 using (progressDialog)
                 {
-                    ColorTheme colorTheme = new ColorTheme() { Theme = isDayMode ? ColorTheme.ColorScheme.Day : ColorTheme.ColorScheme.Night };
+                    ColorTheme colorTheme = new ColorTheme() { Theme = isDayMode ? ColorTheme.ColorScheme.Night : ColorTheme.ColorScheme.Day };
                     colorTheme.ApplyTheme(progressDialog.Controls);
                     progressDialog.doWorkArgs = new ProgressWorkerEventArgs() { Arguments = connectionArgs };
                     progressDialog.DoWork += doConnectWorker;

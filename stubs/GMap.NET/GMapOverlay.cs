@@ -1,8 +1,8 @@
 // Stand-in for the GMap.NET WinForms overlay types: overlays holding markers, routes and
 // polygons that the map control paints. Markers paint themselves in OnRender.
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Drawing;
 using System.Linq;
 using GMap.NET.WindowsForms.ToolTips;
@@ -95,7 +95,7 @@ namespace GMap.NET.WindowsForms
         public bool IsMouseOver { get; internal set; }
         public MarkerTooltipMode ToolTipMode { get; set; } = MarkerTooltipMode.OnMouseOver;
         public string ToolTipText { get; set; }
-        public GMapToolTip ToolTip { get; set; } = new GMapToolTip();
+        public GMapToolTip ToolTip { get; } = new GMapToolTip();
 
         /// <summary>Hit area size and its offset from LocalPosition.</summary>
         public Size Size { get; set; } = new Size(20, 20);
@@ -143,7 +143,6 @@ namespace GMap.NET.WindowsForms
         public List<PointLatLng> Points { get; } = new List<PointLatLng>();
         public Pen Stroke { get; set; } = new Pen(Color.FromArgb(144, Color.MidnightBlue), 5);
         public bool IsVisible { get; set; } = true;
-        public object Tag { get; set; }
 
         protected Point[] LocalPoints(GMapControl control)
         {

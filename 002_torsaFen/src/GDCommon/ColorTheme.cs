@@ -43,12 +43,12 @@ namespace torsaFen.GDCommon
         }
 
         // Switches the icons of the interactive text boxes in every open window. MainView swaps
-        // its top-menu icons itself. Day here goes with MainView.isDayMode, for which DockMap calls
+        // its top-menu icons itself. Night goes with MainView.isDayMode, for which DockMap calls
         // SwitchIcons(false) on these boxes.
         public void SwitchIcons(ColorScheme scheme)
         {
             foreach (Form form in Application.OpenForms)
-                SwitchIcons(form.Controls, scheme == ColorScheme.Night);
+                SwitchIcons(form.Controls, scheme == ColorScheme.Day);
         }
 
         private static void SwitchIcons(Control.ControlCollection controls, bool value)

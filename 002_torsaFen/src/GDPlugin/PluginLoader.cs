@@ -13,13 +13,14 @@ namespace GDPlugin
     /// <summary>
     /// Loads the plug-ins of Settings.GetUserPluginsDirectory(). Before that it deletes the modules
     /// queued for uninstall (to_be_deleted.txt in the user data folder, one product name a line)
-    /// and unpacks the module packages staged in the "pending" folder. Problems go to the report.
+    /// and unpacks the module packages the module manager staged. Problems go to the report.
     /// </summary>
     public static class PluginLoader
     {
+        // Where ModuleControlUI.DownloadModuleAndExtract puts the packages (zip) to install.
         public static string PendingDirectory
         {
-            get { return Path.Combine(Settings.GetUserPluginsDirectory(), "pending"); }
+            get { return Path.Combine(Settings.GetUserDataDirectory(), "pending_plugins"); }
         }
 
         public static void DeletePengingPlugins(ref StringBuilder report)
@@ -35,8 +36,7 @@ namespace GDPlugin
                 {
                     try
                     {
-                        string product = FileVersionInfo.GetVersionInfo(file).ProductName;
-                        if (products.Contains(product ?? "") || products.Contains(Path.GetFileNameWithoutExtension(file)))
+                        if (products.Contains(FileVersionInfo.GetVersionInfo(file).ProductName ?? ""))
                             File.Delete(file);
                     }
                     catch (Exception ex)
@@ -61,7 +61,7 @@ namespace GDPlugin
                     {
                         foreach (ZipArchiveEntry entry in archive.Entries)
                         {
-                            string target = Path.GetFullPath(Path.Combine(pluginsDir, entry.FullName));
+                            string target = Path.Combine(pluginsDir, entry.FullName);
                             if (entry.Name.Length == 0)
                             {
                                 Directory.CreateDirectory(target);

@@ -117,7 +117,7 @@ namespace torsaFen.Maps
 
         public void addLoiterMarker(int tag, string tooltip, double lng, double lat, Color? color, int radius, float yaw)
         {
-            AddWithRect(new GMapMarkerLoiter(new PointLatLng(lat, lng), tag, radius, yaw, color), tag, tooltip);
+            AddWithRect(new GMapMarkerLoiter(new PointLatLng(lat, lng), tag, radius, yaw, color) { Label = WaypointNumber(tag) }, tag, tooltip);
         }
 
         /// <summary>The guided (loiter here) target, on the guided overlay.</summary>

@@ -7,8 +7,9 @@ namespace torsaFen.ModuleManager
 {
     public partial class ModuleControlUI
     {
-        // Downloads the module package (a zip) from ModulePathRemote into the plug-ins' pending
-        // folder; PluginLoader unpacks it at the next start. True when the package was stored.
+        // Copies the module package (a zip) from ModulePathRemote (a file or http address) into
+        // PluginLoader.PendingDirectory; PluginLoader unpacks it into the plug-ins folder at the
+        // next start. True when the package was stored.
         public bool DownloadModuleAndExtract()
         {
             if (String.IsNullOrEmpty(ModulePathRemote))
@@ -18,21 +19,36 @@ namespace torsaFen.ModuleManager
             try
             {
                 Directory.CreateDirectory(PluginLoader.PendingDirectory);
-                string name = String.IsNullOrEmpty(GuidString) ? Path.GetFileNameWithoutExtension(ModulePathRemote) : _guid_string;
-                string target = Path.Combine(PluginLoader.PendingDirectory, name + ".zip");
-                using (var client = new WebClient())
-                    client.DownloadFile(ModulePathRemote, target);
+                string target = Path.Combine(PluginLoader.PendingDirectory, Path.GetFileName(new Uri(ModulePathRemote).LocalPath));
+                WebRequest request = WebRequest.Create(ModulePathRemote);
+                request.Timeout = 10000;
+                using (WebResponse response = request.GetResponse())
+                using (Stream source = response.GetResponseStream())
+                using (FileStream file = File.Create(target))
+                {
+                    long length = response.ContentLength, done = 0;
+                    byte[] buffer = new byte[16384];
+                    int read;
+                    while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        file.Write(buffer, 0, read);
+                        done += read;
+                        if (length > 0)
+                        {
+                            InstallProgress.Value = (int)Math.Min(InstallProgress.Maximum, done * InstallProgress.Maximum / length);
+                            InstallProgress.Refresh();
+                        }
+                    }
+                }
+                // The full bar stays as the sign of a package waiting for the reload.
                 InstallProgress.Value = InstallProgress.Maximum;
                 LBL_Title.Text = _title + " - Pending... Reload required...";
                 return true;
             }
             catch
             {
-                return false;
-            }
-            finally
-            {
                 InstallProgress.Visible = false;
+                return false;
             }
         }
     }

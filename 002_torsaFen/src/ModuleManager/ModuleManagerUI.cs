@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Net.Http;
+using System.Net;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using DarkUI.Controls;
 using DarkUI.Docking;
@@ -15,17 +13,18 @@ using Utilities;
 namespace torsaFen.ModuleManager
 {
     /// <summary>
-    /// Document page "ModuleManagerUI": one card per module, installed (the DLLs of the plug-ins
-    /// folder) or offered by the module repository (setting "ModuleRepository": a JSON list of
-    /// ModulePackage, whose Metadata is a ModuleData in JSON and PackageContents the package URL).
+    /// Document page "ModuleManagerUI": one card per package of the module repository, with the
+    /// version installed in the plug-ins folder. The repository is the setting "ModuleRepository"
+    /// (a folder, relative to the program's folder or absolute, or an http(s) address; by default
+    /// modules/ beside torsaFen.exe); it holds the packages (zip) and the catalogue modules.json,
+    /// a JSON list of ModulePackage whose Metadata is a ModuleData in JSON and PackageContents the
+    /// package's name in the repository.
     /// </summary>
     public class ModuleManagerUI : DarkDocument
     {
-        private const string DefaultRepository = "http://127.0.0.1:8080/modules";
+        public const string CatalogueFileName = "modules.json";
 
         private FlowLayoutPanel ModulesPanel;
-        private List<ModuleData> _installed;
-        private bool _repositoryAsked;
         private DarkLabel LBL_Status;
         private DarkButton BTN_Reload;
 
@@ -34,16 +33,6 @@ namespace torsaFen.ModuleManager
             DockText = "Manage extensions";
             InitializeComponent();
             ShowModules();
-        }
-
-        protected override void OnHandleCreated(EventArgs e)
-        {
-            base.OnHandleCreated(e);
-            if (!_repositoryAsked)
-            {
-                _repositoryAsked = true;
-                AskRepository();
-            }
         }
 
         private void InitializeComponent()
@@ -60,120 +49,80 @@ namespace torsaFen.ModuleManager
             Controls.Add(top);
         }
 
+        public static Uri GetRepository()
+        {
+            string address = Settings.Instance["ModuleRepository"];
+            if (String.IsNullOrWhiteSpace(address))
+                address = "modules";
+            if (address.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || address.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+                return new Uri(address.TrimEnd('/') + "/");
+            return new Uri(Path.GetFullPath(Path.Combine(Settings.GetRunningDirectory(), address)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar);
+        }
+
         private void ShowModules()
         {
-            _installed = ReadInstalledModules();
-            foreach (var module in _installed)
-                AddCard(module, module.AssemblyVersion, null, true);
-        }
-
-        // The repository's modules are added when its answer comes, on the UI thread.
-        private void AskRepository()
-        {
-            LBL_Status.Text = "Asking the module repository...";
-            Task.Run(() => ReadRepository()).ContinueWith(t =>
+            Uri repository = GetRepository();
+            List<ModulePackage> packages;
+            try
             {
-                if (IsDisposed || !IsHandleCreated)
-                    return;
-                BeginInvoke((MethodInvoker)(() =>
+                WebRequest request = WebRequest.Create(new Uri(repository, CatalogueFileName));
+                request.Timeout = 10000;
+                using (WebResponse response = request.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    packages = JsonConvert.DeserializeObject<List<ModulePackage>>(reader.ReadToEnd()) ?? new List<ModulePackage>();
+            }
+            catch (Exception ex)
+            {
+                LBL_Status.Text = "Module repository " + repository + " not available: " + ex.Message;
+                return;
+            }
+            if (packages.Count == 0)
+                LBL_Status.Text = "No modules in " + repository;
+
+            Dictionary<Guid, string> installed = ReadInstalledVersions();
+            foreach (ModulePackage package in packages)
+            {
+                ModuleData module = JsonConvert.DeserializeObject<ModuleData>(package.Metadata ?? "{}") ?? new ModuleData();
+                installed.TryGetValue(module.Guid, out string installedVersion);
+                var card = new ModuleControlUI
                 {
-                    if (t.IsFaulted)
-                    {
-                        LBL_Status.Text = "Module repository not available.";
-                        return;
-                    }
-                    LBL_Status.Text = "";
-                    foreach (var package in t.Result)
-                    {
-                        ModuleData module = JsonConvert.DeserializeObject<ModuleData>(package.Metadata ?? "{}") ?? new ModuleData();
-                        if (String.IsNullOrEmpty(module.Title))
-                            module.Title = package.PackageTitle;
-                        if (String.IsNullOrEmpty(module.Description))
-                            module.Description = package.PackageDescription;
-                        ModuleData local = _installed.FirstOrDefault(m => m.Guid == module.Guid);
-                        if (local != null)
-                        {
-                            // The installed card is replaced by the repository's, which can offer an update.
-                            RemoveCard(local.Guid);
-                            AddCard(module, local.AssemblyVersion, package.PackageContents, true);
-                        }
-                        else
-                            AddCard(module, null, package.PackageContents, false);
-                    }
-                }));
-            });
-        }
-
-        private void AddCard(ModuleData module, string installedVersion, string packageUrl, bool isInstalled)
-        {
-            var card = new ModuleControlUI
-            {
-                Title = module.Title,
-                Description = module.Description,
-                Company = module.Company,
-                Version = module.AssemblyVersion,
-                InstalledVersion = installedVersion,
-                GuidString = module.Guid.ToString(),
-                ModulePathRemote = packageUrl,
-                ProductName = module.ProductName,
-                Tag = module.Guid
-            };
-            card.BTN_Install.Visible = !isInstalled && !String.IsNullOrEmpty(packageUrl);
-            card.BTN_Uninstall.Visible = isInstalled;
-            ModulesPanel.Controls.Add(card);
-        }
-
-        private void RemoveCard(Guid guid)
-        {
-            foreach (Control card in ModulesPanel.Controls.Cast<Control>().Where(c => guid.Equals(c.Tag)).ToList())
-            {
-                ModulesPanel.Controls.Remove(card);
-                card.Dispose();
+                    Title = package.PackageTitle ?? module.Title,
+                    Description = package.PackageDescription ?? module.Description,
+                    Company = module.Company,
+                    Version = module.AssemblyVersion,
+                    InstalledVersion = installedVersion,
+                    GuidString = module.Guid.ToString(),
+                    ModulePathRemote = new Uri(repository, package.PackageContents).AbsoluteUri,
+                    ProductName = module.ProductName
+                };
+                card.BTN_Install.Visible = installedVersion == null;
+                card.BTN_Uninstall.Visible = installedVersion != null;
+                ModulesPanel.Controls.Add(card);
             }
         }
 
-        private static List<ModuleData> ReadInstalledModules()
+        // Guid attribute -> assembly version of the DLLs in the plug-ins folder.
+        private static Dictionary<Guid, string> ReadInstalledVersions()
         {
-            var modules = new List<ModuleData>();
+            var versions = new Dictionary<Guid, string>();
             string pluginsDir = Settings.GetUserPluginsDirectory();
             if (!Directory.Exists(pluginsDir))
-                return modules;
+                return versions;
             foreach (string file in Directory.GetFiles(pluginsDir, "*.dll"))
             {
                 try
                 {
                     Assembly assembly = Assembly.LoadFrom(file);
                     var guid = assembly.GetCustomAttribute<GuidAttribute>();
-                    modules.Add(new ModuleData
-                    {
-                        Title = assembly.GetCustomAttribute<AssemblyTitleAttribute>()?.Title ?? assembly.GetName().Name,
-                        ProductName = assembly.GetCustomAttribute<AssemblyProductAttribute>()?.Product ?? assembly.GetName().Name,
-                        Description = assembly.GetCustomAttribute<AssemblyDescriptionAttribute>()?.Description,
-                        Company = assembly.GetCustomAttribute<AssemblyCompanyAttribute>()?.Company,
-                        Guid = guid != null ? new Guid(guid.Value) : Guid.Empty,
-                        AssemblyVersion = assembly.GetName().Version.ToString(),
-                        AssemblyFileVersion = assembly.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version,
-                        FilePathUri = new Uri(file).AbsoluteUri
-                    });
+                    if (guid != null)
+                        versions[new Guid(guid.Value)] = assembly.GetName().Version.ToString();
                 }
                 catch
                 {
                     // Not a .NET assembly (e.g. a native helper of a plug-in).
                 }
             }
-            return modules;
-        }
-
-        private static List<ModulePackage> ReadRepository()
-        {
-            string address = Settings.Instance["ModuleRepository"];
-            if (String.IsNullOrWhiteSpace(address))
-                address = DefaultRepository;
-            using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) })
-            {
-                string json = client.GetStringAsync(address).ConfigureAwait(false).GetAwaiter().GetResult();
-                return JsonConvert.DeserializeObject<List<ModulePackage>>(json) ?? new List<ModulePackage>();
-            }
+            return versions;
         }
     }
 }

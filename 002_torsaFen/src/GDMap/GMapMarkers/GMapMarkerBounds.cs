@@ -94,6 +94,16 @@ namespace torsaFen.GDMap.GMapMarkers
             Overlay?.Control?.Invalidate();
         }
 
+        protected void DrawCalibration(Graphics g, List<PointLatLngAlt> points)
+        {
+            foreach (var c in points)
+            {
+                var l = MarkerPixels.Local(this, c);
+                g.DrawLine(Pens.Yellow, l.X - 5, l.Y, l.X + 5, l.Y);
+                g.DrawLine(Pens.Yellow, l.X, l.Y - 5, l.X, l.Y + 5);
+            }
+        }
+
         protected Point[] LocalBounds() => bounds.Select(b => MarkerPixels.Local(this, b)).ToArray();
 
         protected void DrawShape(Graphics g, Pen pen, Brush fill)

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using GMap.NET;
 using GMap.NET.WindowsForms;
 using Utilities;
@@ -18,6 +17,7 @@ namespace torsaFen.GDMap.GMapMarkers
         private readonly Color color;
 
         public int m_loiterRadius;
+        public string Label { get; set; }
         private readonly float m_loiterYaw;
 
         public GMapMarkerLoiter(PointLatLng p, int tag, int radius, float yaw, Color? color) : base(p)
@@ -63,7 +63,11 @@ namespace torsaFen.GDMap.GMapMarkers
                     g.FillEllipse(b, p.X - 10, p.Y - 10, 20, 20);
                 g.DrawEllipse(Pens.Black, p.X - 10, p.Y - 10, 20, 20);
             }
-            g.DrawString("L", LabelFont, Brushes.Black, p.X - 5, p.Y - 7);
+            if (!string.IsNullOrEmpty(Label))
+            {
+                var size = g.MeasureString(Label, LabelFont);
+                g.DrawString(Label, LabelFont, Brushes.Black, p.X - size.Width / 2, p.Y - size.Height / 2);
+            }
         }
 
         // Two lobes, r from the centre to each end, along the heading yaw (degrees).

@@ -22,12 +22,7 @@ namespace torsaFen.GDMap.GMapMarkers
         public override void OnRender(Graphics g)
         {
             DrawShape(g, Outline, Fill);
-            foreach (var c in calibrationLocations)
-            {
-                var l = MarkerPixels.Local(this, c);
-                g.DrawLine(Pens.Yellow, l.X - 5, l.Y, l.X + 5, l.Y);
-                g.DrawLine(Pens.Yellow, l.X, l.Y - 5, l.X, l.Y + 5);
-            }
+            DrawCalibration(g, calibrationLocations);
         }
     }
 }

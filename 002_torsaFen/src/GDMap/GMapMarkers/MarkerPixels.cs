@@ -37,13 +37,5 @@ namespace torsaFen.GDMap.GMapMarkers
         {
             return Math.Sqrt((a.X - x) * (a.X - x) + (a.Y - y) * (a.Y - y));
         }
-
-        public static void DrawLabel(Graphics g, string text, Font font, Brush fill, Brush fore, PointF center)
-        {
-            var size = g.MeasureString(text, font);
-            var r = new RectangleF(center.X - size.Width / 2 - 2, center.Y - size.Height / 2, size.Width + 4, size.Height);
-            g.FillRectangle(fill, r);
-            g.DrawString(text, font, fore, r.X + 2, r.Y);
-        }
     }
 }

@@ -1,0 +1,166 @@
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using GMap.NET;
+using GMap.NET.MapProviders;
+using torsaFen.GDCommon;
+using torsaFen.GDCommon.Lic;
+using Utilities;
+using Xunit;
+
+namespace torsaFen.Tests
+{
+    public class MainWindowTests
+    {
+        static ToolStripItem FindItem(Control root, string name)
+        {
+            foreach (Control c in root.Controls)
+            {
+                if (c is ToolStrip strip)
+                    foreach (ToolStripItem item in strip.Items)
+                    {
+                        var found = FindItem(item, name);
+                        if (found != null) return found;
+                    }
+                var inner = FindItem(c, name);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
+
+        static ToolStripItem FindItem(ToolStripItem item, string name)
+        {
+            if (item.Name == name) return item;
+            if (item is ToolStripDropDownItem dd)
+                foreach (ToolStripItem child in dd.DropDownItems)
+                {
+                    var found = FindItem(child, name);
+                    if (found != null) return found;
+                }
+            return null;
+        }
+
+        [Fact]
+        public void TheStartKeepsTheWindowDisabledAndRefusesAKey()
+        {
+            var view = new MainView(false, false, new string[0]);
+            try
+            {
+                view.Show();
+                TestEnvironment.Pump();
+                Assert.False(view.Enabled);
+                var form = Application.OpenForms.OfType<LicenseForm>().Single();
+                form.Controls.OfType<TextBox>().Single(t => !t.ReadOnly).Text = "AAAA-BBBB-CCCC-DDDD";
+                form.Controls.OfType<Button>().Single(b => b.Text == "Activate").PerformClick();
+                TestEnvironment.Pump();
+                Assert.False(view.Enabled);
+                Assert.False(new License().IsValidLicense);
+                Assert.Contains(form.Controls.OfType<Label>(), l => l.Text.Contains("refused"));
+                form.Close();
+            }
+            finally { TestEnvironment.Close(view); }
+        }
+
+        [Fact]
+        public void LayoutAndSettingsAreSavedOnCloseAndRestoredAtTheNextStart()
+        {
+            File.Delete(Path.Combine(TestEnvironment.UserData, "dockpanel.config"));
+            var view = TestEnvironment.OpenMainView();
+            Assert.NotNull(MainView._dockMessages.DockPanel);
+            Assert.NotNull(MainView._dockTelemetry.DockPanel);
+            MainView._dockMessages.Close();
+            view.Size = new Size(1000, 700);
+            MainView._dockMap.MainMap.Position = new PointLatLng(48.5, 35.25);
+            MainView._dockMap.MainMap.Zoom = 12;
+            MainView._dockMap.MainMap.MapProvider = OpenStreetMapProvider.Instance;
+            TestEnvironment.Close(view);
+            Assert.True(File.Exists(Path.Combine(TestEnvironment.UserData, "dockpanel.config")));
+            Assert.Contains("maplast_zoom", File.ReadAllText(Path.Combine(TestEnvironment.UserData, "torsafen_config.xml")));
+
+            view = TestEnvironment.OpenMainView();
+            try
+            {
+                Assert.Null(MainView._dockMessages.DockPanel);
+                Assert.NotNull(MainView._dockTelemetry.DockPanel);
+                Assert.Equal(new Size(1000, 700), view.Size);
+                Assert.Equal(48.5, MainView._dockMap.MainMap.Position.Lat, 6);
+                Assert.Equal(35.25, MainView._dockMap.MainMap.Position.Lng, 6);
+                Assert.Equal(12, MainView._dockMap.MainMap.Zoom);
+                Assert.Same(OpenStreetMapProvider.Instance, MainView._dockMap.MainMap.MapProvider);
+            }
+            finally
+            {
+                TestEnvironment.Close(view);
+                File.Delete(Path.Combine(TestEnvironment.UserData, "dockpanel.config"));
+            }
+        }
+
+        [Fact]
+        public void DayNightSwitchesTheWindowAndLightIsRestored()
+        {
+            Settings.Instance["ColorTheme"] = "Dark";
+            Settings.Instance.Save();
+            MainView.isDayMode = true;
+            var view = TestEnvironment.OpenMainView();
+            var night = ColorTheme.Colors[ColorTheme.ColorScheme.Night].BackColor;
+            var day = ColorTheme.Colors[ColorTheme.ColorScheme.Day].BackColor;
+            Assert.Equal(night, MainView._dockTelemetry.Controls[0].BackColor);
+            FindItem(view, "BTN_DayNight").PerformClick();
+            Assert.Equal(day, MainView._dockTelemetry.Controls[0].BackColor);
+            TestEnvironment.Close(view);
+            Assert.Equal("Light", Settings.Instance["ColorTheme"]);
+
+            MainView.isDayMode = true;   // a new process starts with it
+            view = TestEnvironment.OpenMainView();
+            Assert.Equal(day, MainView._dockTelemetry.Controls[0].BackColor);
+            FindItem(view, "BTN_DayNight").PerformClick();
+            Assert.Equal(night, MainView._dockTelemetry.Controls[0].BackColor);
+            TestEnvironment.Close(view);
+            Assert.Equal("Dark", Settings.Instance["ColorTheme"]);
+        }
+
+        [Fact]
+        public void TheLanguageChosenShowsAfterARestart()
+        {
+            var culture = Thread.CurrentThread.CurrentUICulture;
+            try
+            {
+                Settings.Instance["Language"] = "Uk";
+                Settings.Instance.Save();
+                var view = TestEnvironment.OpenMainView();
+                string ukrainian = FindItem(view, "Menu_Settings").Text;
+                Assert.Equal("✅ Uk-UA", FindItem(view, "ukrainianToolStripMenuItem").Text);
+                Settings.Instance["Language"] = "EN";   // what En-US does, then a restart
+                TestEnvironment.Close(view);
+
+                Thread.CurrentThread.CurrentUICulture = culture;
+                view = TestEnvironment.OpenMainView();
+                Assert.Equal("Settings", FindItem(view, "Menu_Settings").Text);
+                Assert.NotEqual(ukrainian, FindItem(view, "Menu_Settings").Text);
+                TestEnvironment.Close(view);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = culture;
+            }
+        }
+
+        [Fact]
+        public void UnitsConvertBothWays()
+        {
+            var units = new UnitsConverter();
+            units.Initialize(UNITS_TYPE.IMPERIAL);
+            Assert.Equal(328.084, units.AltitudeToDisplayUnits(100), 3);
+            Assert.Equal(100, units.AltitudeToApUnits(units.AltitudeToDisplayUnits(100)), 6);
+            Assert.Equal(22.369, units.SpeedToDisplayUnits(10), 3);
+            Assert.Equal("ft", units.GetAltitudeUnits);
+            units.Initialize(UNITS_TYPE.METRIC);
+            Assert.Equal(100, units.AltitudeToDisplayUnits(100), 6);
+            Assert.Equal("m", units.GetAltitudeUnits);
+            foreach (MeasurementType type in System.Enum.GetValues(typeof(MeasurementType)))
+                Assert.True(UnitsConverter.MeasurementTypeConvert.ContainsKey(type), type.ToString());
+        }
+    }
+}

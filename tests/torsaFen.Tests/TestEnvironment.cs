@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace torsaFen.Tests
+{
+    // test.runsettings points HOME at a scratch folder, so the user-data folder (~/torsaFen) is the tests' own.
+    public static class TestEnvironment
+    {
+        public static string UserData => Utilities.Settings.GetUserDataDirectory();
+
+        // Builds the main window behind the licence check, as a try does, and shows it.
+        public static MainView OpenMainView(params string[] args)
+        {
+            var view = new MainView(false, true, args);
+            view.Show();
+            Pump();
+            return view;
+        }
+
+        // Closes the main window as the user does. DockAHRS.GPSstatus is one static label shared by every
+        // instance; the program has one window in its life, the tests several, so it is taken out first.
+        public static void Close(MainView view)
+        {
+            torsaFen.Forms.Docking.DockAHRS.GPSstatus.Parent = null;
+            view.Close();
+        }
+
+        public static void Pump(int milliseconds = 200)
+        {
+            var end = DateTime.Now.AddMilliseconds(milliseconds);
+            do { Application.DoEvents(); System.Threading.Thread.Sleep(10); } while (DateTime.Now < end);
+        }
+    }
+}
