@@ -22,6 +22,10 @@ namespace torsaFen.GDCommon.Lic
         {
             _guid = guid;
             InitializeComponent();
+            // The main window is shown after this form; stay on top of it where no window manager keeps TopMost.
+            var mainView = MainView.GetInstance();
+            if (mainView != null)
+                mainView.Shown += (s, e) => BringToFront();
         }
 
         private void InitializeComponent()
