@@ -250,6 +250,9 @@ namespace GMap.NET.WindowsForms
             if (showWarningOverlay) DrawWarnings(g);
             if (!float.IsNaN(WindSpeedTelemetry)) DrawWind(g);
             if (MapScaleInfoEnabled) DrawScale(g);
+            // no tiles here: the map names the provider it would show
+            if (MapProvider != null)
+                g.DrawString(MapProvider.Name, Font, Brushes.White, Width - g.MeasureString(MapProvider.Name, Font).Width - 6, Height - 18);
             base.OnPaint(e);
         }
 

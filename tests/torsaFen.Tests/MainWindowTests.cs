@@ -14,34 +14,6 @@ namespace torsaFen.Tests
 {
     public class MainWindowTests
     {
-        static ToolStripItem FindItem(Control root, string name)
-        {
-            foreach (Control c in root.Controls)
-            {
-                if (c is ToolStrip strip)
-                    foreach (ToolStripItem item in strip.Items)
-                    {
-                        var found = FindItem(item, name);
-                        if (found != null) return found;
-                    }
-                var inner = FindItem(c, name);
-                if (inner != null) return inner;
-            }
-            return null;
-        }
-
-        static ToolStripItem FindItem(ToolStripItem item, string name)
-        {
-            if (item.Name == name) return item;
-            if (item is ToolStripDropDownItem dd)
-                foreach (ToolStripItem child in dd.DropDownItems)
-                {
-                    var found = FindItem(child, name);
-                    if (found != null) return found;
-                }
-            return null;
-        }
-
         [Fact]
         public void TheStartKeepsTheWindowDisabledAndRefusesAKey()
         {
@@ -107,7 +79,7 @@ namespace torsaFen.Tests
             var night = ColorTheme.Colors[ColorTheme.ColorScheme.Night].BackColor;
             var day = ColorTheme.Colors[ColorTheme.ColorScheme.Day].BackColor;
             Assert.Equal(night, MainView._dockTelemetry.Controls[0].BackColor);
-            FindItem(view, "BTN_DayNight").PerformClick();
+            TestEnvironment.FindItem(view, "BTN_DayNight").PerformClick();
             Assert.Equal(day, MainView._dockTelemetry.Controls[0].BackColor);
             TestEnvironment.Close(view);
             Assert.Equal("Light", Settings.Instance["ColorTheme"]);
@@ -115,7 +87,7 @@ namespace torsaFen.Tests
             MainView.isDayMode = true;   // a new process starts with it
             view = TestEnvironment.OpenMainView();
             Assert.Equal(day, MainView._dockTelemetry.Controls[0].BackColor);
-            FindItem(view, "BTN_DayNight").PerformClick();
+            TestEnvironment.FindItem(view, "BTN_DayNight").PerformClick();
             Assert.Equal(night, MainView._dockTelemetry.Controls[0].BackColor);
             TestEnvironment.Close(view);
             Assert.Equal("Dark", Settings.Instance["ColorTheme"]);
@@ -130,15 +102,15 @@ namespace torsaFen.Tests
                 Settings.Instance["Language"] = "Uk";
                 Settings.Instance.Save();
                 var view = TestEnvironment.OpenMainView();
-                string ukrainian = FindItem(view, "Menu_Settings").Text;
-                Assert.Equal("✅ Uk-UA", FindItem(view, "ukrainianToolStripMenuItem").Text);
+                string ukrainian = TestEnvironment.FindItem(view, "Menu_Settings").Text;
+                Assert.Equal("✅ Uk-UA", TestEnvironment.FindItem(view, "ukrainianToolStripMenuItem").Text);
                 Settings.Instance["Language"] = "EN";   // what En-US does, then a restart
                 TestEnvironment.Close(view);
 
                 Thread.CurrentThread.CurrentUICulture = culture;
                 view = TestEnvironment.OpenMainView();
-                Assert.Equal("Settings", FindItem(view, "Menu_Settings").Text);
-                Assert.NotEqual(ukrainian, FindItem(view, "Menu_Settings").Text);
+                Assert.Equal("Settings", TestEnvironment.FindItem(view, "Menu_Settings").Text);
+                Assert.NotEqual(ukrainian, TestEnvironment.FindItem(view, "Menu_Settings").Text);
                 TestEnvironment.Close(view);
             }
             finally

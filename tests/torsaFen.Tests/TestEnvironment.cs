@@ -29,6 +29,46 @@ namespace torsaFen.Tests
             view.Close();
         }
 
+        public static bool WaitFor(Func<bool> condition, int milliseconds = 10000)
+        {
+            var end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end) return false;
+                Pump(50);
+            }
+            return true;
+        }
+
+        // Finds a menu or tool-strip item of a window by its name, as the user finds it on screen.
+        public static ToolStripItem FindItem(Control root, string name)
+        {
+            foreach (Control c in root.Controls)
+            {
+                if (c is ToolStrip strip)
+                    foreach (ToolStripItem item in strip.Items)
+                    {
+                        var found = FindItem(item, name);
+                        if (found != null) return found;
+                    }
+                var inner = FindItem(c, name);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
+
+        static ToolStripItem FindItem(ToolStripItem item, string name)
+        {
+            if (item.Name == name) return item;
+            if (item is ToolStripDropDownItem dd)
+                foreach (ToolStripItem child in dd.DropDownItems)
+                {
+                    var found = FindItem(child, name);
+                    if (found != null) return found;
+                }
+            return null;
+        }
+
         public static void Pump(int milliseconds = 200)
         {
             var end = DateTime.Now.AddMilliseconds(milliseconds);

@@ -24,7 +24,7 @@ namespace torsaFen.ModuleManager
     {
         public const string CatalogueFileName = "modules.json";
 
-        private FlowLayoutPanel ModulesPanel;
+        private Panel ModulesPanel;
         private DarkLabel LBL_Status;
         private DarkButton BTN_Reload;
 
@@ -37,7 +37,7 @@ namespace torsaFen.ModuleManager
 
         private void InitializeComponent()
         {
-            ModulesPanel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, FlowDirection = FlowDirection.TopDown, WrapContents = false };
+            ModulesPanel = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
             var top = new Panel { Dock = DockStyle.Top, Height = 34, Padding = new Padding(4) };
             BTN_Reload = new DarkButton { Text = "Reload", Dock = DockStyle.Right, Width = 90 };
             LBL_Status = new DarkLabel { Dock = DockStyle.Fill, TextAlign = System.Drawing.ContentAlignment.MiddleLeft };
@@ -97,7 +97,10 @@ namespace torsaFen.ModuleManager
                 };
                 card.BTN_Install.Visible = installedVersion == null;
                 card.BTN_Uninstall.Visible = installedVersion != null;
+                // Cards docked at the top take the page's width; the first card added stays on top.
+                card.Dock = DockStyle.Top;
                 ModulesPanel.Controls.Add(card);
+                card.BringToFront();
             }
         }
 
