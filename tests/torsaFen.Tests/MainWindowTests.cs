@@ -42,7 +42,13 @@ namespace torsaFen.Tests
             var view = TestEnvironment.OpenMainView();
             Assert.NotNull(MainView._dockMessages.DockPanel);
             Assert.NotNull(MainView._dockTelemetry.DockPanel);
-            MainView._dockMessages.Close();
+            var viewMenu = (ToolStripDropDownItem)TestEnvironment.FindItem(view, "Menu_View");
+            var messagesItem = viewMenu.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == MainView._dockMessages.DockText);
+            messagesItem.PerformClick();   // View ▸ Messages hides it, a second click shows it, a third hides it
+            Assert.Null(MainView._dockMessages.DockPanel);
+            messagesItem.PerformClick();
+            Assert.NotNull(MainView._dockMessages.DockPanel);
+            messagesItem.PerformClick();
             view.Size = new Size(1000, 700);
             MainView._dockMap.MainMap.Position = new PointLatLng(48.5, 35.25);
             MainView._dockMap.MainMap.Zoom = 12;
