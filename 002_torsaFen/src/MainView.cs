@@ -586,12 +586,13 @@ namespace torsaFen
                         else if (arg.EndsWith(".plan"))
                         {
                             if (File.Exists(arg))
+                                HandleCreated += (s, e) =>
                             {
                                 Mission.LoadFromFile(arg);
                                 Text = MainFormTitle + " " + getAppVersion() + " [" + Mission.MissionFilename + "]";
                                 _dockMap.GDMap.MapControl.ZoomAndCenterMarkers("objects");
                                 Mission.IsDirty = true;
-                            }
+                            };
                         }
                     }
 
@@ -1576,10 +1577,9 @@ namespace torsaFen
                     else
                         return;
                 }
+                ControlPropertyHelper.SetControlPropertyThreadSafe(MainProgressBar, nameof(MainProgressBar.Visible), true);
                 await Task.Run(() =>
                 {
-                    ControlPropertyHelper.SetControlPropertyThreadSafe(MainProgressBar, nameof(MainProgressBar.Visible), true);
-
                     bool isSuccess = Mission.DownloadWPS(MainProgressBar);
 
                     ControlPropertyHelper.SetControlPropertyThreadSafe(MainProgressBar, nameof(MainProgressBar.Visible), false);
@@ -1635,10 +1635,9 @@ namespace torsaFen
                     else
                         return;
                 }
+                ControlPropertyHelper.SetControlPropertyThreadSafe(MainProgressBar, nameof(MainProgressBar.Visible), true);
                 await Task.Run(() =>
                 {
-                    ControlPropertyHelper.SetControlPropertyThreadSafe(MainProgressBar, nameof(MainProgressBar.Visible), true);
-
                     bool isSuccess = Mission.UploadWPS(MainProgressBar);
 
                     ControlPropertyHelper.SetControlPropertyThreadSafe(MainProgressBar, nameof(MainProgressBar.Visible), false);
@@ -1847,6 +1846,7 @@ namespace torsaFen
                 _dockMap.MainMap.MouseDown -= Mission_Wizard_MouseDown;
                 GetInstance().KeyDown -= escapeToCancel_KeyDown;
                 _dockMap.MainMap.Cursor = Cursors.Arrow;
+                _dockMap.MainMap.CleanWarningMessages();
             }
         }
 

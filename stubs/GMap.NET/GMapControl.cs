@@ -302,7 +302,8 @@ namespace GMap.NET.WindowsForms
             double step = Math.Pow(10, Math.Floor(Math.Log10(meters)));
             double nice = meters / step >= 5 ? 5 * step : meters / step >= 2 ? 2 * step : step;
             float len = (float)(nice / metersPerPixel);
-            float x = 10, y = Height - 20;
+            // top left beside the owner's tool buttons; its panels take the bottom corners
+            float x = 60, y = 24;
             using (var pen = new Pen(Color.White, 2))
             {
                 g.DrawLine(pen, x, y, x + len, y);
@@ -363,7 +364,10 @@ namespace GMap.NET.WindowsForms
 
         protected override void OnMouseLeave(EventArgs e)
         {
-            if (hoverMarker != null)
+            // A context menu opened over the map takes the pointer, but the hovered marker stays
+            // picked for the menu's items.
+            bool menuOpen = ContextMenuStrip != null && ContextMenuStrip.Visible;
+            if (hoverMarker != null && !menuOpen && !ClientRectangle.Contains(PointToClient(Cursor.Position)))
             {
                 var old = hoverMarker;
                 hoverMarker = null;

@@ -321,6 +321,8 @@ namespace VehicleSim
         {
             Alt = HomeAlt;
             InAir = false;
+            Vtol = MC;
+            transition = 0;
             GroundSpeed = AirSpeed = Climb = Roll = Pitch = YawRate = 0;
             if (CustomMode == MISSION && Current < Mission.Count
                 && (Mission[Current].command == (ushort)MAVLink.MAV_CMD.LAND || Mission[Current].command == (ushort)MAVLink.MAV_CMD.VTOL_LAND))
@@ -401,17 +403,13 @@ namespace VehicleSim
             Climb += Clamp(want - Climb, -2 * dt, 2 * dt);
         }
 
-        public double Distance(double lat, double lon)
-        {
-            double n = (lat - Lat) * MetresPerDegree, e = (lon - Lon) * MetresPerDegree * Math.Cos(Lat * D2R);
-            return Math.Sqrt(n * n + e * e);
-        }
+        double North(double lat) => (lat - Lat) * MetresPerDegree;
 
-        double Bearing(double lat, double lon)
-        {
-            double n = (lat - Lat) * MetresPerDegree, e = (lon - Lon) * MetresPerDegree * Math.Cos(Lat * D2R);
-            return (Math.Atan2(e, n) / D2R + 360) % 360;
-        }
+        double East(double lon) => (lon - Lon) * MetresPerDegree * Math.Cos(Lat * D2R);
+
+        public double Distance(double lat, double lon) => Math.Sqrt(North(lat) * North(lat) + East(lon) * East(lon));
+
+        double Bearing(double lat, double lon) => (Math.Atan2(East(lon), North(lat)) / D2R + 360) % 360;
 
         public static double Wrap(double deg) => deg - 360 * Math.Floor((deg + 180) / 360);
 

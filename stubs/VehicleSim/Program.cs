@@ -7,9 +7,11 @@
 // Serial: 57600 baud. It streams telemetry, answers parameters, commands, the mission protocol
 // (mission, fence, rally) and log download. Pausing the process (SIGSTOP) pauses the vehicle.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Net;
@@ -27,16 +29,11 @@ namespace VehicleSim
 
         class Param
         {
-            public string Name;
+            public readonly string Name;
+            public readonly bool IsInt; // INT32, sent byte for byte in the float field; else REAL32
             public double Value;
-            public bool IsInt; // INT32, sent byte for byte in the float field; else REAL32
 
-            public Param(string name, double value, bool isInt = false)
-            {
-                Name = name;
-                Value = value;
-                IsInt = isInt;
-            }
+            public Param(string name, double value, bool isInt = false) { Name = name; Value = value; IsInt = isInt; }
         }
 
         static readonly List<Param> Params = new List<Param>
@@ -66,7 +63,8 @@ namespace VehicleSim
         static UdpClient udp;
         static IPEndPoint remote;
         static byte[] key = new byte[0];
-        static SerialPort serial;
+        static Stream serial;
+        static readonly ConcurrentQueue<byte[]> serialIn = new ConcurrentQueue<byte[]>();
         static readonly MAVLink.MAVLinkParser parser = new MAVLink.MAVLinkParser();
         static byte sequence;
         static Stopwatch boot = Stopwatch.StartNew();
@@ -103,11 +101,34 @@ namespace VehicleSim
                 Environment.Exit(2);
             }
             if (port >= 0)
-                udp = new UdpClient(new IPEndPoint(IPAddress.Any, port));
+            {
+                // Mono shares a port between sockets unless told not to: a second simulator on the port fails instead
+                udp = new UdpClient(AddressFamily.InterNetwork) { ExclusiveAddressUse = true };
+                udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
+                udp.Client.Bind(new IPEndPoint(IPAddress.Any, port));
+            }
             else
             {
-                serial = new SerialPort(serialPath, 57600);
-                serial.Open();
+                Stream input;
+                try
+                {
+                    var serialPort = new SerialPort(serialPath, 57600);
+                    serialPort.Open();
+                    serial = input = serialPort.BaseStream;
+                }
+                catch (IOException)
+                {
+                    // a pseudo-terminal refuses the modem-line settings under Mono: use it as a plain file
+                    serial = new FileStream(serialPath, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
+                    input = new FileStream(serialPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
+                }
+                new Thread(() =>
+                {
+                    byte[] buffer = new byte[4096];
+                    int n;
+                    while ((n = input.Read(buffer, 0, buffer.Length)) > 0)
+                        serialIn.Enqueue(buffer.Take(n).ToArray());
+                }) { IsBackground = true }.Start();
             }
 
             ac = new Aircraft(home[0], home[1], home[2])
@@ -165,11 +186,8 @@ namespace VehicleSim
                 }
                 else
                 {
-                    int n = serial.BytesToRead;
-                    if (n == 0)
+                    if (!serialIn.TryDequeue(out data))
                         return;
-                    data = new byte[n];
-                    Array.Resize(ref data, serial.Read(data, 0, n));
                 }
                 if (DateTime.Now < offlineUntil)
                     continue; // rebooting: deaf
@@ -302,14 +320,9 @@ namespace VehicleSim
                         break;
                     }
                 case MAVLink.MAVLINK_MSG_ID.MISSION_REQUEST_INT:
+                case MAVLink.MAVLINK_MSG_ID.MISSION_REQUEST: // same fields; answered with MISSION_ITEM_INT either way
                     {
                         var r = m.ToStructure<MAVLink.mavlink_mission_request_int_t>();
-                        SendItem(r.mission_type, r.seq, m);
-                        break;
-                    }
-                case MAVLink.MAVLINK_MSG_ID.MISSION_REQUEST:
-                    {
-                        var r = m.ToStructure<MAVLink.mavlink_mission_request_t>();
                         SendItem(r.mission_type, r.seq, m);
                         break;
                     }
@@ -441,6 +454,12 @@ namespace VehicleSim
                         return MAVLink.MAV_RESULT.UNSUPPORTED;
                     ac.GpsOff = c.param2 == 1;
                     Text(4, ac.GpsOff ? "Failure injection: GPS off" : "Failure injection: GPS ok");
+                    return MAVLink.MAV_RESULT.ACCEPTED;
+                case 43003: // EXTERNAL_POSITION_ESTIMATE: p3 accuracy (m), p5/p6 position; taken while dead-reckoning
+                    if (!ac.GpsOff)
+                        return MAVLink.MAV_RESULT.DENIED;
+                    ac.PosAccuracy = float.IsNaN(c.param3) ? 10 : c.param3;
+                    Text(6, "External position estimate accepted");
                     return MAVLink.MAV_RESULT.ACCEPTED;
                 case (ushort)MAVLink.MAV_CMD.MISSION_START:
                     if (c.param1 > 0 && c.param1 < ac.Mission.Count)
@@ -644,11 +663,10 @@ namespace VehicleSim
                     time_usec = us, wind_x = (float)ac.WindN, wind_y = (float)ac.WindE, var_horiz = 0.5f, var_vert = 0.5f, wind_alt = (float)ac.Alt
                 });
                 SendMissionCurrent();
+                SendHome();
                 if (ac.CustomMode == Aircraft.LOITER)
                     SendTarget();
             }
-            if (tick % 50 == 0)
-                SendHome();
         }
 
         static double Remaining() => Aircraft.Clamp(1 - ac.ConsumedMah / Find("BAT_CAPACITY").Value, 0, 1);

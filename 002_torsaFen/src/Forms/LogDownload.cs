@@ -36,12 +36,12 @@ namespace torsaFen.Forms
             LV_Logs.Columns.Add("Size (kB)", 90);
             LV_Logs.Columns.Add("Date (UTC)", 160);
             BTN_Refresh = new DarkButton { Text = "Refresh list", Width = 100 };
-            TXT_Folder = new TextBox { Width = 360, Text = Path.Combine(Settings.GetUserDataDirectory(), Settings.Instance["uLogKeysDir"] ?? "ULogs") };
+            TXT_Folder = new TextBox { Width = 260, Text = Path.Combine(Settings.GetUserDataDirectory(), Settings.Instance["uLogKeysDir"] ?? "ULogs") };
             BTN_Folder = new DarkButton { Text = "Folder...", Width = 80 };
             BTN_Download = new DarkButton { Text = "Download", Width = 100 };
             BTN_Abort = new DarkButton { Text = "Abort", Width = 80, Enabled = false };
             LBL_Status = new DarkLabel { Dock = DockStyle.Bottom, Height = 24, Padding = new Padding(5) };
-            var bar = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 36, Padding = new Padding(3) };
+            var bar = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, Padding = new Padding(3) };
             bar.Controls.AddRange(new Control[] { BTN_Refresh, TXT_Folder, BTN_Folder, BTN_Download, BTN_Abort });
             Controls.AddRange(new Control[] { LV_Logs, LBL_Status, bar });
 
@@ -53,10 +53,16 @@ namespace torsaFen.Forms
                         TXT_Folder.Text = dialog.SelectedPath;
             };
             BTN_Download.Click += (s, e) => DownloadChecked();
-            BTN_Abort.Click += (s, e) => { aborted = true; Aborted?.Invoke(this, EventArgs.Empty); };
+            BTN_Abort.Click += (s, e) => Abort();
             statusTimer.Tick += (s, e) => LBL_Status.Text = status;
             HandleCreated += (s, e) => { statusTimer.Start(); RefreshList(); };
-            Disposed += (s, e) => { statusTimer.Dispose(); if (busy) BTN_Abort.PerformClick(); };
+            Disposed += (s, e) => { statusTimer.Dispose(); if (busy) Abort(); };
+        }
+
+        private void Abort()
+        {
+            aborted = true;
+            Aborted?.Invoke(this, EventArgs.Empty);
         }
 
         // The downloader calls this in a tight loop: only the text is kept, the timer shows it.
@@ -206,26 +212,32 @@ namespace torsaFen.Forms
             MainView.LogIsDownloading = true;
             Run(() =>
             {
-                Directory.CreateDirectory(folder);
-                foreach (var log in logs)
+                try
                 {
-                    if (aborted)
-                        break;
-                    string path = Path.Combine(folder, LogFileName(log));
-                    try
+                    Directory.CreateDirectory(folder);
+                    foreach (var log in logs)
                     {
-                        new LogDownloadController(link).DownloadToFile(this, log.id, path, log.size);
+                        if (aborted)
+                            break;
+                        string path = Path.Combine(folder, LogFileName(log));
+                        try
+                        {
+                            new LogDownloadController(link).DownloadToFile(this, log.id, path, log.size);
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                            // Abort closes the file under the downloader.
+                        }
+                        if (!aborted && new FileInfo(path).Length == log.size)
+                            done++;
                     }
-                    catch (ObjectDisposedException)
-                    {
-                        // Abort closes the file under the downloader.
-                    }
-                    if (!aborted && new FileInfo(path).Length == log.size)
-                        done++;
+                }
+                finally
+                {
+                    MainView.LogIsDownloading = false;
                 }
             }, () =>
             {
-                MainView.LogIsDownloading = false;
                 status = aborted ? "Aborted; " + done + " of " + logs.Count + " logs downloaded."
                     : done == logs.Count ? logs.Count + " logs downloaded to " + folder : "Failed: " + done + " of " + logs.Count + " logs downloaded.";
             });

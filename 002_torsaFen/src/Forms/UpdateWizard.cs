@@ -4,12 +4,14 @@ using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Utilities;
 
 namespace torsaFen.Forms
 {
     /// <summary>
     /// Asks the update service for the latest version and runs its installer, downloaded from
-    /// updateURL + UpdateFile.
+    /// updateURL + UpdateFile. The setting "UpdateServer" (e.g. "http://host:port") replaces the
+    /// server part of the addresses the caller gives.
     /// </summary>
     public class UpdateWizard : IDisposable
     {
@@ -24,7 +26,7 @@ namespace torsaFen.Forms
         {
             return Task.Run(async () =>
             {
-                string json = await _client.GetStringAsync(serviceURL).ConfigureAwait(false);
+                string json = await _client.GetStringAsync(OnServer(serviceURL)).ConfigureAwait(false);
                 return JsonConvert.DeserializeObject<SoftwareVersion>(json);
             });
         }
@@ -35,7 +37,7 @@ namespace torsaFen.Forms
             try
             {
                 string installer = Path.Combine(Path.GetTempPath(), UpdateFile);
-                byte[] data = Task.Run(() => _client.GetByteArrayAsync(updateURL + UpdateFile)).Result;
+                byte[] data = Task.Run(() => _client.GetByteArrayAsync(OnServer(updateURL + UpdateFile))).Result;
                 File.WriteAllBytes(installer, data);
                 Process.Start(new ProcessStartInfo(installer) { UseShellExecute = true });
             }
@@ -43,6 +45,12 @@ namespace torsaFen.Forms
             {
                 updateFailed = true;
             }
+        }
+
+        private static string OnServer(string url)
+        {
+            string server = Settings.Instance["UpdateServer"];
+            return String.IsNullOrWhiteSpace(server) ? url : server.TrimEnd('/') + new Uri(url).PathAndQuery;
         }
 
         public void Dispose()

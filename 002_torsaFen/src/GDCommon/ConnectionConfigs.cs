@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using Utilities;
 
@@ -22,6 +23,7 @@ namespace torsaFen.GDCommon
             return Configs.Find(x => x.Name == name) ?? new ConnectionConfig();
         }
 
+        /// <summary> Re-reads the folder; a config added from elsewhere (a .uav given at start) stays unless the folder has one of its name. </summary>
         public void ReadAllFromDirectory(string path)
         {
             var configs = new List<ConnectionConfig>();
@@ -30,8 +32,12 @@ namespace torsaFen.GDCommon
                 try { configs.Add(ReadFromFile(file)); }
                 catch (JsonException) { } // not a connection file
             }
-            Configs = configs;
+            var added = Configs.Where(c => !fromFolder.Contains(c) && !configs.Any(x => x.Name == c.Name)).ToList();
+            fromFolder = new HashSet<ConnectionConfig>(configs);
+            Configs = configs.Concat(added).ToList();
         }
+
+        private HashSet<ConnectionConfig> fromFolder = new HashSet<ConnectionConfig>();
 
         /// <summary> Reads one .uav file; a missing name is taken from the file name. </summary>
         public ConnectionConfig ReadFromFile(string fileName)

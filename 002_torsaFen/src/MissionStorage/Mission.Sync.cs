@@ -33,6 +33,7 @@ namespace torsaFen.MissionStorage
             var mav = MainView.MavConnection?.GetInterface();
             if (mav == null) return false;
             int id = BeginTransfer();
+            Progress(progressBar, 0, 0, 1);
             try
             {
                 var lists = UploadLists();
@@ -49,6 +50,7 @@ namespace torsaFen.MissionStorage
             var mav = MainView.MavConnection?.GetInterface();
             if (mav == null) return false;
             int id = BeginTransfer();
+            Progress(progressBar, 0, 0, 1);
             try
             {
                 var lists = new List<Item>[3];

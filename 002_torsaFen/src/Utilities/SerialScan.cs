@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO.Ports;
 
 namespace Utilities
 {
@@ -34,26 +33,25 @@ namespace Utilities
 
         private static bool HasHeartbeat(string port, int rate)
         {
+            var serial = new torsaFen.Communication.CommSerial() { PortName = port, BaudRate = rate };
             try
             {
-                using (var serial = new SerialPort(port, rate) { ReadTimeout = 200 })
+                serial.Open();
+                byte[] data = new byte[4096];
+                int count = 0;
+                var clock = Stopwatch.StartNew();
+                while (clock.ElapsedMilliseconds < ListenMilliseconds && count < data.Length)
                 {
-                    serial.Open();
-                    byte[] data = new byte[4096];
-                    int count = 0;
-                    var clock = Stopwatch.StartNew();
-                    while (clock.ElapsedMilliseconds < ListenMilliseconds && count < data.Length)
-                    {
-                        if (serial.BytesToRead > 0)
-                            count += serial.Read(data, count, Math.Min(serial.BytesToRead, data.Length - count));
-                        else
-                            System.Threading.Thread.Sleep(20);
-                        if (ContainsHeartbeat(data, count))
-                            return true;
-                    }
+                    if (serial.BytesToRead > 0)
+                        count += serial.Read(data, count, Math.Min(serial.BytesToRead, data.Length - count));
+                    else
+                        System.Threading.Thread.Sleep(20);
+                    if (ContainsHeartbeat(data, count))
+                        return true;
                 }
             }
             catch (Exception) { } // port busy, missing or not readable
+            finally { serial.Close(); }
             return false;
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Net;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 
 namespace Utilities
@@ -21,20 +22,32 @@ namespace Utilities
         public float WindSpeed { get; private set; }
         public float Temperature { get; private set; }
 
+        private Task fetch;
+        private bool hasForecast;
+
         /// <summary>
-        /// Fetches the weather at the point. False when no address is set or the service gives
-        /// no usable answer; the last values are kept then.
+        /// Starts fetching the weather at the point in the background (the caller runs on the UI
+        /// timer) and tells whether a forecast has arrived so far; the values are the last good
+        /// answer. False while no address is set or the service has not answered.
         /// </summary>
         public bool GetForecast(double lat, double lng)
         {
             string address = Settings.Instance["WeatherServiceUrl"];
             if (string.IsNullOrEmpty(address))
                 return false;
-
-            try
+            if (fetch == null || fetch.IsCompleted)
             {
                 string url = string.Format(CultureInfo.InvariantCulture, "{0}{1}lat={2}&lon={3}&units=metric",
                     address, address.Contains("?") ? "&" : "?", lat, lng);
+                fetch = Task.Run(() => Fetch(url));
+            }
+            return hasForecast;
+        }
+
+        private void Fetch(string url)
+        {
+            try
+            {
                 var request = (HttpWebRequest)WebRequest.Create(url);
                 request.Timeout = TimeoutMs;
                 request.ReadWriteTimeout = TimeoutMs;
@@ -54,11 +67,10 @@ namespace Utilities
                 Temperature = temperature;
                 WindSpeed = windSpeed;
                 WindDirection = windDirection;
-                return true;
+                hasForecast = true;
             }
             catch (Exception)
             {
-                return false;
             }
         }
     }

@@ -190,6 +190,7 @@ namespace torsaFen.Forms.Docking
             BatterySet.Clear();
 
             string folderPath = Path.Combine(Utilities.Settings.GetUserPluginsDirectory(), "batt_data");
+            if (!Directory.Exists(folderPath)) folderPath = Path.Combine(Utilities.Settings.GetRunningDirectory(), "batt_data"); // the files shipped with the program
             if (Directory.Exists(folderPath))
             {
                 IEnumerable<string> files = Directory.GetFiles(folderPath, "*.*")
@@ -434,12 +435,12 @@ namespace torsaFen.Forms.Docking
 
                             PFD.Heading = Math.Abs(yaw);
                         }
-                        PFD.Airspeed = MainView.MavConnection.CurrentState.VehicleAirSpeed;
-                        PFD.TargetAirspeed = MainView.MavConnection.CurrentState.NavTargetAirspeed;
-                        PFD.Altitude = MainView.MavConnection.CurrentState.VehicleAltitude;
-                        PFD.TargetAltitude = MainView.MavConnection.CurrentState.NavTargetAltitude;
+                        PFD.Airspeed = (float)MainView.UnitsConverter.SpeedToDisplayUnits(MainView.MavConnection.CurrentState.VehicleAirSpeed);
+                        PFD.TargetAirspeed = (float)MainView.UnitsConverter.SpeedToDisplayUnits(MainView.MavConnection.CurrentState.NavTargetAirspeed);
+                        PFD.Altitude = (float)MainView.UnitsConverter.AltitudeToDisplayUnits(MainView.MavConnection.CurrentState.VehicleAltitude);
+                        PFD.TargetAltitude = (float)MainView.UnitsConverter.AltitudeToDisplayUnits(MainView.MavConnection.CurrentState.NavTargetAltitude);
                         PFD.VerticalSpeed = MainView.MavConnection.CurrentState.climbrate;
-                        PFD.LidarAltitude = MainView.MavConnection.CurrentState.dist_sensor;           
+                        PFD.LidarAltitude = (float)MainView.UnitsConverter.AltitudeToDisplayUnits(MainView.MavConnection.CurrentState.dist_sensor);           
 
                         try
                         {

@@ -280,6 +280,14 @@ namespace torsaFen.Forms.Docking
 
         void resizeBottomInfoPanel()
         {
+            // The labels of the top row follow one another as their texts grow.
+            int x = 3;
+            foreach (Control label in new Control[] { LBL_mission_distance, LBL_MissionDistance, LBL_amsl, LBL_AMSL, LBL_zoom, LBL_ZOOM })
+            {
+                label.Left = x;
+                x = label.Right;
+            }
+            MapInfoPanel.Width = Math.Max(MapInfoPanel.Width, x + 3);
         }
 
         ushort batCriticalTreshold { get

@@ -3,6 +3,8 @@ using DarkUI.Forms;
 using torsaFen.Forms.Dialogs;
 using torsaFen.MissionStorage;
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -95,6 +97,36 @@ namespace torsaFen.Forms.Docking
 
         #endregion
 
+        #region Layout
+
+        // Mono lays out only visible children: an anchored control that is hidden while the map
+        // is resized lands off its place when shown. Hidden ones are placed here by their anchors,
+        // from the margins they had when last visible.
+        private readonly Dictionary<Control, Rectangle> anchorMargins = new Dictionary<Control, Rectangle>();
+
+        protected override void OnLayout(LayoutEventArgs e)
+        {
+            base.OnLayout(e);
+            Size size = ClientSize;
+            foreach (Control c in Controls)
+            {
+                if (c.Dock != DockStyle.None) continue;
+                Rectangle m;
+                if (c.Visible || !anchorMargins.TryGetValue(c, out m))
+                    anchorMargins[c] = new Rectangle(c.Left - size.Width / 2, c.Top - size.Height / 2, size.Width - c.Right, size.Height - c.Bottom);
+                else
+                    c.Location = new Point(Place(c.Anchor, AnchorStyles.Left, AnchorStyles.Right, c.Left, m.X + size.Width / 2, size.Width - m.Width - c.Width),
+                                           Place(c.Anchor, AnchorStyles.Top, AnchorStyles.Bottom, c.Top, m.Y + size.Height / 2, size.Height - m.Height - c.Height));
+            }
+        }
+
+        private static int Place(AnchorStyles anchor, AnchorStyles near, AnchorStyles far, int keep, int centred, int fromFar)
+        {
+            return (anchor & near) != 0 ? keep : (anchor & far) != 0 ? fromFar : centred;
+        }
+
+        #endregion
+
         #region Planning menu
 
         // Mission index of the waypoint picked on the map, -1 when none.
@@ -151,33 +183,49 @@ namespace torsaFen.Forms.Docking
         {
             int index = SelectedMissionIndex();
             if (index < 0) return;
-            InsertWaypoint(index, NeighbourNavigationIndex(index, -1), index);
+            InsertWaypoint(index, NeighbourNavigationIndex(index, -1), index, MAVLink.MAV_CMD.WAYPOINT);
         }
 
         private void insertWaypointAfterToolStripMenuItem_Click(object sender, EventArgs e)
         {
             int index = SelectedMissionIndex();
             if (index < 0) return;
-            InsertWaypoint(index + 1, index, NeighbourNavigationIndex(index, 1));
+            InsertWaypoint(index + 1, index, NeighbourNavigationIndex(index, 1), MAVLink.MAV_CMD.WAYPOINT);
         }
 
         /// <summary>
-        /// Inserts a plain waypoint at 'at', half-way between the items 'from' and 'to' (or on the
-        /// one that exists), at the height a double-click gives.
+        /// Inserts a point to climb (a loiter to altitude) after the picked waypoint: the vehicle
+        /// circles there until it has the altitude of the next navigation item.
         /// </summary>
-        private void InsertWaypoint(int at, int from, int to)
+        private void insertPTCAfterToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            int index = SelectedMissionIndex();
+            if (index < 0) return;
+            InsertWaypoint(index + 1, index, NeighbourNavigationIndex(index, 1), MAVLink.MAV_CMD.LOITER_TO_ALT);
+        }
+
+        /// <summary>
+        /// Inserts an item at 'at', half-way between the items 'from' and 'to' (or on the one that
+        /// exists): a waypoint at the height a double-click gives, or a loiter to the altitude of 'to'.
+        /// </summary>
+        private void InsertWaypoint(int at, int from, int to, MAVLink.MAV_CMD command)
         {
             Locationwp a = MainView.Mission.GetWaypoint(from >= 0 ? from : to).Waypoint;
             Locationwp b = MainView.Mission.GetWaypoint(to >= 0 ? to : from).Waypoint;
             var wp = new Locationwp()
             {
-                id = (ushort)MAVLink.MAV_CMD.WAYPOINT,
+                id = (ushort)command,
                 frame = (byte)MAVLink.MAV_FRAME.GLOBAL_RELATIVE_ALT,
                 lat = (a.lat + b.lat) / 2,
                 lng = (a.lng + b.lng) / 2,
                 alt = 60,
                 name = ""
             };
+            if (command == MAVLink.MAV_CMD.LOITER_TO_ALT)
+            {
+                wp.alt = b.alt;
+                wp.p2 = 100; // radius, as the loiter tool
+            }
             MainView.Mission.InsertWP(at, wp);
         }
 
@@ -188,12 +236,6 @@ namespace torsaFen.Forms.Docking
                 if (Common.isNavigationCommand(MainView.Mission.GetWaypoint(i).Waypoint.id))
                     return i;
             return -1;
-        }
-
-        private void insertPTCAfterToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-            // What this item inserts is not known from this version of the program.
-            MessageColorManager.AddMessage("Insert PTC is not available.", "GCS", "", "DockMessages");
         }
 
         private void setAsCurrentWaypointToolStripMenuItem_Click(object sender, EventArgs e)
@@ -256,6 +298,7 @@ namespace torsaFen.Forms.Docking
                     break;
                 case "do_Trigger":
                     wp.id = (ushort)MAVLink.MAV_CMD.DO_DIGICAM_CONTROL;
+                    wp.lat = 1; // param 5: take one shot
                     break;
                 case "do_JumpToWp":
                     string target = AskValue(String.Format("{0}(1-{1})", L.GetResourceValue("Jump to waypoint:"), MainView.Mission.WaypointCount), "1", 1, MainView.Mission.WaypointCount, false);
@@ -285,8 +328,13 @@ namespace torsaFen.Forms.Docking
                 return inputDialog.Result == DialogResult.OK ? inputDialog.Value : null;
         }
 
+        private const ushort MAV_CMD_EXTERNAL_POSITION_ESTIMATE = 43003;
+
         /// <summary>
-        /// Refine UAV GPS Position (map menus and the main toolbar).
+        /// Refine UAV GPS Position: while the onboard GPS is off (MainView's GPS on/off) the vehicle
+        /// dead-reckons; the user shows where it really is and the vehicle takes that point as an
+        /// external position estimate. The map menus give the right-clicked point; the toolbar
+        /// button asks for a click on the map.
         /// </summary>
         public void refineUavGPSPosition(object sender, EventArgs e)
         {
@@ -295,8 +343,39 @@ namespace torsaFen.Forms.Docking
                 DarkMessageBox.ShowError(L.GetResourceValue("Please connect to UAV."), L.GetResourceValue("UAV is not connected"), DarkDialogButton.OkCancel);
                 return;
             }
-            // The link has no command that sets the vehicle's position yet.
-            MessageColorManager.AddMessage("Refine UAV GPS position is not available.", "GCS", "", "DockMessages");
+            if (!MAVConnection.isGpsOffForced)
+            {
+                MessageColorManager.AddMessage("Refine UAV GPS position works while the onboard GPS is off.", "GCS", "", "DockMessages");
+                return;
+            }
+            if (sender is ToolStripMenuItem)
+            {
+                SendPositionEstimate(GDMap.MouseDownStart);
+                return;
+            }
+            MessageCritical("choose the UAV location on the map");
+            MainMap.Cursor = Cursors.Cross;
+            MainMap.MouseDown += RefinePosition_MouseDown;
+        }
+
+        private void RefinePosition_MouseDown(object sender, MouseEventArgs e)
+        {
+            MainMap.MouseDown -= RefinePosition_MouseDown;
+            MainMap.Cursor = Cursors.Arrow;
+            if (e.Button == MouseButtons.Left)
+                SendPositionEstimate(GDMap.MapControl.FromLocalToLatLng(e.X, e.Y));
+        }
+
+        private void SendPositionEstimate(GMap.NET.PointLatLng position)
+        {
+            MAVConnection connection = MainView.MavConnection;
+            Task.Run(() =>
+            {
+                // Accuracy unknown, altitude unchanged.
+                bool accepted = connection.DoCommand((MavLinkNet.MavCmd)MAV_CMD_EXTERNAL_POSITION_ESTIMATE, 0, 0, float.NaN, 0,
+                    (float)position.Lat, (float)position.Lng, float.NaN);
+                MessageColorManager.AddMessage(accepted ? "UAV position refined." : "Refine UAV GPS position failed.", "GCS", "", "DockMessages");
+            });
         }
 
         #endregion

@@ -613,6 +613,7 @@ namespace torsaFen.Forms.Docking
             // The label starts from the current zoom and then follows every onZoomChange.
             LBL_ZOOM.Text = GDMap.MapControl.Zoom.ToString();
             GDMap.MapControl.onZoomChange += ChangeZoomText;
+            foreach (Control label in MapInfoPanel.Controls) label.SizeChanged += (s, e) => { if (IsHandleCreated) BeginInvoke((MethodInvoker)resizeBottomInfoPanel); };
         }
 
         /// <summary>

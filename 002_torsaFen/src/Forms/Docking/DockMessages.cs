@@ -88,12 +88,13 @@ namespace torsaFen.Forms.Docking
                 if (MessageColorManager.GetMessages() != null)
                     messagecount_new = MessageColorManager.GetMessages().Count;
 
-                if (messagecount != messagecount_new && messagecount_new > 0)
+                // Fills the box once per connect; later messages come in through HandleMessageAdd.
+                if (messagecount == 0 && messagecount_new > 0)
                 {
                     messagecount = messagecount_new;
                     try
                     {
-                        if (MessageColorManager.GetMessages() != null)
+                        if (MessageColorManager.GetMessages() != null) Invoke((MethodInvoker)(() =>
                         {
                             MessagesBox.Text = "";
 
@@ -106,7 +107,7 @@ namespace torsaFen.Forms.Docking
                             {
                                 AppendColoredText(this.MessagesBox, tmp_messages[i]);
                             }
-                        }
+                        }));
                     }
                     catch(Exception ex)
                     {
@@ -174,6 +175,7 @@ namespace torsaFen.Forms.Docking
             // Reset the colors for subsequent text
             box.SelectionColor = box.ForeColor;
             box.SelectionBackColor = box.BackColor;
+            box.Invalidate(); // the lines below moved too; Mono repaints only the inserted one
 
             // Trim the excess lines
             TrimExcessLines(box, MaxLines);
@@ -336,8 +338,8 @@ namespace torsaFen.Forms.Docking
         }
 
         /// <summary>
-        /// Clears only the displayed text. Stored messages stay in MessageColorManager, and a later
-        /// count change in the polling loop rebuilds the box from them.
+        /// Clears only the displayed text. Stored messages stay in MessageColorManager and fill the
+        /// box again at the next connect.
         /// </summary>
         private void clearMessagesToolStripMenuItem_Click(object sender, EventArgs e)
         {

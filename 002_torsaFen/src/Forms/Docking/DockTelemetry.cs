@@ -311,6 +311,7 @@ namespace torsaFen.Forms.Docking
                     // carries on.
                     Invoke((MethodInvoker)(() =>
                     {
+                        if (!UI_UpdateThreadRun) return; // stopped while this waited: keep ResetState's display
                         if (MainView.GetInstance().IsConnected && MainView.MavConnection.CurrentState.IsVehicleArmed)
                         {
                             // The label text also serves as the last known arming state. Only a
@@ -387,6 +388,7 @@ namespace torsaFen.Forms.Docking
                                 setTM(t);
 
                             object val = t.ValueGetter(MainView.MavConnection.CurrentState);
+                            if (val is float f) val = (float)UnitsConverter.MeasurementTypeConvert[t.MeasurementType].Item2[MainView.untisTypeIndex](f); // to the unit shown
 
                             // The remaining-time estimate is computed only while some module shows
                             // missionTimeLeft.
@@ -507,6 +509,8 @@ namespace torsaFen.Forms.Docking
                     }
                 });
 
+                // Re-added modules flow in this order rather than keep the designer's cells.
+                list.ForEach(c => TelemetryGrid.SetCellPosition(c, new TableLayoutPanelCellPosition(-1, -1)));
                 TelemetryGrid.Controls.Clear();
                 TelemetryGrid.Controls.AddRange(list.ToArray());
             } catch (Exception e) { MainView.log.Error("DockTelemetry: sort controls failed.", e); }
