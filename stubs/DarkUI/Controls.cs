@@ -17,6 +17,18 @@ namespace DarkUI.Controls
             FlatAppearance.MouseOverBackColor = Colors.LighterBackground;
             FlatAppearance.MouseDownBackColor = Colors.BlueSelection;
         }
+
+        // The base paints face and border without text (see ControlText), then the text is drawn.
+        private bool painting;
+        public override string Text { get => painting ? "" : base.Text; set => base.Text = value; }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            painting = true;
+            base.OnPaint(e);
+            painting = false;
+            ControlText.Draw(e.Graphics, this, TextAlign, UseMnemonic);
+        }
     }
 
     public class DarkLabel : Label
@@ -24,6 +36,38 @@ namespace DarkUI.Controls
         public DarkLabel()
         {
             ForeColor = Colors.LightText;
+        }
+
+        private bool painting;
+        public override string Text { get => painting ? "" : base.Text; set => base.Text = value; }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            painting = true;
+            base.OnPaint(e);
+            painting = false;
+            ControlText.Draw(e.Graphics, this, TextAlign, UseMnemonic);
+        }
+    }
+
+    // Mono draws no line of a label's or button's text whose padded area is lower than the font's
+    // line, so small padded buttons and 12 px labels showed blank: the text is drawn here unclipped.
+    internal static class ControlText
+    {
+        public static void Draw(Graphics g, Control c, ContentAlignment align, bool mnemonic)
+        {
+            int a = (int)align;
+            var format = new StringFormat(StringFormatFlags.NoClip)
+            {
+                Alignment = (a & 0x111) != 0 ? StringAlignment.Near : (a & 0x222) != 0 ? StringAlignment.Center : StringAlignment.Far,
+                LineAlignment = a < 0x10 ? StringAlignment.Near : a < 0x100 ? StringAlignment.Center : StringAlignment.Far,
+                HotkeyPrefix = mnemonic ? System.Drawing.Text.HotkeyPrefix.Show : System.Drawing.Text.HotkeyPrefix.None
+            };
+            Rectangle r = c.ClientRectangle;
+            r = new Rectangle(r.X + c.Padding.Left, r.Y + c.Padding.Top, r.Width - c.Padding.Horizontal, r.Height - c.Padding.Vertical);
+            using (format)
+            using (var brush = new SolidBrush(c.Enabled ? c.ForeColor : Colors.DisabledText))
+                g.DrawString(c.Text, c.Font, brush, r, format);
         }
     }
 

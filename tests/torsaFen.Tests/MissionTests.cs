@@ -93,16 +93,18 @@ namespace torsaFen.Tests
                 Assert.Equal(a[i].id, b[i].id);
                 Assert.Equal(a[i].frame, b[i].frame);
                 Assert.Equal(new[] { a[i].p1, a[i].p2, a[i].p3, a[i].p4, a[i].alt }, new[] { b[i].p1, b[i].p2, b[i].p3, b[i].p4, b[i].alt });
-                Assert.Equal(a[i].lat, b[i].lat, 6);
-                Assert.Equal(a[i].lng, b[i].lng, 6);
+                Assert.InRange(b[i].lat - a[i].lat, -1e-7, 1e-7);   // the link carries 1e-7 degrees
+                Assert.InRange(b[i].lng - a[i].lng, -1e-7, 1e-7);
             }
         }
 
+        // A fresh mission and link events as at a program start: the windows of earlier tests still listen to them.
         static MainView Open(params string[] args)
         {
-            M.ClearMission(false);
-            var view = TestEnvironment.OpenMainView(args);
-            return view;
+            MainView.Mission = new Mission();
+            foreach (var name in new[] { "Connected", "Disconnected" })
+                typeof(MainView).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            return TestEnvironment.OpenMainView(args);
         }
 
         // A connect with an empty mission downloads the vehicle's: wait until that is over.
@@ -469,13 +471,13 @@ namespace torsaFen.Tests
                         bool up = from.Port != vehicle.Port;
                         if (up) station = from;
                         int id = data.Length > 9 && data[0] == 0xFD ? data[7] | data[8] << 8 | data[9] << 16 : -1;
+                        if (up) lock (SentUp) SentUp[id] = SentUp.TryGetValue(id, out int n) ? n + 1 : 1;
                         if (id >= 0 && id == (up ? LoseUp : LoseDown))
                         {
                             if (up) LoseUp = -1; else LoseDown = -1;
                             Lost++;
                             continue;
                         }
-                        if (up) lock (SentUp) SentUp[id] = SentUp.TryGetValue(id, out int n) ? n + 1 : 1;
                         if (up || station != null)
                             socket.Send(data, data.Length, up ? vehicle : station);
                     }
@@ -522,7 +524,7 @@ namespace torsaFen.Tests
                     link.LoseUp = (int)MAVLink.MAVLINK_MSG_ID.MISSION_ITEM_INT;
                     Assert.True(Task.Run(() => M.UploadWPS(bar)).Result);
                     Assert.Equal(1, link.Lost);
-                    Assert.Equal(expected.Count + 4 + 1 + 1 + 1, link.Count(MAVLink.MAVLINK_MSG_ID.MISSION_ITEM_INT));   // the lost one went again
+                    Assert.Equal(expected.Count + 4 + 1 + 1 + 1, link.Count(MAVLink.MAVLINK_MSG_ID.MISSION_ITEM_INT));   // the lost one, then again
                     Assert.Equal(100, bar.Value);
 
                     M.ClearMission(false);

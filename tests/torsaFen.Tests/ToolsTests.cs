@@ -28,9 +28,11 @@ namespace torsaFen.Tests
         {
             var seen = new List<string>();
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            var end = DateTime.Now.AddSeconds(15);
             timer.Tick += (s, e) =>
             {
                 var box = Application.OpenForms.OfType<DarkMessageBox>().FirstOrDefault();
+                if (box == null && DateTime.Now > end) timer.Dispose();
                 if (box == null) return;
                 timer.Dispose();
                 seen.Add(string.Join("\n", All(box).OfType<Label>().Select(l => l.Text)));
@@ -40,14 +42,37 @@ namespace torsaFen.Tests
             return seen;
         }
 
+        // Disconnects, as the user does before closing the main window, and closes it. MainView.Connected and
+        // Disconnected are static (one window in the program's life): the closed window's handlers are dropped.
+        static void Close(MainView view)
+        {
+            try
+            {
+                if (view.IsConnected)
+                {
+                    TestEnvironment.FindItem(view, "BTN_Connect").PerformClick();
+                    TestEnvironment.WaitFor(() => !view.IsConnected);
+                }
+                TestEnvironment.Close(view);
+            }
+            finally
+            {
+                foreach (string name in new[] { "Connected", "Disconnected" })
+                    typeof(MainView).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+            }
+        }
+
+        static string Status(LogDownload page) => Find<Label>(page, l => l.Dock == DockStyle.Bottom).Text;
+
         static T Document<T>(MainView view) where T : class => view.DockPanel.GetDocuments().OfType<T>().FirstOrDefault();
 
         static LogDownload OpenLogDownload(MainView view)
         {
+            Assert.True(view.IsConnected);
             TestEnvironment.FindItem(view, "downloadLogFilesToolStripMenuItem").PerformClick();
             var page = Document<LogDownload>(view);
             Assert.NotNull(page);
-            Assert.True(TestEnvironment.WaitFor(() => Find<ListView>(page).Items.Count == SimLogSizes.Length));
+            Assert.True(TestEnvironment.WaitFor(() => Find<ListView>(page).Items.Count == SimLogSizes.Length), Status(page));
             return page;
         }
 
@@ -83,7 +108,7 @@ namespace torsaFen.Tests
                         Assert.Equal(Enumerable.Range(0, (int)SimLogSizes[id]).Select(n => LogByte(id, n)), data);
                     }
                 }
-                finally { TestEnvironment.Close(view); }
+                finally { Close(view); }
             }
         }
 
@@ -111,9 +136,9 @@ namespace torsaFen.Tests
                     }
                     finally { vehicle.Resume(); }
                     Assert.True(TestEnvironment.WaitFor(() => ButtonOf(page, "Download").Enabled, 2000));
-                    Assert.StartsWith("Aborted", Find<Label>(page, l => l.Dock == DockStyle.Bottom).Text);
+                    Assert.StartsWith("Aborted", Status(page));
                 }
-                finally { TestEnvironment.Close(view); }
+                finally { Close(view); }
             }
         }
 
@@ -137,7 +162,7 @@ namespace torsaFen.Tests
                     Assert.Equal("UAV is Armed! Log download function is not allowed.", seen.Single());
                     Assert.Null(Document<LogDownload>(view));
                 }
-                finally { TestEnvironment.Close(view); }
+                finally { Close(view); }
             }
         }
 
@@ -168,7 +193,7 @@ namespace torsaFen.Tests
                     Assert.Equal(3.0, MainView.MavConnection.GetParam("NAV_DLL_ACT").Value);
                     Assert.Equal(60.0, MainView.MavConnection.GetParam("RTL_RETURN_ALT").Value);
                 }
-                finally { TestEnvironment.Close(view); }
+                finally { Close(view); }
             }
         }
 
@@ -200,7 +225,7 @@ namespace torsaFen.Tests
                 }
                 finally
                 {
-                    TestEnvironment.Close(view);
+                    Close(view);
                     Utilities.Settings.Instance["testCompass"] = "False";
                     Utilities.Settings.Instance.Save();
                 }
@@ -267,7 +292,7 @@ namespace torsaFen.Tests
             finally
             {
                 Utilities.Settings.Instance["UpdateServer"] = null;
-                TestEnvironment.Close(view);
+                Close(view);
             }
         }
 
@@ -292,7 +317,7 @@ namespace torsaFen.Tests
             finally
             {
                 Utilities.Settings.Instance["UpdateServer"] = null;
-                TestEnvironment.Close(view);
+                Close(view);
             }
         }
 
@@ -309,7 +334,7 @@ namespace torsaFen.Tests
                 TestEnvironment.Pump();
                 Assert.Equal(forms, Application.OpenForms.Count);
             }
-            finally { TestEnvironment.Close(view); }
+            finally { Close(view); }
         }
 
         #region Rules: log list and chunk reassembly against a vehicle that loses and repeats packets

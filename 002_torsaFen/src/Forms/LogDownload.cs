@@ -92,7 +92,7 @@ namespace torsaFen.Forms
             {
                 try { work(); }
                 catch (Exception e) { status = "Error: " + e.Message; }
-                try { BeginInvoke(new Action(() => { SetBusy(false); done(); })); }
+                try { BeginInvoke(new Action(() => { SetBusy(false); done(); LBL_Status.Text = status; })); }
                 catch (InvalidOperationException) { }
             }) { IsBackground = true, Name = "Log download" }.Start();
         }

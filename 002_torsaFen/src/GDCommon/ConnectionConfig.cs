@@ -14,6 +14,6 @@ namespace torsaFen.GDCommon
         public string ListeningPort { get; set; }
         public string Key { get; set; }
         public string SystemID { get; set; }
-        public List<UavSystem> Uavs { get; set; }
+        public List<UavSystem> Uavs { get; set; } = new List<UavSystem>();
     }
 }

@@ -17,7 +17,7 @@ namespace torsaFen.GDCommon
 
         public int Count => Configs.Count;
 
-        /// <summary> Never null: an unknown name gives an empty config (Name and Uavs null). </summary>
+        /// <summary> Never null: an unknown name gives an empty config (Name null). </summary>
         public ConnectionConfig GetByName(string name)
         {
             return Configs.Find(x => x.Name == name) ?? new ConnectionConfig();

@@ -67,8 +67,9 @@ namespace torsaFen.Forms.Docking
                             // background task acts on the mode seen at click time.
                             bool modeIsReturn = MainView.MavConnection.CurrentState.VehicleFlightMode.Equals("RETURN");
                             // The user sees a one-based number and the vehicle gets the zero-based
-                            // index. Example: SelectedPoint 3 shows "#4".
-                            ConfirmationDialog dialog = new ConfirmationDialog(L.GetResourceValue("NEXT WAYPOINT"), L.GetResourceValue("Set next mission waypoint to #") + (GDMap.SelectedPoint + 1).ToString(), L.GetResourceValue("Yes"), L.GetResourceValue("No"));
+                            // index. Example: index 3 shows "#4".
+                            int index = MainView.Mission.SelectedWaypoint;
+                            ConfirmationDialog dialog = new ConfirmationDialog(L.GetResourceValue("NEXT WAYPOINT"), L.GetResourceValue("Set next mission waypoint to #") + (index + 1).ToString(), L.GetResourceValue("Yes"), L.GetResourceValue("No"));
                             if (dialog.Result == DialogResult.Yes)
                             {
                                 // MAVLink calls run off the UI thread. Their failures go only to
@@ -83,13 +84,13 @@ namespace torsaFen.Forms.Docking
                                         // Keep both waypoint calls around the mode change.
                                         if (modeIsReturn)
                                         {
-                                            MainView.MavConnection.setWPCurrent(GDMap.SelectedPoint);
+                                            MainView.MavConnection.setWPCurrent(index);
                                             MainView.MavConnection.setFlightModeAndValidate("MISSION");
-                                            MainView.MavConnection.setWPCurrent(GDMap.SelectedPoint);
+                                            MainView.MavConnection.setWPCurrent(index);
                                             return;
                                         }
 
-                                        MainView.MavConnection.setWPCurrent(GDMap.SelectedPoint);
+                                        MainView.MavConnection.setWPCurrent(index);
                                     }
                                     catch (Exception ex)
                                     {

@@ -97,6 +97,19 @@ namespace torsaFen.Forms.Docking
 
         #endregion
 
+        // The mission outlives the map window.
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                UI_UpdateThreadRun = false;
+                MainView.Mission.CollectionChanged -= Mission_CollectionChanged;
+                MainView.Mission.SelectedGeofenceChanged -= Mission_SelectedGeofenceChanged;
+                components?.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         #region Layout
 
         // Mono lays out only visible children: an anchored control that is hidden while the map

@@ -41,7 +41,7 @@ namespace torsaFen.Forms.Docking
             BTN_Fence.Click += (sender, e) => SetMode(ToolsMode.FENCE);
             BTN_Rally.Click += (sender, e) => SetMode(ToolsMode.RALLY);
             ItemsList.SelectedIndexChanged += ItemsList_SelectedIndexChanged;
-            MainView.Mission.CollectionChanged += (sender, e) => RefreshListSafe();
+            MainView.Mission.CollectionChanged += Mission_CollectionChanged;
 
             SetMode(ToolsMode.MISSION);
         }
@@ -60,6 +60,16 @@ namespace torsaFen.Forms.Docking
         }
 
         // Mission changes can come from the sync thread.
+        private void Mission_CollectionChanged(object sender, Mission.CollectionChangedEventArguments e) => RefreshListSafe();
+
+        // The mission outlives the window.
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                MainView.Mission.CollectionChanged -= Mission_CollectionChanged;
+            base.Dispose(disposing);
+        }
+
         private void RefreshListSafe()
         {
             if (InvokeRequired)
