@@ -1696,6 +1696,8 @@ namespace torsaFen
                 fd.DefaultExt = ".csv";
                 fd.FileName = "export";
                 DialogResult result = fd.ShowDialog();
+                if (result != DialogResult.OK)
+                    return;
                 Mission.SaveToFile_CSV(fd.FileName);
             }
         }
@@ -1709,6 +1711,8 @@ namespace torsaFen
 
                 DialogResult result = fd.ShowDialog();
 
+                if (result != DialogResult.OK)
+                    return;
                 Mission.SaveToFile(fd.FileName);
                 Text = MainFormTitle + " " + getAppVersion() + "  [" + Mission.MissionFilename + "]";
             }

@@ -50,6 +50,14 @@ namespace torsaFen.Tests
             All(form).OfType<Button>().First(b => b.Text == button).PerformClick();
         }
 
+        // Closes the window; a "still connected" question is answered Yes.
+        static void Shut(MainView view)
+        {
+            var timer = Answer(f => { if (f.Text == "Exit GCS?") Press(f, "Yes"); });
+            try { Close(view); }
+            finally { timer.Dispose(); }
+        }
+
         static string Messages(MainView view) => All(view).OfType<DockMessages>().First().MessagesBox.Text;
 
         static MAVConnection Link => MainView.MavConnection;
@@ -98,7 +106,7 @@ namespace torsaFen.Tests
                     Click(view, "BTN_Connect");
                     Assert.True(WaitFor(() => !view.IsConnected));
                 }
-                finally { timer.Dispose(); Close(view); }
+                finally { timer.Dispose(); Shut(view); }
             }
         }
 
@@ -116,7 +124,7 @@ namespace torsaFen.Tests
                     Click(view, "BTN_Connect");
                     Assert.True(WaitFor(() => !view.IsConnected));
                 }
-                finally { Close(view); }
+                finally { Shut(view); }
             }
         }
 
@@ -132,7 +140,7 @@ namespace torsaFen.Tests
                     Assert.True(view.IsConnected);
                     Assert.True(WaitFor(() => Link.CurrentState.VehicleGPS_Count > 0));
                 }
-                finally { Close(view); }
+                finally { Shut(view); }
             }
         }
 
@@ -150,7 +158,7 @@ namespace torsaFen.Tests
                     Pump(2500); // the device thread re-reads the user-data folder meanwhile
                     Assert.Equal("127.0.0.1", ConnectionConfigs.GetInstance().GetByName(name).Address);
                 }
-                finally { Close(view); File.Delete(file); }
+                finally { Shut(view); File.Delete(file); }
             }
         }
 
@@ -170,7 +178,7 @@ namespace torsaFen.Tests
                     Click(view, "BTN_Connect");
                     tlog = Directory.GetFiles(Utilities.Settings.Instance.LogDir, "*.tlog").OrderBy(File.GetLastWriteTime).Last();
                 }
-                finally { Close(view); }
+                finally { Shut(view); }
             }
             var replay = OpenMainView();
             var timer = Answer(f =>
@@ -189,7 +197,7 @@ namespace torsaFen.Tests
                 Assert.False(Link.CurrentState.IsVehicleArmed);
                 Assert.True(WaitFor(() => Link.CurrentState.IsVehicleArmed && Link.CurrentState.VehicleAltitude > 5, 30000));
             }
-            finally { timer.Dispose(); Close(replay); }
+            finally { timer.Dispose(); Shut(replay); }
         }
 
         [Fact]
@@ -209,7 +217,7 @@ namespace torsaFen.Tests
                     vehicle.Resume();
                     Assert.True(WaitFor(() => Messages(view).Contains("TELEMETRY REGAINED.")));
                 }
-                finally { Close(view); }
+                finally { Shut(view); }
             }
         }
 
@@ -234,7 +242,7 @@ namespace torsaFen.Tests
                     Assert.True(entry.Checked && entry.Enabled);
                     menu.Close();
                 }
-                finally { Close(view); }
+                finally { Shut(view); }
             }
         }
 
@@ -256,7 +264,7 @@ namespace torsaFen.Tests
                     Click(view, "disarmToolStripMenuItem");
                     Assert.True(WaitFor(() => !Link.CurrentState.IsVehicleArmed));
                 }
-                finally { timer?.Dispose(); Close(view); }
+                finally { timer?.Dispose(); Shut(view); }
             }
         }
 
@@ -277,7 +285,7 @@ namespace torsaFen.Tests
                     Click(view, "LogEncryption1ToolStripMenuItem");
                     Assert.True(WaitFor(() => FindItem(view, "LogEncryption1ToolStripMenuItem").Text == "✅ Log Encryption 1"));
                 }
-                finally { Close(view); }
+                finally { Shut(view); }
             }
         }
 
@@ -301,7 +309,7 @@ namespace torsaFen.Tests
                 }
                 finally
                 {
-                    Close(view);
+                    Shut(view);
                     Utilities.Settings.Instance["FanOnOff"] = "False";
                     Utilities.Settings.Instance.Save();
                 }
@@ -334,7 +342,7 @@ namespace torsaFen.Tests
                     Assert.False(MAVConnection.isGpsOffForced);
                     Assert.Equal(1, asked);
                 }
-                finally { timer?.Dispose(); Close(view); }
+                finally { timer?.Dispose(); Shut(view); }
             }
         }
 

@@ -65,7 +65,12 @@ namespace torsaFen.Tests
             return map.MainMap.ContextMenuStrip;
         }
 
-        static void Click(ContextMenuStrip menu, string name) => menu.Items.Find(name, true).Single().PerformClick();
+        static void Click(ContextMenuStrip menu, string name)
+        {
+            var items = menu.Items.Cast<ToolStripItem>().ToList();
+            items.AddRange(items.OfType<ToolStripMenuItem>().SelectMany(i => i.DropDownItems.Cast<ToolStripItem>()).ToList());
+            items.Single(i => i.Name == name).PerformClick();
+        }
 
         // Answers the next modal forms of the type, one text each (null: none typed), pressing the button.
         static void Answer(string formType, string button, params string[] texts)
@@ -462,7 +467,7 @@ namespace torsaFen.Tests
                 TestEnvironment.FindItem(view, "cleanMapCacheToolStripMenuItem").PerformClick();
                 Assert.False(File.Exists(Path.Combine(cache, "tile")));
 
-                Answer("ValueInputDialog", "Confirm", "Kyiv");
+                Answer("ValueInputDialog", "OK", "Kyiv");
                 TestEnvironment.FindItem(view, "navigateToToolStripMenuItem").PerformClick();
                 Assert.Equal(Centre.Lat, map.MainMap.Position.Lat, 6);
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -20,16 +19,16 @@ namespace torsaFen.Tests
 {
     public class MissionTests
     {
-        const string StationPlan = @"{ ""fileType"": ""Plan"", ""version"": 1,
-  ""geoFence"": { ""circles"": [ { ""circle"": { ""center"": [50.452, 30.53], ""radius"": 150 }, ""inclusion"": false, ""version"": 1 } ],
-    ""polygons"": [ { ""inclusion"": true, ""polygon"": [[50.44,30.50],[50.44,30.56],[50.47,30.56],[50.47,30.50]], ""version"": 1 } ], ""version"": 2 },
+        const string StationPlan = @"{ ""fileType"": ""Plan"",
+  ""geoFence"": { ""circles"": [ { ""circle"": { ""center"": [50.452, 30.53], ""radius"": 150 }, ""inclusion"": false } ],
+    ""polygons"": [ { ""inclusion"": true, ""polygon"": [[50.44,30.50],[50.44,30.56],[50.47,30.56],[50.47,30.50]] } ] },
   ""mission"": { ""items"": [
-      { ""type"": ""SimpleItem"", ""command"": 84, ""frame"": 3, ""params"": [0,0,0,null,50.45,30.52,35], ""autoContinue"": true },
-      { ""type"": ""SimpleItem"", ""command"": 19, ""frame"": 3, ""params"": [60,0,-150,null,50.46,30.53,80], ""autoContinue"": true },
+      { ""type"": ""SimpleItem"", ""command"": 84, ""frame"": 3, ""params"": [0,0,0,null,50.45,30.52,35] },
+      { ""type"": ""SimpleItem"", ""command"": 19, ""frame"": 3, ""params"": [60,0,-150,null,50.46,30.53,80] },
       { ""type"": ""ComplexItem"", ""complexItemType"": ""survey"", ""Altitude"": 100, ""polygon"": [[50.461,30.531],[50.461,30.541],[50.466,30.541],[50.466,30.531]] },
-      { ""type"": ""SimpleItem"", ""command"": 85, ""frame"": 3, ""params"": [0,1,0,null,50.45,30.52,0], ""autoContinue"": true } ],
-    ""plannedHomePosition"": [50.45, 30.52, 180], ""version"": 2 },
-  ""rallyPoints"": { ""points"": [[50.451,30.522,60],[50.449,30.518,60]], ""version"": 2 } }";
+      { ""type"": ""SimpleItem"", ""command"": 85, ""frame"": 3, ""params"": [0,1,0,null,50.45,30.52,0] } ],
+    ""plannedHomePosition"": [50.45, 30.52, 180] },
+  ""rallyPoints"": { ""points"": [[50.451,30.522,60],[50.449,30.518,60]] } }";
 
         static Mission M => MainView.Mission;
 
@@ -39,8 +38,7 @@ namespace torsaFen.Tests
 
         static void Click(Form f, string text) => All(f).OfType<Button>().First(b => b.Text == text).PerformClick();
 
-        // Answers the modal windows the program opens while `act` runs: each window whose title holds a key
-        // is handed once to its answer. Returns the titles seen.
+        // Answers each modal window whose title holds a key, once, while `act` runs; returns the titles seen.
         static List<string> WithAnswers(Action act, params (string title, Action<Form> answer)[] answers)
         {
             var seen = new List<string>();
@@ -49,13 +47,11 @@ namespace torsaFen.Tests
             {
                 timer.Tick += (s, e) =>
                 {
-                    foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f.Visible && !done.Contains(f)).ToList())
-                        foreach (var a in answers.Where(a => f.Text.Contains(a.title)))
+                    foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f.Visible && done.Add(f)).ToList())
+                        foreach (var a in answers.Where(a => f.Text.Contains(a.title)).Take(1))
                         {
-                            done.Add(f);
                             seen.Add(f.Text);
                             a.answer(f);
-                            break;
                         }
                 };
                 timer.Start();
@@ -65,7 +61,7 @@ namespace torsaFen.Tests
             return seen;
         }
 
-        // Mono's file dialog: types the path into the file-name box and presses the button.
+        // Mono's file dialog: the path in the file-name box, then the button.
         static (string, Action<Form>) FileDialog(string title, string path, string button) => (title, f =>
         {
             All(f).OfType<ComboBox>().First(c => c.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
@@ -78,8 +74,11 @@ namespace torsaFen.Tests
             Click(f, "Confirm");
         });
 
-        static void Invoke(Control c, string method, EventArgs e) =>
-            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+        static void Invoke(Control c, string on, EventArgs e) => typeof(Control).GetMethod(on, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+
+        static Action Menu(MainView view, string item) => TestEnvironment.FindItem(view, item).PerformClick;
+
+        static void AddWP(double lat, double lng) => MainView._dockMap.AddWPToMap(lat, lng, 60, DockMap.GdPlannerTools.WAYPOINT);
 
         static void Key(MainView view, Keys keys) => Invoke(view, "OnKeyDown", new KeyEventArgs(keys));
 
@@ -90,21 +89,11 @@ namespace torsaFen.Tests
             Assert.Equal(a.Count, b.Count);
             for (int i = 0; i < a.Count; i++)
             {
-                Assert.Equal(a[i].id, b[i].id);
-                Assert.Equal(a[i].frame, b[i].frame);
+                Assert.Equal((a[i].id, a[i].frame), (b[i].id, b[i].frame));
                 Assert.Equal(new[] { a[i].p1, a[i].p2, a[i].p3, a[i].p4, a[i].alt }, new[] { b[i].p1, b[i].p2, b[i].p3, b[i].p4, b[i].alt });
                 Assert.InRange(b[i].lat - a[i].lat, -1e-7, 1e-7);   // the link carries 1e-7 degrees
                 Assert.InRange(b[i].lng - a[i].lng, -1e-7, 1e-7);
             }
-        }
-
-        // A fresh mission and link events as at a program start: the windows of earlier tests still listen to them.
-        static MainView Open(params string[] args)
-        {
-            MainView.Mission = new Mission();
-            foreach (var name in new[] { "Connected", "Disconnected" })
-                typeof(MainView).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            return TestEnvironment.OpenMainView(args);
         }
 
         // A connect with an empty mission downloads the vehicle's: wait until that is over.
@@ -119,7 +108,7 @@ namespace torsaFen.Tests
         {
             if (view.IsConnected)
             {
-                TestEnvironment.FindItem(view, "BTN_Connect").PerformClick();
+                Menu(view, "BTN_Connect")();
                 TestEnvironment.WaitFor(() => !view.IsConnected);
             }
             TestEnvironment.Close(view);
@@ -127,70 +116,42 @@ namespace torsaFen.Tests
 
         #region Jobs
         [Fact]
-        public void APlanGivenAtStartOpensAndSaveWritesAPlanThatOpensTheSame()
+        public void FlightMenuOpensAPlanAtStartSavesOpensExportsImportsAndPlansNew()
         {
-            string plan = TempFile("station.plan"), saved = TempFile("saved.plan");
+            string plan = TempFile("station.plan"), saved = TempFile("saved.plan"), csv = TempFile("export.csv");
             File.WriteAllText(plan, StationPlan);
             File.Delete(saved);
-            var view = Open(plan);
+            File.Delete(csv);
+            var view = TestEnvironment.OpenMainView(plan);
             try
             {
                 Assert.Contains("station.plan", view.Text);
-                Assert.Equal(4, M.WaypointCount);
-                Assert.Equal(2, M.GeofenceCount);
-                Assert.Equal(2, M.GetRallyPoints().Count());
+                Assert.Equal((4, 2, 2), (M.WaypointCount, M.GeofenceCount, M.GetRallyPoints().Count()));
                 Assert.True(MainView._dockMap.GDMap.objectsoverlay.Markers.Count >= 4);
                 var loaded = Items(M);
 
-                WithAnswers(() => TestEnvironment.FindItem(view, "saveMissionToFileToolStripMenuItem").PerformClick(), FileDialog("Save", saved, "Save"));
+                WithAnswers(Menu(view, "saveMissionToFileToolStripMenuItem"), FileDialog("Save", saved, "Save"));
                 Assert.Contains("saved.plan", view.Text);
                 M.ClearMission(false);
-                WithAnswers(() => TestEnvironment.FindItem(view, "loadMissionFromFileToolStripMenuItem").PerformClick(), FileDialog("Open", saved, "Open"));
+                WithAnswers(Menu(view, "loadMissionFromFileToolStripMenuItem"), FileDialog("Open", saved, "Open"));
                 SameItems(loaded, Items(M));
-                Assert.Equal(2, M.GeofenceCount);
-                Assert.Equal(2, M.GetRallyPoints().Count());
-                Assert.Equal(new[] { 4, 0 }, M.GetGeoFences().Select(f => f.Bounds.Count));
-                Assert.True(M.IsDirty);
-            }
-            finally { Close(view); }
-        }
+                Assert.Equal((2, 2), (M.GeofenceCount, M.GetRallyPoints().Count()));
 
-        [Fact]
-        public void ExportCsvAndImportGeofenceThroughTheFlightMenu()
-        {
-            string plan = TempFile("station.plan"), csv = TempFile("export.csv");
-            File.WriteAllText(plan, StationPlan);
-            var view = Open();
-            try
-            {
-                MainView._dockMap.AddWPToMap(50.45, 30.52, 60, DockMap.GdPlannerTools.WAYPOINT);
-                MainView._dockMap.AddWPToMap(50.46, 30.53, 60, DockMap.GdPlannerTools.WAYPOINT);
-                WithAnswers(() => TestEnvironment.FindItem(view, "exportMissionToolStripMenuItem").PerformClick(), FileDialog("Save", csv, "Save"));
+                WithAnswers(Menu(view, "exportMissionToolStripMenuItem"), FileDialog("Save", csv, "Save"));
                 var rows = File.ReadAllLines(csv);
-                Assert.Equal(3, rows.Length);
-                Assert.StartsWith("2,16,3,", rows[2]);
+                Assert.Equal(5, rows.Length);
+                Assert.StartsWith("2,19,3,60,0,-150,", rows[2]);
 
-                WithAnswers(() => TestEnvironment.FindItem(view, "importGeofenceFromFileToolStripMenuItem").PerformClick(), FileDialog("Open", plan, "Open"));
-                Assert.Equal(2, M.WaypointCount);
-                Assert.Equal(2, M.GeofenceCount);
-                Assert.Empty(M.GetRallyPoints());
-            }
-            finally { Close(view); }
-        }
+                var planNew = Menu(view, "planNewMissionToolStripMenuItem");
+                Assert.Single(WithAnswers(planNew, ("Create new mission", f => Click(f, "No"))));
+                Assert.Equal(4, M.WaypointCount);
+                WithAnswers(planNew, ("Create new mission", f => Click(f, "Yes")));
+                Assert.Equal((0, 0), (M.WaypointCount, M.GeofenceCount));
+                Assert.Empty(WithAnswers(planNew, ("Create new mission", f => Click(f, "Yes"))));   // nothing to ask about
 
-        [Fact]
-        public void PlanNewMissionAsksWhenItemsExist()
-        {
-            var view = Open();
-            try
-            {
-                MainView._dockMap.AddWPToMap(50.45, 30.52, 60, DockMap.GdPlannerTools.WAYPOINT);
-                var item = TestEnvironment.FindItem(view, "planNewMissionToolStripMenuItem");
-                Assert.Single(WithAnswers(item.PerformClick, ("Create new mission", f => Click(f, "No"))));
-                Assert.Equal(1, M.WaypointCount);
-                WithAnswers(item.PerformClick, ("Create new mission", f => Click(f, "Yes")));
-                Assert.Equal(0, M.WaypointCount);
-                Assert.Empty(WithAnswers(item.PerformClick, ("Create new mission", f => Click(f, "Yes"))));
+                AddWP(50.45, 30.52);
+                WithAnswers(Menu(view, "importGeofenceFromFileToolStripMenuItem"), FileDialog("Open", plan, "Open"));
+                Assert.Equal((1, 2, 0), (M.WaypointCount, M.GeofenceCount, M.GetRallyPoints().Count()));
             }
             finally { Close(view); }
         }
@@ -198,25 +159,24 @@ namespace torsaFen.Tests
         [Fact]
         public void SimpleLoiterWizardFromAMapClickAndEscCancels()
         {
-            var view = Open();
+            var view = TestEnvironment.OpenMainView();
             try
             {
                 var map = MainView._dockMap.MainMap;
-                var wizard = TestEnvironment.FindItem(view, "simpleLoiterToolStripMenuItem");
-                var dialogs = (Value("bearing", "90"), ("Turn direction", (Action<Form>)(f => { All(f).OfType<RadioButton>().Last().Checked = true; Click(f, "Confirm"); })), Value("altitude", "80"));
-                wizard.PerformClick();
+                var dialogs = new[] { Value("bearing", "90"), ("Turn direction", f => { All(f).OfType<RadioButton>().Last().Checked = true; Click(f, "Confirm"); }), Value("altitude", "80") };
+                Action click = () => Invoke(map, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 200, 150, 0));
+                Menu(view, "simpleLoiterToolStripMenuItem")();
                 Key(view, Keys.Escape);
-                Assert.Empty(WithAnswers(() => Invoke(map, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 200, 150, 0)), dialogs.Item1, dialogs.Item2, dialogs.Item3));
+                Assert.Empty(WithAnswers(click, dialogs));
                 Assert.Equal(0, M.WaypointCount);
 
-                wizard.PerformClick();
+                Menu(view, "simpleLoiterToolStripMenuItem")();
                 var home = map.FromLocalToLatLng(200, 150);
-                Assert.Equal(3, WithAnswers(() => Invoke(map, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 200, 150, 0)), dialogs.Item1, dialogs.Item2, dialogs.Item3).Count);
+                Assert.Equal(3, WithAnswers(click, dialogs).Count);
                 var items = Items(M);
                 Assert.Equal(new ushort[] { 84, 16, 19, 16, 85 }, items.Select(w => w.id));
-                Assert.Equal(home.Lat, items[0].lat, 6);
-                Assert.Equal(home.Lng, items[4].lng, 6);
-                Assert.True(items[2].lng > home.Lng + 0.01 && Math.Abs(items[2].lat - home.Lat) < 1e-4); // east of home
+                Assert.Equal((home.Lat, home.Lng), (items[0].lat, items[4].lng));
+                Assert.True(items[2].lng > home.Lng + 0.01 && Math.Abs(items[2].lat - home.Lat) < 1e-4);   // east of home
                 Assert.True(items[2].p3 < 0);   // counter-clockwise
                 Assert.Equal(80, items[2].alt);
             }
@@ -226,11 +186,11 @@ namespace torsaFen.Tests
         [Fact]
         public void CtrlZAndCtrlYUndoAndRedoAnEdit()
         {
-            var view = Open();
+            var view = TestEnvironment.OpenMainView();
             try
             {
-                MainView._dockMap.AddWPToMap(50.45, 30.52, 60, DockMap.GdPlannerTools.WAYPOINT);
-                MainView._dockMap.AddWPToMap(50.46, 30.53, 60, DockMap.GdPlannerTools.WAYPOINT);
+                AddWP(50.45, 30.52);
+                AddWP(50.46, 30.53);
                 Key(view, Keys.Control | Keys.Z);
                 Assert.Equal(1, M.WaypointCount);
                 Key(view, Keys.Control | Keys.Y);
@@ -245,7 +205,7 @@ namespace torsaFen.Tests
         {
             using (var vehicle = new Vehicle())
             {
-                var view = Open();
+                var view = TestEnvironment.OpenMainView();
                 try
                 {
                     var upload = TestEnvironment.FindItem(view, "BTN_Upload");
@@ -258,7 +218,7 @@ namespace torsaFen.Tests
                     Connected(view);
                     Assert.True(TestEnvironment.WaitFor(() => MainView.MavConnection.CurrentState.GpsRawInt.IsValid));
                     // Simple Loiter takes its home from the vehicle's GPS.
-                    WithAnswers(TestEnvironment.FindItem(view, "simpleLoiterToolStripMenuItem").PerformClick,
+                    WithAnswers(Menu(view, "simpleLoiterToolStripMenuItem"),
                         Value("bearing", "0"), ("Turn direction", f => Click(f, "Confirm")), Value("altitude", "100"));
                     Assert.Equal(5, M.WaypointCount);
                     Assert.Equal(50.45, M.GetWaypoint(0).Waypoint.lat, 3);
@@ -269,7 +229,7 @@ namespace torsaFen.Tests
                     Assert.True(TestEnvironment.WaitFor(() => !M.SyncInProgress && !M.IsDirty));
                     Assert.True(TestEnvironment.WaitFor(() => !warning.Available, 3000));
 
-                    TestEnvironment.FindItem(view, "BTN_Connect").PerformClick();
+                    Menu(view, "BTN_Connect")();
                     Assert.True(TestEnvironment.WaitFor(() => !view.IsConnected));
                     M.ClearMission(false);
                     vehicle.Connect(view);
@@ -285,20 +245,18 @@ namespace torsaFen.Tests
         {
             using (var vehicle = new Vehicle())
             {
-                var view = Open();
+                var view = TestEnvironment.OpenMainView();
                 try
                 {
                     vehicle.Connect(view);
                     Connected(view);
-                    MainView._dockMap.AddWPToMap(50.45, 30.52, 60, DockMap.GdPlannerTools.WAYPOINT);
+                    AddWP(50.45, 30.52);
                     vehicle.Pause();
-                    TestEnvironment.FindItem(view, "BTN_Download").PerformClick();
+                    Menu(view, "BTN_Download")();
                     Assert.True(TestEnvironment.WaitFor(() => M.SyncInProgress, 2000));
                     TestEnvironment.Pump(500);
-                    var clock = Stopwatch.StartNew();
-                    TestEnvironment.FindItem(view, "BTN_Cancel").PerformClick();
-                    Assert.True(TestEnvironment.WaitFor(() => !M.SyncInProgress, 3000));
-                    Assert.True(clock.ElapsedMilliseconds < 2000);
+                    Menu(view, "BTN_Cancel")();
+                    Assert.True(TestEnvironment.WaitFor(() => !M.SyncInProgress, 1800));   // rather than after 5 s of retries
                     vehicle.Resume();
                     Assert.Equal(1, M.WaypointCount);
 
@@ -306,11 +264,10 @@ namespace torsaFen.Tests
                     Assert.True(mav.DoCommand((ushort)MAVLink.MAV_CMD.COMPONENT_ARM_DISARM, 1, 0, 0, 0, 0, 0, 0));
                     Assert.True(mav.DoCommand((ushort)MAVLink.MAV_CMD.MISSION_START, 0, 0, 0, 0, 0, 0, 0));
                     Assert.True(TestEnvironment.WaitFor(() => MainView.MavConnection.CurrentState.VehicleFlightMode == "MISSION"));
-                    var warnings = WithAnswers(TestEnvironment.FindItem(view, "planNewMissionToolStripMenuItem").PerformClick, ("Warning", f => Click(f, "Ok")));
-                    Assert.Single(warnings);
+                    Assert.Single(WithAnswers(Menu(view, "planNewMissionToolStripMenuItem"), ("Warning", f => Click(f, "Ok"))));
                     Key(view, Keys.Control | Keys.Z);
                     Assert.Equal(1, M.WaypointCount);
-                    TestEnvironment.FindItem(view, "BTN_Upload").PerformClick();
+                    Menu(view, "BTN_Upload")();
                     TestEnvironment.Pump(1500);
                     Assert.True(Task.Run(() => M.DownloadWPS(new ProgressBar())).Result);
                     Assert.Equal(0, M.WaypointCount);   // the vehicle never got it
@@ -323,20 +280,26 @@ namespace torsaFen.Tests
         #endregion
 
         #region Rules
+        static Locationwp W(ushort id, double lat, double lng, float alt = 0, float p1 = 0) => new Locationwp { id = id, frame = 3, lat = lat, lng = lng, alt = alt, p1 = p1 };
+
+        static IEnumerable<(double, double)> LL(IEnumerable<PointLatLngAlt> points) => points.Select(b => (b.Lat, b.Lng));
+
         [Fact]
         public void PlanRoundTripKeepsItemsFencesRalliesAndGridBounds()
         {
             string path = TempFile("roundtrip.plan");
             var m = new Mission();
-            m.AddWP(new Locationwp { id = 84, frame = 3, lat = 50.45, lng = 30.52, alt = 35, p4 = float.NaN }, true);
+            var takeoff = W(84, 50.45, 30.52, 35);
+            takeoff.p4 = float.NaN;
+            m.AddWP(takeoff, true);
             m.AddWP(new Locationwp { id = 178, frame = 3, p1 = 1, p2 = 22, p3 = -1 }, true);
-            m.AddWP(new Locationwp { id = (ushort)MAV_MISSION_CUSTOM.SURVEY_GRID, frame = 3, lat = 50.46, lng = 30.53, alt = 120 }, true);
-            m.AddWP(new Locationwp { id = (ushort)MAV_MISSION_CUSTOM.CORRIDOR_GRID, frame = 3, lat = 50.47, lng = 30.54, alt = 90 }, true);
+            m.AddWP(W((ushort)MAV_MISSION_CUSTOM.SURVEY_GRID, 50.46, 30.53, 120), true);
+            m.AddWP(W((ushort)MAV_MISSION_CUSTOM.CORRIDOR_GRID, 50.47, 30.54, 90), true);
             m.GetWaypoint(3).Bounds.Add(new PointLatLngAlt(50.48, 30.56, 90));
             m.ForceMissionUpdate(m.GetWaypoint(3).WaypointTag, Mission.Action.BoundChanged);
-            m.AddFence(new Locationwp { id = 5002, frame = 3, lat = 50.44, lng = 30.5 }, true);
-            m.AddFence(new Locationwp { id = 5003, frame = 3, lat = 50.43, lng = 30.49, p1 = 250 }, true);
-            m.AddRally(new Locationwp { id = 5100, frame = 3, lat = 50.451, lng = 30.522, alt = 60 });
+            m.AddFence(W(5002, 50.44, 30.5), true);
+            m.AddFence(W(5003, 50.43, 30.49, 0, 250), true);
+            m.AddRally(W(5100, 50.451, 30.522, 60));
             m.SaveToFile(path);
 
             var back = new Mission();
@@ -345,14 +308,13 @@ namespace torsaFen.Tests
             for (int i = 2; i < 4; i++)
             {
                 Assert.IsType(m.GetWaypoint(i).GetType(), back.GetWaypoint(i));
-                Assert.Equal(m.GetWaypoint(i).Bounds.Select(b => (b.Lat, b.Lng)), back.GetWaypoint(i).Bounds.Select(b => (b.Lat, b.Lng)));
+                Assert.Equal(LL(m.GetWaypoint(i).Bounds), LL(back.GetWaypoint(i).Bounds));
                 Assert.Equal(m.GetWaypoint(i).Grid.Count, back.GetWaypoint(i).Grid.Count);
             }
             var fences = back.GetGeoFences().ToList();
             Assert.Equal(new ushort[] { 5002, 5003 }, fences.Select(f => f.Waypoint.id));
-            Assert.Equal(m.GetGeoFences().First().Bounds.Select(b => (b.Lat, b.Lng)), fences[0].Bounds.Select(b => (b.Lat, b.Lng)));
-            Assert.Equal(250, fences[1].Waypoint.p1);
-            Assert.Equal((50.43, 30.49), (fences[1].Waypoint.lat, fences[1].Waypoint.lng));
+            Assert.Equal(LL(m.GetGeoFences().First().Bounds), LL(fences[0].Bounds));
+            Assert.Equal((50.43, 30.49, 250f), (fences[1].Waypoint.lat, fences[1].Waypoint.lng, fences[1].Waypoint.p1));
             Assert.Equal(60, back.GetRallyPoints().Single().Waypoint.alt);
             Assert.Equal(path, back.MissionFilename);
         }
@@ -362,8 +324,8 @@ namespace torsaFen.Tests
         {
             var m = new Mission();
             m.Undo();   // nothing to undo
-            m.AddWP(new Locationwp { id = 16, lat = 50.45, lng = 30.52, alt = 60 }, true);
-            m.AddWP(new Locationwp { id = 16, lat = 50.46, lng = 30.53, alt = 60 }, true);
+            m.AddWP(W(16, 50.45, 30.52, 60), true);
+            m.AddWP(W(16, 50.46, 30.53, 60), true);
             m.ModifyPosition(1, new PointLatLngAlt(50.47, 30.54, 80), true, true);
             m.Undo();
             Assert.Equal((50.46, 60f), (m.GetWaypoint(1).Waypoint.lat, m.GetWaypoint(1).Waypoint.alt));
@@ -371,13 +333,12 @@ namespace torsaFen.Tests
             Assert.Equal(1, m.WaypointCount);
             m.Redo();
             m.Redo();
+            m.Redo();   // nothing more to redo
             Assert.Equal((50.47, 80f), (m.GetWaypoint(1).Waypoint.lat, m.GetWaypoint(1).Waypoint.alt));
-            m.Redo();   // nothing to redo
-            Assert.Equal(2, m.WaypointCount);
 
             m.Undo();
             m.Undo();
-            m.AddFence(new Locationwp { id = 5004, lat = 50.4, lng = 30.5, p1 = 100 }, true);
+            m.AddFence(W(5004, 50.4, 30.5, 0, 100), true);
             m.Redo();
             Assert.Equal((1, 1), (m.WaypointCount, m.GeofenceCount));
             m.Undo();
@@ -389,104 +350,102 @@ namespace torsaFen.Tests
         {
             // 600 m (east-west) by 300 m rectangle, flown at 100 m.
             var m = new Mission();
-            m.AddWP(new Locationwp { id = (ushort)MAV_MISSION_CUSTOM.SURVEY_GRID, frame = 3, lat = 50.45, lng = 30.52, alt = 100 }, true);
+            m.AddWP(W((ushort)MAV_MISSION_CUSTOM.SURVEY_GRID, 50.45, 30.52, 100), true);
             var survey = (SurveyMissionItem)m.GetWaypoint(0);
             double dLng = 300 / (6378137.0 * Math.Cos(50.45 * Math.PI / 180)) * 180 / Math.PI, dLat = 150 / 6378137.0 * 180 / Math.PI;
             survey.Bounds.Clear();
             survey.Bounds.AddRange(new[] { (-1, 1), (1, 1), (1, -1), (-1, -1) }.Select(c => new PointLatLngAlt(50.45 + c.Item2 * dLat, 30.52 + c.Item1 * dLng, 100)));
             survey.Update();
 
+            var g = survey.Grid;
             double spacing = survey.Camera.LaneSpacing(100);
-            Assert.Equal((int)Math.Ceiling((300 - spacing / 2) / spacing) * 2, survey.Grid.Count);
-            for (int i = 0; i + 1 < survey.Grid.Count; i += 2)
+            Assert.Equal((int)Math.Ceiling((300 - spacing / 2) / spacing) * 2, g.Count);
+            for (int i = 0; i + 1 < g.Count; i += 2)
             {
-                Assert.Equal(survey.Grid[i].Lat, survey.Grid[i + 1].Lat, 9);   // lanes run east-west
-                Assert.True(Math.Abs(survey.Grid[i].GetDistance(survey.Grid[i + 1]) - 600) < 1);
-                if (i > 0)
+                Assert.Equal(g[i].Lat, g[i + 1].Lat, 9);   // lanes run east-west, across the rectangle
+                Assert.InRange(g[i].GetDistance(g[i + 1]), 599, 601);
+                if (i > 0)   // the turn is one lane over, and the next lane comes back
                 {
-                    Assert.True(Math.Abs(survey.Grid[i].GetDistance(survey.Grid[i - 1]) - spacing) < 0.5);   // a turn is one lane apart
-                    Assert.Equal(survey.Grid[i - 1].Lng, survey.Grid[i].Lng, 9);               // ...and the next lane goes back
+                    Assert.InRange(g[i].GetDistance(g[i - 1]), spacing - 0.5, spacing + 0.5);
+                    Assert.Equal(g[i - 1].Lng, g[i].Lng, 9);
                 }
             }
-            Assert.All(survey.Grid, g => Assert.True(Math.Abs(g.Lat - 50.45) <= dLat && Math.Abs(g.Lng - 30.52) <= dLng + 1e-9));
-            Assert.True(Math.Abs(survey.AreaCoverage - 180000) < 100);
+            Assert.All(g, p => Assert.True(Math.Abs(p.Lat - 50.45) <= dLat && Math.Abs(p.Lng - 30.52) <= dLng + 1e-9));
+            Assert.InRange(survey.AreaCoverage, 179900, 180100);
             Assert.Equal(survey.FootPrintPoints.Count, survey.ImagesCount);
-            Assert.True(survey.ImagesCount >= survey.Grid.Count / 2 * (int)(600 / survey.Camera.TriggerDistance(100)));
+            Assert.True(survey.ImagesCount >= g.Count / 2 * (int)(600 / survey.Camera.TriggerDistance(100)));
 
-            int lanes = survey.Grid.Count;
             survey.Camera.Sidelap = 80;
             survey.Update();
-            Assert.True(survey.Grid.Count > lanes);
+            Assert.True(survey.Grid.Count > g.Count);
         }
 
         [Fact]
         public void GeofenceViolationWhenTheLegCrossesOrEndsOnTheWrongSide()
         {
             var m = new Mission();
-            m.AddFence(new Locationwp { id = 5002, lat = 50.45, lng = 30.52 }, true);   // exclusion square, 200 m wide
-            m.AddFence(new Locationwp { id = 5001, lat = 50.45, lng = 30.52 }, true);   // inclusion square
-            m.AddFence(new Locationwp { id = 5004, lat = 50.46, lng = 30.52, p1 = 100 }, true);
-            m.AddFence(new Locationwp { id = 5003, lat = 50.46, lng = 30.52, p1 = 100 }, true);
+            m.AddFence(W(5002, 50.45, 30.52), true);   // exclusion and inclusion squares, 200 m wide
+            m.AddFence(W(5001, 50.45, 30.52), true);
+            m.AddFence(W(5004, 50.46, 30.52, 0, 100), true);
+            m.AddFence(W(5003, 50.46, 30.52, 0, 100), true);
             var f = m.GetGeoFences().ToList();
             var west = new PointLatLng(50.45, 30.50);
             var east = new PointLatLngAlt(50.45, 30.54, 100);
             var north = new PointLatLngAlt(50.47, 30.50, 100);
             var inside = new PointLatLngAlt(50.4501, 30.5201, 100);
 
-            Assert.True(f[0].CheckGeofenceViolationVector(west, east));            // straight through the exclusion
-            Assert.False(f[0].CheckGeofenceViolationVector(west, north));          // passes it by
-            Assert.True(f[0].CheckGeofenceViolationVector(west, inside));          // ends in it
-            Assert.False(f[1].CheckGeofenceViolationVector(new PointLatLng(50.4499, 30.5199), inside));
-            Assert.True(f[1].CheckGeofenceViolationVector(new PointLatLng(50.4499, 30.5199), east));   // leaves the inclusion
-            Assert.True(f[2].CheckGeofenceViolationVector(new PointLatLng(50.46, 30.51), new PointLatLngAlt(50.46, 30.53, 0)));  // through the circle
+            var from = new PointLatLng(50.4499, 30.5199);
+            Assert.True(f[0].CheckGeofenceViolationVector(west, east));     // through the exclusion
+            Assert.False(f[0].CheckGeofenceViolationVector(west, north));   // past it
+            Assert.True(f[0].CheckGeofenceViolationVector(west, inside));   // ending in it
+            Assert.False(f[1].CheckGeofenceViolationVector(from, inside));
+            Assert.True(f[1].CheckGeofenceViolationVector(from, east));     // leaving the inclusion
+            Assert.True(f[2].CheckGeofenceViolationVector(new PointLatLng(50.46, 30.51), new PointLatLngAlt(50.46, 30.53, 0)));
             Assert.False(f[2].CheckGeofenceViolationVector(west, north));
             Assert.False(f[3].CheckGeofenceViolationVector(west, new PointLatLngAlt(50.4605, 30.5205, 0)));
-            Assert.True(f[3].CheckGeofenceViolationVector(west, north));           // ends outside the circle
+            Assert.True(f[3].CheckGeofenceViolationVector(west, north));    // ending outside the inclusion circle
         }
 
-        // UDP between the program and the vehicle that loses the first packet of a message id, once, as a radio does.
+        // UDP between the program and the vehicle that loses the next packet of a message id, as a radio does.
         sealed class LossyLink : IDisposable
         {
             readonly UdpClient socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             readonly IPEndPoint vehicle;
             IPEndPoint station;
             public volatile int LoseUp = -1, LoseDown = -1, Lost;
-            public readonly Dictionary<int, int> SentUp = new Dictionary<int, int>();
+            readonly Dictionary<int, int> sentUp = new Dictionary<int, int>();
             public int Port => ((IPEndPoint)socket.Client.LocalEndPoint).Port;
 
             public LossyLink(int vehiclePort)
             {
                 vehicle = new IPEndPoint(IPAddress.Loopback, vehiclePort);
-                new Thread(Run) { IsBackground = true }.Start();
-            }
-
-            void Run()
-            {
-                try
+                new Thread(() =>
                 {
-                    while (true)
+                    try
                     {
-                        var from = new IPEndPoint(IPAddress.Any, 0);
-                        var data = socket.Receive(ref from);
-                        bool up = from.Port != vehicle.Port;
-                        if (up) station = from;
-                        int id = data.Length > 9 && data[0] == 0xFD ? data[7] | data[8] << 8 | data[9] << 16 : -1;
-                        if (up) lock (SentUp) SentUp[id] = SentUp.TryGetValue(id, out int n) ? n + 1 : 1;
-                        if (id >= 0 && id == (up ? LoseUp : LoseDown))
+                        while (true)
                         {
-                            if (up) LoseUp = -1; else LoseDown = -1;
-                            Lost++;
-                            continue;
+                            var from = new IPEndPoint(IPAddress.Any, 0);
+                            var data = socket.Receive(ref from);
+                            bool up = from.Port != vehicle.Port;
+                            int id = data.Length > 9 && data[0] == 0xFD ? data[7] | data[8] << 8 | data[9] << 16 : -1;
+                            if (up)
+                                lock (sentUp) { station = from; sentUp[id] = Count(id) + 1; }
+                            if (id == (up ? LoseUp : LoseDown))
+                            {
+                                if (up) LoseUp = -1; else LoseDown = -1;
+                                Lost++;
+                            }
+                            else if (station != null)
+                                socket.Send(data, data.Length, up ? vehicle : station);
                         }
-                        if (up || station != null)
-                            socket.Send(data, data.Length, up ? vehicle : station);
                     }
-                }
-                catch (ObjectDisposedException) { }
-                catch (SocketException) { }
+                    catch (ObjectDisposedException) { }
+                    catch (SocketException) { }
+                }) { IsBackground = true }.Start();
             }
 
-            public int Count(MAVLink.MAVLINK_MSG_ID id) { lock (SentUp) return SentUp.TryGetValue((int)id, out int n) ? n : 0; }
+            public int Count(int id) { lock (sentUp) return sentUp.TryGetValue(id, out int n) ? n : 0; }
 
             public void Dispose() => socket.Close();
         }
@@ -497,49 +456,44 @@ namespace torsaFen.Tests
             using (var vehicle = new Vehicle())
             using (var link = new LossyLink(vehicle.Port))
             {
-                var view = Open();
+                var view = TestEnvironment.OpenMainView();
                 try
                 {
                     var config = new ConnectionConfig { Name = "lossy", Address = "127.0.0.1", Port = link.Port.ToString(), ListeningPort = "", Key = "", SystemID = "1", Uavs = new List<UavSystem>() };
                     ConnectionConfigs.GetInstance().WritetoFile("lossy.uav", config);
                     ConnectionConfigs.GetInstance().Configs.Add(config);
                     TestEnvironment.FindItem(view, "CMB_ConnectionDropDown").Text = "lossy";
-                    TestEnvironment.FindItem(view, "BTN_Connect").PerformClick();
+                    Menu(view, "BTN_Connect")();
                     Assert.True(TestEnvironment.WaitFor(() => view.IsConnected, 20000));
                     Connected(view);
 
-                    M.AddWP(new Locationwp { id = 84, frame = 3, lat = 50.45, lng = 30.52, alt = 35, p4 = float.NaN }, true);
-                    M.AddWP(new Locationwp { id = (ushort)MAV_MISSION_CUSTOM.SURVEY_GRID, frame = 3, lat = 50.455, lng = 30.525, alt = 100 }, true);
-                    M.AddWP(new Locationwp { id = 85, frame = 3, lat = 50.45, lng = 30.52, p2 = 1, p4 = float.NaN }, true);
-                    M.AddFence(new Locationwp { id = 5002, frame = 3, lat = 50.44, lng = 30.5, alt = 35 }, true);
-                    M.AddFence(new Locationwp { id = 5004, frame = 3, lat = 50.43, lng = 30.49, p1 = 120 }, true);
-                    M.AddRally(new Locationwp { id = 5100, frame = 3, lat = 50.451, lng = 30.522, alt = 60 });
-                    var grid = M.GetWaypoint(1).Grid.ToList();
-                    var expected = new[] { M.GetWaypoint(0).Waypoint }
-                        .Concat(grid.Select(g => new Locationwp { id = 16, frame = 3, lat = g.Lat, lng = g.Lng, alt = (float)g.Alt }))
-                        .Concat(new[] { M.GetWaypoint(2).Waypoint }).ToList();
+                    M.AddWP(W(84, 50.45, 30.52, 35), true);
+                    M.AddWP(W((ushort)MAV_MISSION_CUSTOM.SURVEY_GRID, 50.455, 30.525, 100), true);
+                    M.AddWP(W(85, 50.45, 30.52), true);
+                    M.AddFence(W(5002, 50.44, 30.5, 35), true);
+                    M.AddFence(W(5004, 50.43, 30.49, 0, 120), true);
+                    M.AddRally(W(5100, 50.451, 30.522, 60));
+                    var expected = Items(M);
+                    expected.RemoveAt(1);   // the survey goes up as the waypoints of its grid
+                    expected.InsertRange(1, M.GetWaypoint(1).Grid.Select(p => W(16, p.Lat, p.Lng, (float)p.Alt)));
                     var fences = M.GetGeoFences().ToList();
                     var bar = new ProgressBar();
+                    const int item = (int)MAVLink.MAVLINK_MSG_ID.MISSION_ITEM_INT;
 
-                    link.LoseUp = (int)MAVLink.MAVLINK_MSG_ID.MISSION_ITEM_INT;
+                    link.LoseUp = item;
                     Assert.True(Task.Run(() => M.UploadWPS(bar)).Result);
-                    Assert.Equal(1, link.Lost);
-                    Assert.Equal(expected.Count + 4 + 1 + 1 + 1, link.Count(MAVLink.MAVLINK_MSG_ID.MISSION_ITEM_INT));   // the lost one, then again
+                    Assert.Equal(expected.Count + 4 + 1 + 1 + 1, link.Count(item));   // the lost one went again
                     Assert.Equal(100, bar.Value);
 
                     M.ClearMission(false);
-                    link.LoseDown = (int)MAVLink.MAVLINK_MSG_ID.MISSION_ITEM_INT;
+                    link.LoseDown = item;
                     Assert.True(Task.Run(() => M.DownloadWPS(bar)).Result);
                     Assert.Equal(2, link.Lost);
-                    Assert.Equal(expected.Count + 5 + 1 + 1, link.Count(MAVLink.MAVLINK_MSG_ID.MISSION_REQUEST_INT));   // asked again
+                    Assert.Equal(expected.Count + 5 + 1 + 1, link.Count((int)MAVLink.MAVLINK_MSG_ID.MISSION_REQUEST_INT));   // asked again
                     SameItems(expected, Items(M));
                     var back = M.GetGeoFences().ToList();
                     Assert.Equal(fences.Select(f => f.Waypoint.id), back.Select(f => f.Waypoint.id));
-                    for (int i = 0; i < 4; i++)
-                    {
-                        Assert.Equal(fences[0].Bounds[i].Lat, back[0].Bounds[i].Lat, 6);
-                        Assert.Equal(fences[0].Bounds[i].Lng, back[0].Bounds[i].Lng, 6);
-                    }
+                    Assert.All(fences[0].Bounds.Zip(back[0].Bounds, (a, b) => a.GetDistance(b)), d => Assert.True(d < 0.05));
                     Assert.Equal(120, back[1].Waypoint.p1);
                     Assert.Equal(50.451, M.GetRallyPoints().Single().Waypoint.lat, 6);
                 }

@@ -13,8 +13,12 @@ namespace torsaFen.Tests
         public static string UserData => Utilities.Settings.GetUserDataDirectory();
 
         // Builds the main window behind the licence check, as a try does, and shows it.
+        // A fresh mission and link events as at a program start: the windows of earlier tests still listen to them.
         public static MainView OpenMainView(params string[] args)
         {
+            MainView.Mission = new torsaFen.MissionStorage.Mission();
+            foreach (var name in new[] { "Connected", "Disconnected" })
+                typeof(MainView).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             var view = new MainView(false, true, args);
             view.Show();
             Pump();
