@@ -88,6 +88,7 @@ namespace torsaFen
                 if (DateTime.Now > timeOutCounter.AddSeconds(5)) {
                     if (retryCount-- > 0) {
                         RequestLogData(this.logID, offset, uint.MaxValue);
+                        timeOutCounter = DateTime.Now;
                     } else {
                         break;
                     }

@@ -353,7 +353,7 @@ namespace torsaFen.Tests
             public int BaudRate { get; set; }
             public bool DtrEnable { get; set; }
             public bool IsOpen { get; private set; } = true;
-            public int BytesToRead { get { lock (toRead) return toRead.Count; } }
+            public int BytesToRead { get { lock (toRead) return Arrived(); } }
             public void Open() { }
             public void Close() => IsOpen = false;
 
@@ -361,7 +361,7 @@ namespace torsaFen.Tests
             {
                 lock (toRead)
                 {
-                    count = Math.Min(count, toRead.Count);
+                    count = Math.Min(count, Arrived());
                     toRead.CopyTo(0, buffer, offset, count);
                     toRead.RemoveRange(0, count);
                     return count;
@@ -370,9 +370,19 @@ namespace torsaFen.Tests
 
             bool Lose(int index) => LoseFirstTime(index) && lost.Add(index);
 
+            // Packets take 20 ms to arrive, as over a radio link.
+            readonly Queue<KeyValuePair<DateTime, byte[]>> inFlight = new Queue<KeyValuePair<DateTime, byte[]>>();
+
             void Send(MAVLink.MAVLINK_MSG_ID id, object payload)
             {
-                lock (toRead) toRead.AddRange(MAVLink.GeneratePacket((uint)id, payload, 1, 1, seq++));
+                lock (toRead) inFlight.Enqueue(new KeyValuePair<DateTime, byte[]>(DateTime.Now.AddMilliseconds(20), MAVLink.GeneratePacket((uint)id, payload, 1, 1, seq++)));
+            }
+
+            int Arrived()
+            {
+                while (inFlight.Count > 0 && inFlight.Peek().Key <= DateTime.Now)
+                    toRead.AddRange(inFlight.Dequeue().Value);
+                return toRead.Count;
             }
 
             public void Write(byte[] buffer, int offset, int count)
@@ -440,7 +450,7 @@ namespace torsaFen.Tests
         [Theory]
         [InlineData(3017u, "5,6,33", "2,5")]        // a few chunks lost, the last one among them: fetched one by one
         [InlineData(18017u, "20-170", "10")]        // more than 100 lost: streamed again from the first gap
-        [InlineData(2700u, "3,30", "29")]           // size a multiple of 90: an empty chunk ends the log, and is lost once
+        [InlineData(2700u, "3,30", "29")]           // size a multiple of 90: the empty end chunk is lost once, so a 5 s silence asks again
         public void LogChunksAreReassembledWithLostAndRepeatedChunks(uint size, string lostChunks, string repeatedChunks)
         {
             Func<string, Func<int, bool>> set = text =>

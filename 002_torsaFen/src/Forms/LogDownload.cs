@@ -158,10 +158,12 @@ namespace torsaFen.Forms
                     m => m.msgid == (uint)MAVLink.MAVLINK_MSG_ID.LOG_ENTRY, 1000, 3) == null)
                     return null;
                 // The rest of the list follows the first entry; it is over when all are in or 0.5 s pass without one.
+                lock (entries)
+                    lastEntry = DateTime.Now;
                 while (true)
                 {
                     lock (entries)
-                        if (entries.Count >= count || DateTime.Now - lastEntry > TimeSpan.FromMilliseconds(500))
+                        if (count >= 0 && entries.Count >= count || DateTime.Now - lastEntry > TimeSpan.FromMilliseconds(500))
                             break;
                     Thread.Sleep(20);
                 }
