@@ -162,6 +162,77 @@ namespace torsaFen.Tests
             }
         }
 
+        // VehicleSim on one end of a pseudo-terminal pair (socat); the other end is a serial port of this machine.
+        sealed class SerialVehicle : IDisposable
+        {
+            public readonly string Port;
+            readonly Process socat, sim;
+
+            public SerialVehicle()
+            {
+                int n = 40;
+                while (File.Exists("/dev/ttyUSB" + n)) n++;
+                Port = "/dev/ttyUSB" + n;
+                string end = Path.Combine(Path.GetTempPath(), "vehicle-tty" + n);
+                socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + end) { UseShellExecute = false });
+                WaitFor(() => File.Exists(Port) && File.Exists(end), 5000);
+                string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VehicleSim.exe");
+                sim = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --serial " + end) { UseShellExecute = false, RedirectStandardOutput = true });
+                sim.OutputDataReceived += (s, e) => { };
+                sim.BeginOutputReadLine();
+            }
+
+            public void Dispose()
+            {
+                foreach (var p in new[] { sim, socat })
+                    try { p.Kill(); p.WaitForExit(2000); } catch { }
+            }
+        }
+
+        [Fact]
+        public void ASerialPortConnectsByItsNameAndByAuto()
+        {
+            using (var vehicle = new SerialVehicle())
+            {
+                var view = OpenMainView();
+                try
+                {
+                    Assert.True(WaitFor(() => ((ToolStripDropDownItem)FindItem(view, "CMB_ConnectionDropDown")).DropDownItems.Cast<ToolStripItem>().Any(i => i.Text == vehicle.Port)));
+                    Select(view, vehicle.Port);
+                    Click(view, "BTN_Connect");
+                    Assert.True(view.IsConnected);
+                    Assert.Equal(vehicle.Port + ":57600", Link.ConnectionName);
+                    Assert.True(WaitFor(() => Link.CurrentState.VehicleGPS_Count > 0));
+                    Click(view, "BTN_Connect");
+                    Assert.True(WaitFor(() => !view.IsConnected));
+                    Select(view, "AUTO");
+                    Click(view, "BTN_Connect");
+                    Assert.True(view.IsConnected);
+                }
+                finally { Shut(view); }
+            }
+        }
+
+        [Fact]
+        public void ConnectAtStartTakesASerialPortAndRefusesAMissingOne()
+        {
+            using (var vehicle = new SerialVehicle())
+            {
+                var view = OpenMainView("--connect", vehicle.Port);
+                try { Assert.True(WaitFor(() => view.IsConnected, 20000)); }
+                finally { Shut(view); }
+            }
+            string error = "";
+            var timer = Answer(f => { error = string.Join(" ", All(f).OfType<Label>().Select(l => l.Text)); Press(f, "Ok"); });
+            var missing = OpenMainView("--connect", "/dev/ttyUSB99");
+            try
+            {
+                Assert.Contains("Serial port /dev/ttyUSB99 not found in system.", error);
+                Assert.False(missing.IsConnected);
+            }
+            finally { timer.Dispose(); Shut(missing); }
+        }
+
         [Fact]
         public void TlogReplayPlaysTheRecordedFlightBack()
         {

@@ -29,6 +29,11 @@ namespace torsaFen.Tests
         // instance; the program has one window in its life, the tests several, so it is taken out first.
         public static void Close(MainView view)
         {
+            if (view.IsConnected)
+            {
+                FindItem(view, "BTN_Connect").PerformClick();   // Connect again disconnects; closing connected asks first
+                WaitFor(() => !view.IsConnected);
+            }
             torsaFen.Forms.Docking.DockAHRS.GPSstatus.Parent = null;
             view.Close();
         }
