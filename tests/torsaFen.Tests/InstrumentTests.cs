@@ -28,13 +28,20 @@ namespace torsaFen.Tests
         static GDMavlink.MAVCurrentState State => MainView.MavConnection.CurrentState;
 
         // Runs `act` on the first open form that matches, from a timer, so a modal box is answered as the user does.
+        // A box that never matches is closed after 20 s, so the test fails rather than waits for ever.
         static List<string> OnForm(Func<Form, bool> match, Action<Form> act)
         {
             var seen = new List<string>();
             var timer = new Timer { Interval = 100 };
+            var end = DateTime.Now.AddSeconds(20);
             timer.Tick += (s, e) =>
             {
                 var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f));
+                if (form == null && DateTime.Now > end)
+                {
+                    timer.Dispose();
+                    foreach (var other in Application.OpenForms.Cast<Form>().Where(f => !(f is MainView)).ToList()) other.Close();
+                }
                 if (form == null) return;
                 timer.Dispose();
                 seen.Add(form.Text + "|" + string.Join("|", All(form).Select(c => c.Text)));
@@ -63,12 +70,23 @@ namespace torsaFen.Tests
             Assert.True(WaitFor(() => State.VehicleAltitude > aboveMetres, 30000));
         }
 
-        // Opens the main window as at a program start: the windows of earlier tests still listen to the link events.
+        // The main window as at a program start and its end: the windows of other tests must not hear MainView's events.
         static MainView Open()
         {
-            foreach (var name in new[] { "Connected", "Disconnected" })
-                typeof(MainView).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Forget();
             return TestEnvironment.OpenMainView();
+        }
+
+        static void Shut(MainView view)
+        {
+            Close(view);
+            Forget();
+        }
+
+        static void Forget()
+        {
+            foreach (var name in new[] { "Connected", "Disconnected", "ColorModeSwitched" })
+                typeof(MainView).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         // Opens the main window, connects it to a vehicle, runs the job and disconnects before closing, as the user
@@ -91,7 +109,8 @@ namespace torsaFen.Tests
                         FindItem(view, "BTN_Connect").PerformClick();
                         WaitFor(() => !view.IsConnected);
                     }
-                    Close(view);
+                    if (view.IsConnected) OnForm(f => f.Text == "Exit GCS?", f => Click(f, "Yes"));
+                    Shut(view);
                 }
             }
         }
@@ -175,14 +194,14 @@ namespace torsaFen.Tests
                 Assert.Contains("|Altitude (m)|", seen.Single());
                 Assert.Equal("VehicleAltitude", Module("TM5").Tag);
                 Assert.Equal("Altitude (m)", Module("TM5").Description);
-                Close(view);
+                Shut(view);
 
                 view = Open();
                 Assert.Equal("VehicleAltitude", Module("TM5").Tag);
                 Assert.Equal("Altitude (m)", Module("TM5").Description);
                 Assert.Equal(MeasurementType.Altitude, Module("TM5").MeasurementType);
             }
-            finally { Close(view); RestoreGrid("TM5", "VehicleBatteryConsumed"); }
+            finally { Shut(view); RestoreGrid("TM5", "VehicleBatteryConsumed"); }
         }
 
         [Fact]
@@ -209,7 +228,7 @@ namespace torsaFen.Tests
                 Assert.Equal(new TableLayoutPanelCellPosition(3, 0), grid.GetPositionFromControl(Module("TM4")));
                 Assert.Equal(new[] { "2", "4" }, new[] { Settings.Instance["TelemetryViewRows"], Settings.Instance["TelemetryViewCols"] });
             }
-            finally { Close(view); RestoreGrid(); }
+            finally { Shut(view); RestoreGrid(); }
         }
 
         [Fact]
@@ -241,7 +260,7 @@ namespace torsaFen.Tests
             WithVehicle(view =>
             {
                 TakeOff(10);
-                Assert.True(Pfd.Altitude > 9 && Pfd.VerticalSpeed > 1 && Pfd.LidarAltitude > 9);
+                Assert.True(WaitFor(() => Pfd.Altitude > 12 && Pfd.VerticalSpeed > 1 && Pfd.LidarAltitude > 12, 5000), "climbing");
                 Assert.Equal(40, Pfd.TargetAltitude, 0);
                 Assert.NotEqual("00:00:00", StatusCell(3).Text);
                 Assert.Equal("Satellites: 16 GPS2: 14", StatusCell(4).Text);
@@ -276,15 +295,15 @@ namespace torsaFen.Tests
                     for (int i = 1; i <= 3; i++)
                         MainView.Mission.AddWP(new Locationwp { id = 16, frame = 3, lat = home.Lat + 0.004 * i, lng = home.Lng, alt = 60 }, true);
                     FindItem(view, "BTN_Upload").PerformClick();
-                    Assert.True(WaitFor(() => !MainView.Mission.IsDirty));
+                    Assert.True(WaitFor(() => !MainView.Mission.IsDirty), "uploaded");
                     PilotArms(true);
                     ChooseMode("MISSION");
-                    Assert.True(WaitFor(() => State.VehicleGroundSpeed > 15, 40000));
-                    Assert.True(WaitFor(() => State.missionTimeLeft > 0, 5000));
+                    Assert.True(WaitFor(() => State.VehicleGroundSpeed > 15, 40000), "flying");
+                    Assert.True(WaitFor(() => State.missionTimeLeft > 0, 5000), "estimated");
                     int first = State.missionTimeLeft;
-                    Assert.True(first < 1500 / 15 + 10);   // under 1.5 km of route left at over 15 m/s
-                    Assert.True(WaitFor(() => State.missionTimeLeft < first - 1));
-                    Assert.True(WaitFor(() => Module("TM9").Number == State.missionTimeLeft + " "));
+                    Assert.InRange(first, 1, 1500 / 15 + 10);   // under 1.5 km of route left at over 15 m/s
+                    Assert.True(WaitFor(() => State.missionTimeLeft < first - 1), "counts down");
+                    Assert.True(WaitFor(() => Module("TM9").Number == State.missionTimeLeft + " "), "shown");
                 });
             }
             finally { RestoreGrid("TM9", "VehicleAirSpeed"); }
@@ -380,9 +399,9 @@ namespace torsaFen.Tests
             }
             finally
             {
-                Close(view);
+                Shut(view);
                 File.Copy(Path.Combine(Settings.GetRunningDirectory(), "TelemetryModulesConfig.json"), file, true);
-                Close(Open());   // merges the shipped colours back
+                Shut(Open());   // merges the shipped colours back
             }
         }
 

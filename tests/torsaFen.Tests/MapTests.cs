@@ -113,6 +113,17 @@ namespace torsaFen.Tests
             TestEnvironment.Pump(300);
         }
 
+        // Disconnects as the user does before closing, so the window does not ask.
+        static void Close(MainView view)
+        {
+            if (view.IsConnected)
+            {
+                TestEnvironment.FindItem(view, "BTN_Connect").PerformClick();
+                TestEnvironment.WaitFor(() => !view.IsConnected);
+            }
+            TestEnvironment.Close(view);
+        }
+
         static PointLatLng Pos(int i) => new PointLatLng(Item(i).lat, Item(i).lng);
 
         [Fact]
@@ -326,18 +337,18 @@ namespace torsaFen.Tests
                 var map = OpenMap(out var view);
                 try
                 {
+                    PlanFour(map);
                     v.Connect(view);
                     var cs = MainView.MavConnection.CurrentState;
                     Assert.True(TestEnvironment.WaitFor(() => cs.VehiclePositionAlt.isValid()));
-                    map.MainMap.Position = cs.VehiclePosition;
-                    PlanFour(map);
                     TestEnvironment.FindItem(view, "BTN_Upload").PerformClick();
                     Assert.True(TestEnvironment.WaitFor(() => !MainView.Mission.IsDirty, 20000));
                     MainView.MavConnection.GetInterface().DoCommand(400, 1, 0, 0, 0, 0, 0, 0);
                     Assert.True(TestEnvironment.WaitFor(() => Shown(map, "BTN_Resume")));
 
                     ((Button)map.Controls["BTN_Resume"]).PerformClick();
-                    Assert.True(TestEnvironment.WaitFor(() => cs.VehicleFlightMode == "MISSION" && cs.VehicleAltitude > 20, 30000));
+                    Assert.True(TestEnvironment.WaitFor(() => cs.VehicleFlightMode == "MISSION"));
+                    Assert.True(TestEnvironment.WaitFor(() => cs.VehicleAltitude > 20, 30000));
 
                     // Loiter here, then the boxes
                     var target = new PointLatLngAlt(cs.VehiclePosition.Lat, cs.VehiclePosition.Lng).newpos(0, 500).ToPointLatLng();
@@ -368,7 +379,7 @@ namespace torsaFen.Tests
                     map.MainMap.Position = Centre;
                     Assert.True(TestEnvironment.WaitFor(() => Math.Abs(map.MainMap.Position.Lat - cs.VehiclePosition.Lat) < 1e-4 && Math.Abs(map.MainMap.Position.Lng - cs.VehiclePosition.Lng) < 1e-4));
                 }
-                finally { TestEnvironment.Close(view); }
+                finally { Close(view); }
             }
         }
 
@@ -422,7 +433,7 @@ namespace torsaFen.Tests
                     Click(RightClick(map, conn.CurrentState.VehiclePosition), "refineUavGpsPositionToolStripMenuItem");
                     Assert.True(TestEnvironment.WaitFor(() => MainView._dockMessages.MessagesBox.Text.Contains("UAV position refined.")));
                 }
-                finally { MAVConnection.isGpsOffForced = false; TestEnvironment.Close(view); }
+                finally { MAVConnection.isGpsOffForced = false; Close(view); }
             }
         }
 
@@ -450,7 +461,7 @@ namespace torsaFen.Tests
                     Mouse(map, "MouseUp", other.Position, MouseButtons.Left, 1);
                     Assert.True(TestEnvironment.WaitFor(() => MainView.MavConnection.ConnectionName != first));
                 }
-                finally { TestEnvironment.Close(view); }
+                finally { Close(view); }
             }
         }
 

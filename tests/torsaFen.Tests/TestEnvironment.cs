@@ -17,7 +17,7 @@ namespace torsaFen.Tests
         public static MainView OpenMainView(params string[] args)
         {
             MainView.Mission = new torsaFen.MissionStorage.Mission();
-            foreach (var name in new[] { "Connected", "Disconnected" })
+            foreach (var name in new[] { "Connected", "Disconnected", "ColorModeSwitched" })
                 typeof(MainView).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             var view = new MainView(false, true, args);
             view.Show();
