@@ -53,6 +53,7 @@ namespace torsaFen.Tests
         static void Shut(MainView view)
         {
             var timer = Answer(f => { if (f.Text == "Exit GCS?") Press(f, "Yes"); });
+            WaitFor(() => !MainView.Mission.SyncInProgress);
             try { Close(view); }
             finally { timer.Dispose(); }
         }
@@ -61,7 +62,12 @@ namespace torsaFen.Tests
 
         static MAVConnection Link => MainView.MavConnection;
 
-        static void Click(MainView view, string item) => FindItem(view, item).PerformClick();
+        // The mission download that follows a connect runs on; the next connect or close waits for it.
+        static void Click(MainView view, string item)
+        {
+            WaitFor(() => !MainView.Mission.SyncInProgress);
+            FindItem(view, item).PerformClick();
+        }
 
         static void Select(MainView view, string entry) => FindItem(view, "CMB_ConnectionDropDown").Text = entry;
 

@@ -266,12 +266,12 @@ namespace torsaFen.Tests
             try
             {
                 double step = 1.0 / 1200;
-                Assert.Equal(0, srtm.getAltitude(46, 7).alt, 6);                          // north-west corner: row 0, col 0
-                Assert.Equal(1200, srtm.getAltitude(45, 7).alt, 6);                       // south-west: row 1200
+                Assert.Equal(0, srtm.getAltitude(46, 7).alt, 6);      // north-west corner
+                Assert.Equal(1200, srtm.getAltitude(45, 7).alt, 6);   // south-west: row 1200
                 Assert.Equal(10 * 300 + 100, srtm.getAltitude(46 - 100 * step, 7 + 300 * step).alt, 3);
                 Assert.Equal(10 * 300.5 + 100.25, srtm.getAltitude(46 - 100.25 * step, 7 + 300.5 * step).alt, 3);
                 Assert.Same(srtm.altresponce.Invalid, srtm.getAltitude(46 - 600 * step, 7 + 600 * step));
-                Assert.Same(srtm.altresponce.Invalid, srtm.getAltitude(44.5, 7.5));     // no tile
+                Assert.Same(srtm.altresponce.Invalid, srtm.getAltitude(44.5, 7.5)); // no tile
                 Assert.Same(srtm.altresponce.Invalid, srtm.getAltitude(double.NaN, 7.5));
             }
             finally { Directory.Delete(folder, true); srtm.StopRunner(); }
@@ -285,11 +285,11 @@ namespace torsaFen.Tests
             {
                 PlanFour(map);
                 map.AddWPToMap(At(-0.004, 0.006).Lat, At(-0.004, 0.006).Lng, 60, Tool.LAND);
-                Click(RightClick(map, Pos(4)), "insertWaypointAfterToolStripMenuItem");     // after the last: on it
+                Click(RightClick(map, Pos(4)), "insertWaypointAfterToolStripMenuItem");   // after the last: on it
                 Assert.Equal(Item(4).lat, Item(5).lat, 9);
-                Click(RightClick(map, Pos(0)), "insertWaypointBeforeToolStripMenuItem");    // before the first: on it
+                Click(RightClick(map, Pos(0)), "insertWaypointBeforeToolStripMenuItem");  // before the first: on it
                 Assert.Equal(Item(1).lng, Item(0).lng, 9);
-                Click(RightClick(map, Pos(2)), "insertPTCAfterToolStripMenuItem");          // climbs to the next one's altitude
+                Click(RightClick(map, Pos(2)), "insertPTCAfterToolStripMenuItem");  // climbs to the next one's altitude
                 Assert.Equal(31, Item(3).id);
                 Assert.Equal(Item(4).alt, Item(3).alt);
                 Assert.Equal((Item(2).lat + Item(4).lat) / 2, Item(3).lat, 9);
@@ -355,7 +355,6 @@ namespace torsaFen.Tests
                     Click(RightClick(map, target), "flyHereAndLoiterToolStripMenuItem1");
                     Assert.True(TestEnvironment.WaitFor(() => cs.VehicleFlightMode == "LOITER" && map.GDMap.guidedoverlay.Markers.Count > 0));
                     Assert.True(TestEnvironment.WaitFor(() => map.ITB_ChangeAltitude.Visible));
-                    float speed = float.Parse(map.ITB_ChangeAirspeed.Value);
                     All(map.ITB_ChangeAirspeed).OfType<Button>().Single(b => b.Text == "+").PerformClick();
                     Assert.True(TestEnvironment.WaitFor(() => MainView._dockMessages.MessagesBox.Text.Contains("Mission airspeed")));
 
@@ -399,14 +398,8 @@ namespace torsaFen.Tests
                     var buttons = new[] { "BTN_StartAutoMission", "BTN_Hold", "BTN_Resume", "BTN_Land", "BTN_Return" };
                     Assert.DoesNotContain(buttons, b => Shown(map, b));
                     conn.GetInterface().DoCommand(400, 1, 0, 0, 0, 0, 0, 0);
-                    var expected = new[]
-                    {
-                        new[] { "MISSION", "BTN_Hold BTN_Land BTN_Return" },
-                        new[] { "LOITER", "BTN_Resume BTN_Land BTN_Return" },
-                        new[] { "RETURN", "BTN_Hold BTN_Resume BTN_Land" },
-                        new[] { "LAND", "BTN_Hold BTN_Resume BTN_Return" },
-                        new[] { "POSCTL", "BTN_StartAutoMission BTN_Hold BTN_Return" },
-                    };
+                    var expected = new[] { "MISSION:BTN_Hold BTN_Land BTN_Return", "LOITER:BTN_Resume BTN_Land BTN_Return", "RETURN:BTN_Hold BTN_Resume BTN_Land",
+                        "LAND:BTN_Hold BTN_Resume BTN_Return", "POSCTL:BTN_StartAutoMission BTN_Hold BTN_Return" }.Select(x => x.Split(':'));
                     foreach (var mode in expected)
                     {
                         Assert.True(conn.setFlightModeAndValidate(mode[0]));
