@@ -13,9 +13,11 @@ namespace torsaFen.Tests
         public static string UserData => Utilities.Settings.GetUserDataDirectory();
 
         // Builds the main window behind the licence check, as a try does, and shows it.
-        // A fresh mission and link events as at a program start: the windows of earlier tests still listen to them.
+        // A fresh mission, connection list and link events as at a program start: the windows of earlier tests still listen to them.
         public static MainView OpenMainView(params string[] args)
         {
+            var manager = typeof(MainView).GetField("mavManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            manager.GetType().GetMethod("RemoveAll").Invoke(manager, null);
             MainView.Mission = new torsaFen.MissionStorage.Mission();
             foreach (var name in new[] { "Connected", "Disconnected", "ColorModeSwitched" })
                 typeof(MainView).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
