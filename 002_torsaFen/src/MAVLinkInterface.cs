@@ -333,7 +333,8 @@ namespace torsaFen
                 param_id = MAVLink.GetBytes(name, 16),
                 param_type = (byte)type
             };
-            if (SendAndWait((uint)MAVLink.MAVLINK_MSG_ID.PARAM_SET, set, m => IsParamValue(m, name), 1000, 3) == null)
+            // the echo carries the new value; a reply to an earlier read of the same name does not count
+            if (SendAndWait((uint)MAVLink.MAVLINK_MSG_ID.PARAM_SET, set, m => IsParamValue(m, name) && m.ToStructure<MAVLink.mavlink_param_value_t>().param_value == set.param_value, 1000, 3) == null)
                 return false;
             var param = Params[name];
             events.Post(() => OnParameterSet?.Invoke(this, param));
