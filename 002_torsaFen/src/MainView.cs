@@ -1157,11 +1157,10 @@ namespace torsaFen
                 Ping ping = new Ping();
                 byte[] buffer = new byte[32];
                 PingOptions pingOptions = new PingOptions();
-                if (ping.Send("google.com", 1000, buffer, pingOptions).Status == IPStatus.Success || ping.Send("youtube.com", 1000, buffer, pingOptions).Status == IPStatus.Success ||
-                   ping.Send("8.8.8.8", 1000, buffer, pingOptions).Status == IPStatus.Success)
-                    networkStatus = true;
-                else
-                    networkStatus = false;
+                // the hosts asked come from the setting "NetworkCheckHosts" where it is set
+                foreach (string host in (Settings.Instance["NetworkCheckHosts"] ?? "google.com,youtube.com,8.8.8.8").Split(','))
+                    if (!networkStatus && ping.Send(host, 1000, buffer, pingOptions).Status == IPStatus.Success)
+                        networkStatus = true;
                 return networkStatus;
             }
             catch (Exception)

@@ -17,6 +17,7 @@ namespace torsaFen.Tests
         [Fact]
         public void TheStartKeepsTheWindowDisabledAndRefusesAKey()
         {
+            TestEnvironment.Pump(0);
             var view = new MainView(false, false, new string[0]);
             try
             {

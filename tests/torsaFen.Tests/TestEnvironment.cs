@@ -10,14 +10,19 @@ namespace torsaFen.Tests
     // test.runsettings points HOME at a scratch folder, so the user-data folder (~/torsaFen) is the tests' own.
     public static class TestEnvironment
     {
+        // The program's network check asks this machine, not the hosts it names by default.
+        static TestEnvironment() => Utilities.Settings.Instance["NetworkCheckHosts"] = "127.0.0.1";
+
         public static string UserData => Utilities.Settings.GetUserDataDirectory();
 
         // Builds the main window behind the licence check, as a try does, and shows it.
-        // A fresh mission, connection list and link events as at a program start: the windows of earlier tests still listen to them.
+        // A fresh mission, connection list, GPS switch and link events as at a program start: the windows of earlier tests still listen to them.
         public static MainView OpenMainView(params string[] args)
         {
             var manager = typeof(MainView).GetField("mavManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
             manager.GetType().GetMethod("RemoveAll").Invoke(manager, null);
+            MAVConnection.isGpsOffForced = false;
+            MAVConnection.GPSstatus = "GPS STATUS";
             MainView.Mission = new torsaFen.MissionStorage.Mission();
             foreach (var name in new[] { "Connected", "Disconnected", "ColorModeSwitched" })
                 typeof(MainView).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
