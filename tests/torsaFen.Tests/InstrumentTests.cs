@@ -283,6 +283,7 @@ namespace torsaFen.Tests
         public void MissionTimeLeftCountsDownWhileArmedOnAMission()
         {
             Settings.Instance["TM9"] = "missionTimeLeft";
+            Settings.Instance.Save();   // the start reads the settings file
             MainView.Mission = new Mission();
             try
             {
