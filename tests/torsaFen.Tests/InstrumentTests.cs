@@ -70,32 +70,13 @@ namespace torsaFen.Tests
             Assert.True(WaitFor(() => State.VehicleAltitude > aboveMetres, 30000));
         }
 
-        // The main window as at a program start and its end: the windows of other tests must not hear MainView's events.
-        static MainView Open()
-        {
-            Forget();
-            return TestEnvironment.OpenMainView();
-        }
-
-        static void Shut(MainView view)
-        {
-            Close(view);
-            Forget();
-        }
-
-        static void Forget()
-        {
-            foreach (var name in new[] { "Connected", "Disconnected", "ColorModeSwitched" })
-                typeof(MainView).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        }
-
         // Opens the main window, connects it to a vehicle, runs the job and disconnects before closing, as the user
         // does to close without the "still connected" question.
         static void WithVehicle(Action<MainView> job, Action<MainView> beforeConnecting = null)
         {
             using (var vehicle = new Vehicle())
             {
-                var view = Open();
+                var view = OpenMainView();
                 try
                 {
                     beforeConnecting?.Invoke(view);
@@ -110,7 +91,7 @@ namespace torsaFen.Tests
                         WaitFor(() => !view.IsConnected);
                     }
                     if (view.IsConnected) OnForm(f => f.Text == "Exit GCS?", f => Click(f, "Yes"));
-                    Shut(view);
+                    Close(view);
                 }
             }
         }
@@ -184,7 +165,7 @@ namespace torsaFen.Tests
         [Fact]
         public void DoubleClickChoosesWhatACellShowsAndTheChoiceOutlivesARestart()
         {
-            var view = Open();
+            var view = OpenMainView();
             try
             {
                 var seen = OnForm(f => f.Name == "select", f => f.Controls.OfType<CheckBox>().Single(c => c.Name == "VehicleAltitude").Checked = true);
@@ -194,20 +175,20 @@ namespace torsaFen.Tests
                 Assert.Contains("|Altitude (m)|", seen.Single());
                 Assert.Equal("VehicleAltitude", Module("TM5").Tag);
                 Assert.Equal("Altitude (m)", Module("TM5").Description);
-                Shut(view);
+                Close(view);
 
-                view = Open();
+                view = OpenMainView();
                 Assert.Equal("VehicleAltitude", Module("TM5").Tag);
                 Assert.Equal("Altitude (m)", Module("TM5").Description);
                 Assert.Equal(MeasurementType.Altitude, Module("TM5").MeasurementType);
             }
-            finally { Shut(view); RestoreGrid("TM5", "VehicleBatteryConsumed"); }
+            finally { Close(view); RestoreGrid("TM5", "VehicleBatteryConsumed"); }
         }
 
         [Fact]
         public void ChangeColumnRowCountRefusesANonNumberThenResizesTheGrid()
         {
-            var view = Open();
+            var view = OpenMainView();
             try
             {
                 string error = null;
@@ -228,7 +209,7 @@ namespace torsaFen.Tests
                 Assert.Equal(new TableLayoutPanelCellPosition(3, 0), grid.GetPositionFromControl(Module("TM4")));
                 Assert.Equal(new[] { "2", "4" }, new[] { Settings.Instance["TelemetryViewRows"], Settings.Instance["TelemetryViewCols"] });
             }
-            finally { Shut(view); RestoreGrid(); }
+            finally { Close(view); RestoreGrid(); }
         }
 
         [Fact]
@@ -382,7 +363,7 @@ namespace torsaFen.Tests
         {
             string file = Path.Combine(UserData, "TelemetryModulesConfig.json");
             File.WriteAllText(file, "{ \"Colors\": { \"BelowMin\": \"#0000FF\" } }");
-            var view = Open();
+            var view = OpenMainView();
             try
             {
                 var battery = new TelemetryModule("VehicleBatteryRemaining");   // below 20 % is low
@@ -400,9 +381,9 @@ namespace torsaFen.Tests
             }
             finally
             {
-                Shut(view);
+                Close(view);
                 File.Copy(Path.Combine(Settings.GetRunningDirectory(), "TelemetryModulesConfig.json"), file, true);
-                Shut(Open());   // merges the shipped colours back
+                Close(OpenMainView());   // merges the shipped colours back
             }
         }
 

@@ -266,6 +266,8 @@ namespace torsaFen.Tests
                     foreach (string text in new[] { "Aircraft minimum allowed airspeed is 14.0 m/s", "Aircraft cruise airspeed is 18.0 m/s",
                         "Aircraft battery capacity: 16000mAh", "Aircraft battery cells: 6", "Log Encryption: 0" })
                         Assert.True(WaitFor(() => Messages(view).Contains(text)), text);
+                    // a connect shows the earlier connections' messages again: the loss must be this one
+                    All(view).OfType<DockMessages>().First().MessagesBox.Clear();
                     vehicle.Pause();
                     Assert.True(WaitFor(() => Messages(view).Contains("TELEMETRY LOST.")));
                     vehicle.Resume();

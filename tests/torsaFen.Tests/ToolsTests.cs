@@ -42,26 +42,6 @@ namespace torsaFen.Tests
             return seen;
         }
 
-        // Disconnects, as the user does before closing the main window, and closes it. MainView.Connected and
-        // Disconnected are static (one window in the program's life): the closed window's handlers are dropped.
-        static void Close(MainView view)
-        {
-            try
-            {
-                if (view.IsConnected)
-                {
-                    TestEnvironment.FindItem(view, "BTN_Connect").PerformClick();
-                    TestEnvironment.WaitFor(() => !view.IsConnected);
-                }
-                TestEnvironment.Close(view);
-            }
-            finally
-            {
-                foreach (string name in new[] { "Connected", "Disconnected" })
-                    typeof(MainView).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
-            }
-        }
-
         static string Status(LogDownload page) => Find<Label>(page, l => l.Dock == DockStyle.Bottom).Text;
 
         static T Document<T>(MainView view) where T : class => view.DockPanel.GetDocuments().OfType<T>().FirstOrDefault();
@@ -108,7 +88,7 @@ namespace torsaFen.Tests
                         Assert.Equal(Enumerable.Range(0, (int)SimLogSizes[id]).Select(n => LogByte(id, n)), data);
                     }
                 }
-                finally { Close(view); }
+                finally { TestEnvironment.Close(view); }
             }
         }
 
@@ -138,7 +118,7 @@ namespace torsaFen.Tests
                     Assert.True(TestEnvironment.WaitFor(() => ButtonOf(page, "Download").Enabled, 2000));
                     Assert.StartsWith("Aborted", Status(page));
                 }
-                finally { Close(view); }
+                finally { TestEnvironment.Close(view); }
             }
         }
 
@@ -162,7 +142,7 @@ namespace torsaFen.Tests
                     Assert.Equal("UAV is Armed! Log download function is not allowed.", seen.Single());
                     Assert.Null(Document<LogDownload>(view));
                 }
-                finally { Close(view); }
+                finally { TestEnvironment.Close(view); }
             }
         }
 
@@ -193,7 +173,7 @@ namespace torsaFen.Tests
                     Assert.Equal(3.0, MainView.MavConnection.GetParam("NAV_DLL_ACT").Value);
                     Assert.Equal(60.0, MainView.MavConnection.GetParam("RTL_RETURN_ALT").Value);
                 }
-                finally { Close(view); }
+                finally { TestEnvironment.Close(view); }
             }
         }
 
@@ -225,7 +205,7 @@ namespace torsaFen.Tests
                 }
                 finally
                 {
-                    Close(view);
+                    TestEnvironment.Close(view);
                     Utilities.Settings.Instance["testCompass"] = "False";
                     Utilities.Settings.Instance.Save();
                 }
@@ -292,7 +272,7 @@ namespace torsaFen.Tests
             finally
             {
                 Utilities.Settings.Instance["UpdateServer"] = null;
-                Close(view);
+                TestEnvironment.Close(view);
             }
         }
 
@@ -317,7 +297,7 @@ namespace torsaFen.Tests
             finally
             {
                 Utilities.Settings.Instance["UpdateServer"] = null;
-                Close(view);
+                TestEnvironment.Close(view);
             }
         }
 
@@ -334,7 +314,7 @@ namespace torsaFen.Tests
                 TestEnvironment.Pump();
                 Assert.Equal(forms, Application.OpenForms.Count);
             }
-            finally { Close(view); }
+            finally { TestEnvironment.Close(view); }
         }
 
         #region Rules: log list and chunk reassembly against a vehicle that loses and repeats packets

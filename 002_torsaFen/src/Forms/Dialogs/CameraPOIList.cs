@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
 using DarkUI.Controls;
-using torsaFen.GDCommon;
 using torsaFen.MissionStorage;
 using Utilities;
 
@@ -29,16 +28,7 @@ namespace torsaFen.Forms.Dialogs
 
         private void InitializeComponent(string title)
         {
-            var colors = ColorTheme.Colors[ColorTheme.ColorScheme.Night];
-            Text = title;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            ShowInTaskbar = false;
-            ClientSize = new Size(420, 260);
-            BackColor = colors.BackColor;
-            ForeColor = colors.ForeColor;
+            var colors = FixedDialog.Setup(this, title, new Size(420, 260), FormStartPosition.CenterParent);
 
             LV_Points = new ListView
             {

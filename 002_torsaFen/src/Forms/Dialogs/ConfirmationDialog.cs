@@ -21,15 +21,8 @@ namespace torsaFen.Forms.Dialogs
 
         protected ConfirmationDialog(string title, string text, string yesText, string noText, Color backColor)
         {
-            Text = title;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterScreen;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            ShowInTaskbar = false;
-            ClientSize = new Size(360, 120);
+            FixedDialog.Setup(this, title, new Size(360, 120));
             BackColor = backColor;
-            ForeColor = ColorTheme.Colors[ColorTheme.ColorScheme.Night].ForeColor;
 
             var label = new DarkLabel { Text = text, Location = new Point(10, 10), Size = new Size(340, 60) };
             // Empty captions fall back to Yes and No.

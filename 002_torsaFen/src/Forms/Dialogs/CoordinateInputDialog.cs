@@ -34,16 +34,7 @@ namespace torsaFen.Forms.Dialogs
 
         private void InitializeComponent(string prompt, string title)
         {
-            var colors = ColorTheme.Colors[ColorTheme.ColorScheme.Night];
-            Text = title;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterScreen;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            ShowInTaskbar = false;
-            ClientSize = new Size(360, 185);
-            BackColor = colors.BackColor;
-            ForeColor = colors.ForeColor;
+            var colors = FixedDialog.Setup(this, title, new Size(360, 185));
 
             LBL_Prompt = new DarkLabel { Text = prompt, Location = new Point(10, 8), Size = new Size(340, 20) };
             TXT_Name = AddRow("Name", "", 32, colors);

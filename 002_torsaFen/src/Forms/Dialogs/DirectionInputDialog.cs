@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using DarkUI.Controls;
-using torsaFen.GDCommon;
 
 namespace torsaFen.Forms.Dialogs
 {
@@ -16,16 +15,7 @@ namespace torsaFen.Forms.Dialogs
 
         public DirectionInputDialog()
         {
-            var colors = ColorTheme.Colors[ColorTheme.ColorScheme.Night];
-            Text = "Turn direction";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterScreen;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            ShowInTaskbar = false;
-            ClientSize = new Size(260, 120);
-            BackColor = colors.BackColor;
-            ForeColor = colors.ForeColor;
+            FixedDialog.Setup(this, "Turn direction", new Size(260, 120));
 
             var clockwise = new RadioButton { Text = "Clockwise", Checked = true, Location = new Point(10, 10), Size = new Size(240, 22) };
             var counterClockwise = new RadioButton { Text = "Counter-clockwise", Location = new Point(10, 36), Size = new Size(240, 22) };

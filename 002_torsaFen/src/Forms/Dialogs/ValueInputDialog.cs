@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
 using DarkUI.Controls;
-using torsaFen.GDCommon;
 
 namespace torsaFen.Forms.Dialogs
 {
@@ -44,16 +43,7 @@ namespace torsaFen.Forms.Dialogs
 
         private void InitializeComponent(string prompt, string defaultValue, string okText, string cancelText)
         {
-            var colors = ColorTheme.Colors[ColorTheme.ColorScheme.Night];
-            Text = prompt;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterScreen;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            ShowInTaskbar = false;
-            ClientSize = new Size(360, 125);
-            BackColor = colors.BackColor;
-            ForeColor = colors.ForeColor;
+            var colors = FixedDialog.Setup(this, prompt, new Size(360, 125));
 
             LBL_Prompt = new DarkLabel { Text = prompt, Location = new Point(10, 8), Size = new Size(340, 20) };
             TXT_Value = new TextBox { Text = defaultValue, Location = new Point(10, 32), Size = new Size(340, 20), BackColor = colors.BackColor, ForeColor = colors.ForeColor };
