@@ -575,7 +575,8 @@ namespace torsaFen.Tests
                 var back = new byte[100];
                 Assert.Equal(data, back.Take(right.Read(back, 0, back.Length)).ToArray());
                 Pump(300);
-                Assert.Equal(0, wrong.BytesToRead);
+                // a wrong key passes the padding check now and then (about 1 in 256), but never gives the frame back
+                Assert.NotEqual(data, back.Take(wrong.Read(back, 0, back.Length)).ToArray());
             }
             finally { sender.Close(); right.Close(); wrong.Close(); wire.Close(); }
         }
