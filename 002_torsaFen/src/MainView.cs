@@ -2061,8 +2061,10 @@ namespace torsaFen
         private void SilentConnectAction(ConnectionConfig config)
         {
             ConnectionConfigs.GetInstance().Configs.Add(config);
+            // Posted: inside HandleCreated the child windows do not exist yet, and under Mono their
+            // InvokeRequired is false, so the connection threads would use them from their own threads.
             HandleCreated += (s,e)=> {
-                Invoke((MethodInvoker)delegate ()
+                BeginInvoke((MethodInvoker)delegate ()
                 {
                     CMB_ConnectionDropDown.Text = config.Name;
                     BTN_Connect.PerformClick();
@@ -2078,8 +2080,9 @@ namespace torsaFen
                 DarkUI.Forms.DarkMessageBox.ShowError("Serial port " + serialPort + " not found in system.","Communication error", DarkUI.Forms.DarkDialogButton.Ok);                    
                 return;
             }
+            // Posted, as above.
             HandleCreated += (s,e)=> {
-                Invoke((MethodInvoker)delegate ()
+                BeginInvoke((MethodInvoker)delegate ()
                 {
                     CMB_ConnectionDropDown.Text = serialPort;
                     BTN_Connect.PerformClick();
