@@ -113,17 +113,6 @@ namespace torsaFen.Tests
             TestEnvironment.Pump(300);
         }
 
-        // Disconnects as the user does before closing, so the window does not ask.
-        static void Close(MainView view)
-        {
-            if (view.IsConnected)
-            {
-                TestEnvironment.FindItem(view, "BTN_Connect").PerformClick();
-                TestEnvironment.WaitFor(() => !view.IsConnected);
-            }
-            TestEnvironment.Close(view);
-        }
-
         static PointLatLng Pos(int i) => new PointLatLng(Item(i).lat, Item(i).lng);
 
         [Fact]
@@ -378,7 +367,7 @@ namespace torsaFen.Tests
                     map.MainMap.Position = Centre;
                     Assert.True(TestEnvironment.WaitFor(() => Math.Abs(map.MainMap.Position.Lat - cs.VehiclePosition.Lat) < 1e-4 && Math.Abs(map.MainMap.Position.Lng - cs.VehiclePosition.Lng) < 1e-4));
                 }
-                finally { Close(view); }
+                finally { TestEnvironment.Close(view); }
             }
         }
 
@@ -426,7 +415,7 @@ namespace torsaFen.Tests
                     Click(RightClick(map, conn.CurrentState.VehiclePosition), "refineUavGpsPositionToolStripMenuItem");
                     Assert.True(TestEnvironment.WaitFor(() => MainView._dockMessages.MessagesBox.Text.Contains("UAV position refined.")));
                 }
-                finally { MAVConnection.isGpsOffForced = false; Close(view); }
+                finally { MAVConnection.isGpsOffForced = false; TestEnvironment.Close(view); }
             }
         }
 
@@ -454,7 +443,7 @@ namespace torsaFen.Tests
                     Mouse(map, "MouseUp", other.Position, MouseButtons.Left, 1);
                     Assert.True(TestEnvironment.WaitFor(() => MainView.MavConnection.ConnectionName != first));
                 }
-                finally { Close(view); }
+                finally { TestEnvironment.Close(view); }
             }
         }
 
