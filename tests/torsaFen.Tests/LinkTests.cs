@@ -226,6 +226,7 @@ namespace torsaFen.Tests
                 try
                 {
                     vehicle.Connect(view);
+                    Pump(5000); // the log holds seconds on the ground, so the replay is seen unarmed first
                     Assert.True(Link.DoCommand(MavCmd.MAV_CMD_COMPONENT_ARM_DISARM, 1, 0, 0, 0, 0, 0, 0));
                     Assert.True(Link.setFlightModeAndValidate("TAKEOFF"));
                     Assert.True(WaitFor(() => Link.CurrentState.VehicleAltitude > 10, 20000));
