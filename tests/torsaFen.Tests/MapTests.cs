@@ -143,6 +143,13 @@ namespace torsaFen.Tests
                 Drag(map, ring.ToPointLatLng(), new PointLatLngAlt(Item(2).lat, Item(2).lng).newpos(90, 200).ToPointLatLng());
                 Assert.InRange(Item(2).p3, 180, 220);
 
+                // reversing leaves no item selected; a survey corner still drags
+                Click(RightClick(map, Pos(0)), "reverseMissionToolStripMenuItem");
+                int survey = Ids().IndexOf(50000);
+                var corner = MainView.Mission.GetWaypoint(survey).Bounds[0];
+                Drag(map, corner.ToPointLatLng(), corner.newpos(0, 150).ToPointLatLng());
+                Assert.Equal(corner.newpos(0, 150).Lat, MainView.Mission.GetWaypoint(survey).Bounds[0].Lat, 4);
+
                 TestEnvironment.FindItem(view, "BTN_ShowDistances").PerformClick();
                 Assert.True(map.DisplayDistances);
 

@@ -74,10 +74,11 @@ namespace torsaFen.MissionStorage
 
         public GenericMissionItem GetWaypoint(int index) => items[index];
 
+        /// <summary>The selected item; with none selected, an empty item (no waypoint id).</summary>
         public GenericMissionItem GetCurrentWaypoint()
         {
             var list = items;
-            return SelectedWaypoint >= 0 && SelectedWaypoint < list.Count ? list[SelectedWaypoint] : null;
+            return SelectedWaypoint >= 0 && SelectedWaypoint < list.Count ? list[SelectedWaypoint] : new GenericMissionItem(new Locationwp());
         }
 
         public GenericMissionItem GetLastWaypoint()
