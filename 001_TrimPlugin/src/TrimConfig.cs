@@ -93,12 +93,12 @@ namespace TrimPlugin
             Resize += (object sender, EventArgs e) => { this.CenterImageContainer(); };
             MainView.ColorModeSwitched += (object sender, EventArgs e) => { this.ToggleColorMode(); };
 
-            // The parameter handler is attached only if a connection exists when the page is
-            // built. Connecting later leaves incoming values unhandled.
+            // The parameter handler is attached now if a connection exists, else when one is made.
             if (MainView.MavConnection != null && MainView.GetInstance().IsConnected)
             {
                 MainView.MavConnection.OnParameterReceived += MAV_OnParameterReceived;
             }
+            MainView.Connected += MainView_Connected;
         }
 
         private void MAV_OnParameterReceived(object sender, MAVLinkParam e)
@@ -186,15 +186,14 @@ namespace TrimPlugin
                 LBL_PitchValue.ForeColor = Math.Abs(pitch) > MIN_ALLOWED_PITCH ? Color.Red : textForeColor;
 
                 // Runs on every tick (Interval 1000 ms). Buttons re-enable once roll and pitch are
-                // both back within limits, and this can override the disable set while a write is
-                // pending.
+                // both back within limits and no write awaits its echo.
                 if(Math.Abs(roll)>MIN_ALLOWED_ROLL || Math.Abs(pitch) > MIN_ALLOWED_PITCH)
                 {
                     ToggleTrimButtons(false);
                 }
                 else
                 {
-                    ToggleTrimButtons(true);
+                    ToggleTrimButtons(AWAIT_CURRENT_PARAM.Length == 0);
                 }
             }
         }
@@ -234,11 +233,10 @@ namespace TrimPlugin
                 if(Math.Abs(value) > 0.2) { return; }
                 if (aileronLeft != value)
                 {
-                    // The field changes before SetParam runs, but the label updates only when
-                    // SetParam returns true.
-                    aileronLeft = value;
-                    if (SetParam("PWM_AUX_TRIM1", aileronLeft))
+                    // The field and the label change only when the vehicle took the value.
+                    if (SetParam("PWM_AUX_TRIM1", value))
                     {
+                        aileronLeft = value;
                         Invoke(new MethodInvoker(() =>
                         {
                             LB_AileronLeftValue.Text = aileronLeft.ToString("0.00");
@@ -257,9 +255,9 @@ namespace TrimPlugin
                 if (Math.Abs(value) > 0.2) { return; }
                 if (aileronRight != value)
                 {
-                    aileronRight = value;
-                    if (SetParam("PWM_AUX_TRIM2", aileronRight))
+                    if (SetParam("PWM_AUX_TRIM2", value))
                     {
+                        aileronRight = value;
                         Invoke(new MethodInvoker(() =>
                         {
                             LB_AileronRightValue.Text = aileronRight.ToString("0.00");
@@ -277,9 +275,9 @@ namespace TrimPlugin
                 if (Math.Abs(value) > 0.2) { return; }
                 if (vtailLeft != value)
                 {
-                    vtailLeft = value;
-                    if (SetParam("PWM_AUX_TRIM3", vtailLeft))
+                    if (SetParam("PWM_AUX_TRIM3", value))
                     {
+                        vtailLeft = value;
                         Invoke(new MethodInvoker(() =>
                         {
                             LB_VtailLeftValue.Text = vtailLeft.ToString("0.00");
@@ -297,9 +295,9 @@ namespace TrimPlugin
                 if (Math.Abs(value) > 0.2) { return; }
                 if (vtailRight != value)
                 {
-                    vtailRight = value;
-                    if (SetParam("PWM_AUX_TRIM4", vtailRight))
+                    if (SetParam("PWM_AUX_TRIM4", value))
                     {
+                        vtailRight = value;
                         Invoke(new MethodInvoker(() =>
                         {
                             LB_VtailRightValue.Text = vtailRight.ToString("0.00");
@@ -348,11 +346,17 @@ namespace TrimPlugin
             // The trim buttons stay disabled until MavInterface_OnParameterSet sees an echo for
             // this name.
             ToggleTrimButtons(false);
-            // Only one pending name is tracked, and each call attaches the OnParameterSet handler
-            // again.
+            // Only one pending name is tracked, and the OnParameterSet handler is attached once.
             AWAIT_CURRENT_PARAM = name;
+            MainView.MavConnection.OnParameterSet -= MavInterface_OnParameterSet;
             MainView.MavConnection.OnParameterSet += MavInterface_OnParameterSet;
-            return MainView.MavConnection.SetParam(name, (double)value);
+            if (MainView.MavConnection.SetParam(name, (double)value))
+                return true;
+            // No echo came, so none is awaited any more.
+            AWAIT_CURRENT_PARAM = "";
+            MainView.MavConnection.OnParameterSet -= MavInterface_OnParameterSet;
+            ToggleTrimButtons(true);
+            return false;
         }
 
         private void MavInterface_OnParameterSet(object sender, MAVLinkParam e)

@@ -90,22 +90,45 @@ namespace torsaFen.Tests
             using (var v = new Vehicle())
             {
                 var view = OpenMainView();
+                var boxes = new List<string>();
+                var timer = new Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    var box = Application.OpenForms.OfType<DarkUI.Forms.DarkMessageBox>().FirstOrDefault(f => f.Visible);
+                    if (box == null) return;
+                    boxes.Add(box.Text);
+                    All(box).OfType<Button>().First().PerformClick();
+                };
+                timer.Start();
                 try
                 {
                     v.Connect(view);
                     Assert.True(MainView.MavConnection.SetParam("PWM_AUX_TRIM1", 0.05));
+                    FindItem(view, "BTN_Connect").PerformClick();
+                    Assert.True(WaitFor(() => !view.IsConnected));
+                    // the page opened before the link shows the vehicle's trim once it connects
                     FindItem(view, "trim").PerformClick();
+                    Assert.True(WaitFor(() => boxes.Contains("Please connect first.")));
+                    v.Connect(view);
                     var label = Named<Label>(view, "LB_AileronLeftValue");
                     Assert.True(WaitFor(() => label.Text == "0.05"), label.Text);
                     // Down adds 0.01 on the left aileron; the buttons come on once the vehicle is seen level.
                     var down = Named<Button>(view, "BTN_AileronLeftDown");
                     Assert.True(WaitFor(() => down.Enabled));
+                    // armed, the step is refused and the trim stays where the vehicle has it
+                    MainView.MavConnection.GetInterface().DoCommand(400, 1, 0, 0, 0, 0, 0, 0);
+                    Assert.True(WaitFor(() => MainView.MavConnection.CurrentState.IsVehicleArmed));
+                    down.PerformClick();
+                    Assert.True(WaitFor(() => boxes.Contains("Please land and disarm.")));
+                    MainView.MavConnection.GetInterface().DoCommand(400, 0, 0, 0, 0, 0, 0, 0);
+                    Assert.True(WaitFor(() => !MainView.MavConnection.CurrentState.IsVehicleArmed && down.Enabled));
                     down.PerformClick();
                     Assert.True(WaitFor(() => label.Text == "0.06" && down.Enabled), label.Text);
                     Assert.Equal(0.06, MainView.MavConnection.GetParam("PWM_AUX_TRIM1").GetValue(), 3);
                 }
                 finally
                 {
+                    timer.Dispose();
                     FindItem(view, "BTN_Connect").PerformClick();
                     WaitFor(() => !view.IsConnected);
                     TestEnvironment.Close(view);
@@ -162,6 +185,25 @@ namespace torsaFen.Tests
                 Assert.Equal("1.1.0.0", card.Version);
                 Assert.Equal("1.0.0.0", card.InstalledVersion);
                 Assert.True(card.BTN_Update.Visible);
+                // a failed download says so and keeps the button for another try
+                string package = Path.Combine(repository, "TrimPlugin.zip");
+                File.Move(package, package + ".away");
+                var errors = new List<string>();
+                using (var timer = new Timer { Interval = 100 })
+                {
+                    timer.Tick += (s, e) =>
+                    {
+                        var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Text == "Module update");
+                        if (box == null) return;
+                        errors.Add(box.Text);
+                        All(box).OfType<Button>().First(b => b.Text == "Ok").PerformClick();
+                    };
+                    timer.Start();
+                    card.BTN_Update.PerformClick();
+                }
+                Assert.Single(errors);
+                Assert.True(card.BTN_Update.Visible);
+                File.Move(package + ".away", package);
                 card.BTN_Update.PerformClick();
                 Assert.True(File.Exists(Path.Combine(Pending, "TrimPlugin.zip")));
                 Assert.False(card.BTN_Update.Visible);
@@ -178,17 +220,18 @@ namespace torsaFen.Tests
 
         // Update is offered only for a package newer than the installed one (APackageOfAHigherVersionShowsUpdate).
         [Theory]
-        [InlineData("1.0.0.0", "1.0.0.0")]
-        [InlineData("1.0.0.0", "1.1.0.0")]
-        [InlineData("1.1.0.0", "1.0.0.0-beta")]
-        public void CardOffersNoUpdateForAnEqualOlderOrUnreadableVersion(string version, string installed)
+        [InlineData("1.0.0.0", "1.0.0.0", false)]
+        [InlineData("1.0.0.0", "1.1.0.0", false)]
+        [InlineData("1.1.0.0", "1.0.0.0-beta", false)]
+        [InlineData("2.0", "1.10", true)]       // part by part, not as the digits run together
+        public void CardOffersUpdateOnlyForANewerReadableVersion(string version, string installed, bool offered)
         {
             using (var form = new Form())
             {
                 var card = new ModuleControlUI { Version = version, InstalledVersion = installed };
                 form.Controls.Add(card);
                 form.Show();
-                Assert.False(card.BTN_Update.Visible);
+                Assert.Equal(offered, card.BTN_Update.Visible);
                 Assert.True(Named<Label>(card, "LBL_InstalledVersion").Visible);
             }
         }

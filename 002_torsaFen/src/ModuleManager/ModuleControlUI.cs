@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using DarkUI.Forms;
 using Utilities;
 
 namespace torsaFen.ModuleManager
@@ -42,11 +43,13 @@ namespace torsaFen.ModuleManager
                     bool allow = true;
                     try
                     {
-                        // Dots are stripped and the digits compared as one integer, so "1.10"
-                        // (110) beats "1.9" (19) but "2.0" (20) loses to "1.10" (110).
-                        int numVer = int.Parse(String.Join("", _version.Split('.')));
-                        int numINS = int.Parse(String.Join("", _installedVersion.Split('.')));
-                        allow = numVer > numINS;
+                        // The parts are compared as numbers from the left, a missing part as 0, so
+                        // "1.10" is newer than "1.9" and "2.0" newer than "1.10".
+                        int[] numVer = _version.Split('.').Select(int.Parse).ToArray();
+                        int[] numINS = _installedVersion.Split('.').Select(int.Parse).ToArray();
+                        allow = Enumerable.Range(0, Math.Max(numVer.Length, numINS.Length))
+                            .Select(i => (i < numVer.Length ? numVer[i] : 0).CompareTo(i < numINS.Length ? numINS[i] : 0))
+                            .FirstOrDefault(c => c != 0) > 0;
                     }
                     catch
                     {
@@ -117,9 +120,11 @@ namespace torsaFen.ModuleManager
 
         private void BTN_Update_Click(object sender, EventArgs e)
         {
-            // The result is ignored, so a failed update still hides the button.
-            DownloadModuleAndExtract();
-            BTN_Update.Visible = false;
+            // A failed update keeps the button, so the user can retry.
+            if (DownloadModuleAndExtract())
+                BTN_Update.Visible = false;
+            else
+                DarkMessageBox.ShowError("Unable to download " + _title + ". Please retry.", "Module update");
         }
 
         private void BTN_Install_Click(object sender, EventArgs e)
@@ -128,6 +133,8 @@ namespace torsaFen.ModuleManager
             // either way.
             if (DownloadModuleAndExtract())
                 IsInstalled = true;
+            else
+                DarkMessageBox.ShowError("Unable to download " + _title + ". Please retry.", "Module install");
             BTN_Update.Visible = false;
         }
 
