@@ -25,6 +25,7 @@ namespace torsaFen
         private uint offset;
 
         private volatile bool isFinished;
+        private volatile bool isAborted;
         private volatile uint totalBytesDownloaded;
 
         /// <summary>
@@ -65,97 +66,104 @@ namespace torsaFen
             // A count of uint.MaxValue asks the vehicle to stream everything from offset onward.
             RequestLogData(this.logID, offset, uint.MaxValue);
 
+            // The abort only flags: the loop below sees it and closes the file itself, so it never
+            // reads a stream closed under it.
             progress_sender.Aborted += (s, e) => {
-                    ms.Close();
                     mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
+                    isAborted = true;
                     isFinished = true;
                  };
 
             uint seconbackup1 = 0;
             uint bytescountsec = 0;
             DateTime lasttimecheck = DateTime.Now;
-            while (!isFinished) {
+            try {
+                while (!isFinished) {
 
-                // Once a second, seconbackup1 becomes the bytes received in the last second.
-                // Multiplying by 0.008 gives kbit/s; for example, 5000 B gives 40 kbps.
-                if (DateTime.Now > lasttimecheck.AddSeconds(1)) {
-                    seconbackup1 = totalBytesDownloaded - bytescountsec;
-                    bytescountsec = totalBytesDownloaded;
-                    lasttimecheck = DateTime.Now;
-                }
-
-                // After 5 s with no matching packet, the request is resent from offset.
-                if (DateTime.Now > timeOutCounter.AddSeconds(5)) {
-                    if (retryCount-- > 0) {
-                        RequestLogData(this.logID, offset, uint.MaxValue);
-                        timeOutCounter = DateTime.Now;
-                    } else {
-                        break;
+                    // Once a second, seconbackup1 becomes the bytes received in the last second.
+                    // Multiplying by 0.008 gives kbit/s; for example, 5000 B gives 40 kbps.
+                    if (DateTime.Now > lasttimecheck.AddSeconds(1)) {
+                        seconbackup1 = totalBytesDownloaded - bytescountsec;
+                        bytescountsec = totalBytesDownloaded;
+                        lasttimecheck = DateTime.Now;
                     }
-                }
 
-                progress_sender.UpdateStatus(string.Format("Downloading: {0} kb / {1} kb ({2} kbps)",
-                            Math.Round((float)totalBytesDownloaded/1024, 2),
-                            Math.Round((float)logsize/1024),
-                            Math.Round((double)seconbackup1*0.008, 2)
-                ));
-
-
-                // isFinished only means a short packet arrived. Packets lost earlier still have to
-                // be checked for.
-                if (isFinished) {
-                    // The download is done only when the file length equals logsize and every
-                    // chunk index has been seen.
-                    if (logsize == ms.Length &&
-                        !(chunk_table.Count < ((logsize / 90) + 1))) {
-                        // stop
-                        ms.Close();
-                        mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
-                        return;
-                    } else {
-                        // request missing data packets
-                        var startindex = -1;
-                        var missingpackets = 0;
-                        // Counts the gaps and records the byte offset of the first missing chunk.
-                        for (int a = 0; a < ((logsize / 90) + 1); a++) {
-                            if (!chunk_table.ContainsKey(a.ToString())) {
-                                missingpackets++;
-                                if (startindex < 0)
-                                    startindex = a * MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN;
-                            }
-                            // something has broken - reset data
-                            if (missingpackets > 100) {
-                                RequestLogData(this.logID, (uint)startindex, uint.MaxValue);
-                                break;
-                            }
-
-                        }
-
-                        if (missingpackets > 100) {
-                            // Returns to the streaming loop; the next short packet repeats this
-                            // check.
-                            isFinished = false;
+                    // After 5 s with no matching packet, the request is resent from offset.
+                    if (DateTime.Now > timeOutCounter.AddSeconds(5)) {
+                        if (retryCount-- > 0) {
+                            RequestLogData(this.logID, offset, uint.MaxValue);
+                            timeOutCounter = DateTime.Now;
                         } else {
-                            // With few gaps, each missing chunk is requested as 90 bytes and
-                            // polled every 100 ms until the handler records it.
-                            for (int packetno = 0; packetno < ((logsize / 90) + 1); packetno++) {
-                                while (!chunk_table.ContainsKey(packetno.ToString())) {
-                                    var xx = 90u;
-                                    RequestLogData(this.logID, (uint)(packetno * MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN), xx);
-                                    System.Threading.Thread.Sleep(100);
-                                }
-                                progress_sender.UpdateStatus(string.Format("Fetching chunks: {0} / {1}", packetno, logsize / 90 + 1));
-                            }
+                            break;
+                        }
+                    }
+
+                    progress_sender.UpdateStatus(string.Format("Downloading: {0} kb / {1} kb ({2} kbps)",
+                                Math.Round((float)totalBytesDownloaded/1024, 2),
+                                Math.Round((float)logsize/1024),
+                                Math.Round((double)seconbackup1*0.008, 2)
+                    ));
+
+
+                    // isFinished only means a short packet arrived. Packets lost earlier still have to
+                    // be checked for.
+                    if (isFinished && !isAborted) {
+                        // The download is done only when the file length equals logsize and every
+                        // chunk index has been seen.
+                        if (logsize == ms.Length &&
+                            !(chunk_table.Count < ((logsize / 90) + 1))) {
+                            // stop
                             ms.Close();
                             mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
                             return;
-                        }
-                    }
+                        } else {
+                            // request missing data packets
+                            var startindex = -1;
+                            var missingpackets = 0;
+                            // Counts the gaps and records the byte offset of the first missing chunk.
+                            for (int a = 0; a < ((logsize / 90) + 1); a++) {
+                                if (!chunk_table.ContainsKey(a.ToString())) {
+                                    missingpackets++;
+                                    if (startindex < 0)
+                                        startindex = a * MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN;
+                                }
+                                // something has broken - reset data
+                                if (missingpackets > 100) {
+                                    RequestLogData(this.logID, (uint)startindex, uint.MaxValue);
+                                    break;
+                                }
 
+                            }
+
+                            if (missingpackets > 100) {
+                                // Returns to the streaming loop; the next short packet repeats this
+                                // check.
+                                isFinished = false;
+                            } else {
+                                // With few gaps, each missing chunk is requested as 90 bytes and
+                                // polled every 100 ms until the handler records it, the user aborts,
+                                // or the vehicle has sent nothing for 5 s.
+                                for (int packetno = 0; packetno < ((logsize / 90) + 1); packetno++) {
+                                    while (!chunk_table.ContainsKey(packetno.ToString()) && !isAborted && DateTime.Now < timeOutCounter.AddSeconds(5)) {
+                                        var xx = 90u;
+                                        RequestLogData(this.logID, (uint)(packetno * MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN), xx);
+                                        System.Threading.Thread.Sleep(100);
+                                    }
+                                    progress_sender.UpdateStatus(string.Format("Fetching chunks: {0} / {1}", packetno, logsize / 90 + 1));
+                                }
+                                ms.Close();
+                                mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
+                                return;
+                            }
+                        }
+
+                    }
                 }
+            } finally {
+                // Also after an exception: the file is closed and the handler detached.
+                ms.Close();
+                mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
             }
-            ms.Close();
-            mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
         }
 
         private void RequestLogData(ushort id, uint offset, uint count)

@@ -8,7 +8,8 @@ namespace torsaFen
     public partial class MAVConnection
     {
         private CONNECTION_TYPE connectionType;
-        private MAVLinkInterface connectionInterface;
+        // Until a link is made (or when the string names none this class opens) an unopened one.
+        private MAVLinkInterface connectionInterface = new MAVLinkInterface() { BaseStream = new Communication.CommSerial() };
         private Thread connectionThread;
 
         public string ConnectionName {

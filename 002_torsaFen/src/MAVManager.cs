@@ -5,8 +5,8 @@ using System.Linq;
 
 namespace torsaFen {
     /// <summary>
-    /// Holds connections keyed by ConnectionName. Changes take the list lock, but Find and Contains
-    /// read without it.
+    /// Holds connections keyed by ConnectionName. Lookups and changes take the list lock;
+    /// GetAllConnections hands out the live list.
     /// </summary>
     class MAVManager {
 
@@ -17,61 +17,58 @@ namespace torsaFen {
             if (string.IsNullOrEmpty(connectionInterface.ConnectionName))
                 return false;
 
-            var removeIf = connections.Find(x => x.ConnectionName.Equals(connectionInterface.ConnectionName));
+            lock (connections)
+            {
+                var removeIf = connections.Find(x => x.ConnectionName.Equals(connectionInterface.ConnectionName));
 
-            // With the same name, the new connection is started and added before the old one is
-            // stopped and removed.
-            if (removeIf != null) {
-                lock (connections)
-                {
+                // With the same name, the new connection is started and added before the old one is
+                // stopped and removed.
+                if (removeIf != null) {
                     connectionInterface.StartConnectionThread();
                     connections.Add(connectionInterface);
 
                     removeIf.StopConnectionThread();
                     connections.Remove(removeIf);
+
+                    return true;
                 }
+
+                connectionInterface.StartConnectionThread();
+                connections.Add(connectionInterface);
 
                 return true;
             }
-
-            lock (connections)
-            {
-                connectionInterface.StartConnectionThread();
-                connections.Add(connectionInterface);
-            }
-
-            return true;
         }
 
         public bool RemoveConnection(MAVConnection connectionInterface) {
-            if (connections.Contains(connectionInterface))
+            lock (connections)
             {
-                lock (connections)
+                if (connections.Contains(connectionInterface))
                 {
                     connectionInterface.StopConnectionThread();
                     connections.Remove(connectionInterface);
+
+                    return true;
                 }
 
-                return true;
+                return false;
             }
-
-            return false;
         }
 
         public bool RemoveConnectionByName(string name) {
-            var removeIf = connections.Find(x => x.ConnectionName.Equals(name));
+            lock (connections)
+            {
+                var removeIf = connections.Find(x => x.ConnectionName.Equals(name));
 
-            if (removeIf != null) {
-                lock (connections)
-                {
+                if (removeIf != null) {
                     removeIf.StopConnectionThread();
                     connections.Remove(removeIf);
+
+                    return true;
                 }
 
-                return true;
+                return false;
             }
-
-            return false;
         }
 
         public bool RemoveAll() {
@@ -110,7 +107,8 @@ namespace torsaFen {
         public List<MAVConnection> GetAllConnections() => connections;
 
         public MAVConnection GetByName(string name) {
-            return connections.Find(x => x.ConnectionName.Equals(name));
+            lock (connections)
+                return connections.Find(x => x.ConnectionName.Equals(name));
         }
     }
 }

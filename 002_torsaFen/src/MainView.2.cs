@@ -16,6 +16,8 @@ namespace torsaFen
                     break;
                 }
             }
+            // A key a handler took is not handled again here.
+            if (!e.Handled)
             {
                 if (e.Modifiers == (Keys.Control))
                 {

@@ -623,9 +623,10 @@ namespace torsaFen
         // Hooks click actions of the top menu buttons.
         private void HookEventsTopActions()
         {
+            // The map raises this when it is dragged while following: following stops.
             _dockMap.FollowUAV_StatusChanged += (object sender, EventArgs e) =>
             {
-                ToggleFollowUAV(null, null);
+                ToggleFollowUAV(BTN_NotFollow, null);
             };
             BTN_Fullscreen.Click += (object sender, EventArgs e) =>
             {
@@ -656,7 +657,7 @@ namespace torsaFen
                     newItem.Enabled = connection.IsConnected;
                     newItem.Click += (object s, EventArgs itemArgs) =>
                     {
-                        lock (ActiveConnection)
+                        lock (this)
                         {
                             ActiveConnection = newItem.Text;
                         }

@@ -520,7 +520,7 @@ namespace torsaFen
             // 
             BTN_NotFollow.ForeColor = Color.FromArgb(220, 220, 220);
             BTN_NotFollow.Name = "BTN_NotFollow";
-            BTN_NotFollow.ShortcutKeys = Keys.U | Keys.Shift | Keys.Control;
+            BTN_NotFollow.ShortcutKeys = Keys.U | Keys.Alt | Keys.Control;
             BTN_NotFollow.Size = new System.Drawing.Size(271, 26);
             BTN_NotFollow.Text = "✅ Not follow";
             BTN_NotFollow.Click += ToggleFollowUAV;
@@ -529,7 +529,7 @@ namespace torsaFen
             // 
             BTN_UavOnBorder.ForeColor = Color.FromArgb(220, 220, 220);
             BTN_UavOnBorder.Name = "BTN_UavOnBorder";
-            BTN_UavOnBorder.ShortcutKeys = Keys.D | Keys.Shift | Keys.Control;
+            BTN_UavOnBorder.ShortcutKeys = Keys.D | Keys.Alt | Keys.Control;
             BTN_UavOnBorder.Size = new System.Drawing.Size(271, 26);
             BTN_UavOnBorder.Text = "Catch at border";
             BTN_UavOnBorder.Click += ToggleFollowUAV;
@@ -538,7 +538,7 @@ namespace torsaFen
             // 
             BTN_UavInCenter.ForeColor = Color.FromArgb(220, 220, 220);
             BTN_UavInCenter.Name = "BTN_UavInCenter";
-            BTN_UavInCenter.ShortcutKeys = Keys.C | Keys.Shift | Keys.Control;
+            BTN_UavInCenter.ShortcutKeys = Keys.C | Keys.Alt | Keys.Control;
             BTN_UavInCenter.Size = new System.Drawing.Size(271, 26);
             BTN_UavInCenter.Text = "UAV in center";
             BTN_UavInCenter.Click += ToggleFollowUAV;

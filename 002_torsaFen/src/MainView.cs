@@ -326,13 +326,15 @@ namespace torsaFen
             input = new ValueInputDialog("Enter UAV system ID (default is 1): ", "1", float.MinValue, float.MaxValue, true, false, "Confirm", "Skip");
             if (input.Result == DialogResult.OK)
             {
-                newConfig.SystemID = input.Value;
                 byte sysId = 0;
-                byte.TryParse(newConfig.SystemID, out sysId);
+                byte.TryParse(input.Value, out sysId);
                 if (sysId <= 0 || sysId > 255)
                 {
+                    // The default ID stays.
                     DarkMessageBox.ShowError("Wrong UAV system ID. (must be in range 1-255)", "System ID error", DarkDialogButton.Ok);
                 }
+                else
+                    newConfig.SystemID = input.Value;
             }
 
             // Setting connection name.
@@ -1154,13 +1156,15 @@ namespace torsaFen
             try
             {
                 bool networkStatus = false;
-                Ping ping = new Ping();
-                byte[] buffer = new byte[32];
-                PingOptions pingOptions = new PingOptions();
-                // the hosts asked come from the setting "NetworkCheckHosts" where it is set
-                foreach (string host in (Settings.Instance["NetworkCheckHosts"] ?? "google.com,youtube.com,8.8.8.8").Split(','))
-                    if (!networkStatus && ping.Send(host, 1000, buffer, pingOptions).Status == IPStatus.Success)
-                        networkStatus = true;
+                using (Ping ping = new Ping())
+                {
+                    byte[] buffer = new byte[32];
+                    PingOptions pingOptions = new PingOptions();
+                    // the hosts asked come from the setting "NetworkCheckHosts" where it is set
+                    foreach (string host in (Settings.Instance["NetworkCheckHosts"] ?? "google.com,youtube.com,8.8.8.8").Split(','))
+                        if (!networkStatus && ping.Send(host, 1000, buffer, pingOptions).Status == IPStatus.Success)
+                            networkStatus = true;
+                }
                 return networkStatus;
             }
             catch (Exception)
@@ -1583,7 +1587,7 @@ namespace torsaFen
 
                     ControlPropertyHelper.SetControlPropertyThreadSafe(MainProgressBar, nameof(MainProgressBar.Visible), false);
 
-                    Mission.IsDirty = false;
+                    Mission.IsDirty = !isSuccess;
                 });
             }
             catch (Exception ex)
@@ -1908,7 +1912,7 @@ namespace torsaFen
 
                     foreach (var screen in Screen.AllScreens)
                     {
-                        if (screen.Bounds.Contains(new Point(x - Math.Sign(x) * margin, y + Math.Sign(y) * margin)))
+                        if (screen.Bounds.Contains(new Point(x - Math.Sign(x) * margin, y - Math.Sign(y) * margin)))
                         {
                             StartPosition = FormStartPosition.Manual;
                             Location = new Point(x, y);
@@ -1987,15 +1991,6 @@ namespace torsaFen
 
         private void MainView_FormClosing(object sender, FormClosingEventArgs e)
         {
-            try
-            {
-                Logger.StopBackgroundLogger();
-            }
-            catch { }
-
-            srtm.StopRunner(); //shutdown srtm queue
-            System.Threading.Thread.Sleep(500);
-
             if (MavConnection != null)
                 if (MavConnection.IsConnected && !this.isReloadRequested && MavConnection.CurrentState.telemetryLostSeconds < 3.0F)
                 {
@@ -2007,6 +2002,16 @@ namespace torsaFen
                         return;
                     }
                 }
+
+            // Stopped only once the close goes ahead, so a cancelled close keeps them running.
+            try
+            {
+                Logger.StopBackgroundLogger();
+            }
+            catch { }
+
+            srtm.StopRunner(); //shutdown srtm queue
+            System.Threading.Thread.Sleep(500);
 
 
             StopObserverTimer();

@@ -153,6 +153,22 @@ namespace torsaFen.Tests
                     Assert.Equal(feet, double.Parse(Module("TM1").Number.Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture), 0);
                     Assert.Equal(feet, Pfd.Altitude, 0);
                     Assert.Equal(State.NavTargetAltitude * 3.28084, Pfd.TargetAltitude, 0);
+                    // the hold point's label on the map
+                    Assert.True(WaitFor(() => MainView._dockMap.GDMap.guidedoverlay.Markers.Count > 0));
+                    Assert.Contains("Altitude(ft): " + (int)(State.GuidedPositionRelativeAlt * 3.28084) + " ", MainView._dockMap.GDMap.guidedoverlay.Markers[0].ToolTipText);
+                    // a go-to keeps the 80 m radius; a radius typed in feet stays so when the yaw changes
+                    var map = MainView._dockMap;
+                    double north = State.VehicleLatitude + 0.001;
+                    map.GoToLocationAction(new GMap.NET.PointLatLng(north, State.VehicleLongitude), false);
+                    Assert.True(WaitFor(() => Math.Abs(State.GuidedPositionLat - north) < 1e-5));
+                    Assert.Equal(80, State.GuidedPositionRadius, 1);
+                    map.ITB_ChangeLoiterRadius.Value = "500";
+                    map.ITB_ChangeLoiterRadius.TriggerValueChanged();
+                    Assert.True(WaitFor(() => Math.Abs(State.GuidedPositionRadius - 152.4) < 0.1));
+                    map.ITB_ChangeLoiterYaw.Value = "90";
+                    map.ITB_ChangeLoiterYaw.TriggerValueChanged();
+                    Assert.True(WaitFor(() => Messages.Any(l => l.EndsWith("Loiter yaw: 90"))));
+                    Assert.Equal(152.4, State.GuidedPositionRadius, 1);
                 }, view =>
                 {
                     Assert.Equal("Altitude (ft)", Module("TM1").Description);
@@ -168,8 +184,10 @@ namespace torsaFen.Tests
             var view = OpenMainView();
             try
             {
-                var seen = OnForm(f => f.Name == "select", f => f.Controls.OfType<CheckBox>().Single(c => c.Name == "VehicleAltitude").Checked = true);
+                Form dialog = null;
+                var seen = OnForm(f => f.Name == "select", f => (dialog = f).Controls.OfType<CheckBox>().Single(c => c.Name == "VehicleAltitude").Checked = true);
                 Raise(Module("TM5").Value, "OnDoubleClick", EventArgs.Empty);
+                Assert.True(dialog.IsDisposed);
                 Assert.StartsWith("Display this|", seen.Single());
                 Assert.Contains("|Battery Used (mAh)|", seen.Single());
                 Assert.Contains("|Altitude (m)|", seen.Single());
@@ -418,12 +436,15 @@ namespace torsaFen.Tests
                 MessageColorManager.AddMessage("same", "GCS", "", "DockMessages", false);
                 Assert.Equal(1, Messages.Count(l => l.EndsWith("] same")));
                 for (int i = 1; i <= 998; i++)
-                    MessageColorManager.AddMessage("line " + i, "GCS", "", "DockMessages", false);
+                    MessageColorManager.AddMessage("line " + i, "GCS", i == 500 ? "Warning" : "", "DockMessages", false);
                 Assert.Equal(1000, Messages.Length);   // the last line is empty
                 MessageColorManager.AddMessage("line 999", "GCS", "", "DockMessages", false);
                 Assert.Equal(900, Messages.Length);
                 Assert.EndsWith("] line 999", Messages[0]);
                 Assert.EndsWith("] line 100", Messages[899]);
+                var box = MainView._dockMessages.MessagesBox;
+                box.Select(box.GetFirstCharIndexFromLine(Array.FindIndex(Messages, l => l.EndsWith("] line 500"))) + 12, 3);
+                Assert.Equal(Color.Orange, box.SelectionColor);   // the kept lines keep their colours
             });
         }
     }

@@ -90,7 +90,8 @@ namespace torsaFen.Tests
                         case "Enter listen port(0): ": Press(f, "OK"); break;
                         case "Enter encryption key AES-256 (optional): ": Press(f, keys++ == 0 ? "Confirm" : "Skip", "c2hvcnQ="); break;
                         case "AES key error": Press(f, "Ok"); break;
-                        case "Enter UAV system ID (default is 1): ": Press(f, "Confirm"); break;
+                        case "Enter UAV system ID (default is 1): ": Press(f, "Confirm", "300"); break;
+                        case "System ID error": Press(f, "Ok"); break;
                         case "Enter connection name to save (optional): ": Press(f, "Confirm", names++ == 0 ? "" : name); break;
                     }
                 });
@@ -101,6 +102,7 @@ namespace torsaFen.Tests
                     Assert.True(WaitFor(() => view.IsConnected));
                     Assert.Equal(new[] { 2, 2 }, new[] { keys, names });
                     Assert.Contains("AES key error", seen);
+                    Assert.Contains("System ID error", seen);   // 300 is refused: the default stays
                     var saved = ConnectionConfigs.GetInstance().ReadFromFile(Path.Combine(UserData, name + ".uav"));
                     Assert.Equal(new[] { "127.0.0.1", vehicle.Port.ToString(), "", "1" }, new[] { saved.Address, saved.Port, saved.Key, saved.SystemID });
                     Assert.EndsWith(name, view.Text);
@@ -417,6 +419,10 @@ namespace torsaFen.Tests
                     view.Close();
                     Assert.Equal(1, asked);
                     Assert.True(view.Visible && view.IsConnected);
+                    // the background log goes on
+                    string log = new DirectoryInfo(Utilities.Settings.Instance.LogDir).GetFiles("*.csv").OrderBy(f => f.LastWriteTime).Last().FullName;
+                    long length = new FileInfo(log).Length;
+                    Assert.True(WaitFor(() => new FileInfo(log).Length > length, 3000));
                 }
                 finally { timer.Dispose(); Shut(view); }
             }
@@ -477,6 +483,17 @@ namespace torsaFen.Tests
             Assert.True(connection.IsConnected);
             connection.StartConnectionThread();
             return connection;
+        }
+
+        [Fact]
+        public void AStringNoLinkHereOpensGivesAClosedConnection()
+        {
+            foreach (string unopened in new[] { "tcp://127.0.0.1:5760", "udp://127.0.0.1" })
+            {
+                var connection = new MAVConnection(null, unopened, 1, "none");
+                Assert.False(connection.IsConnected);
+                connection.StopConnectionThread();
+            }
         }
 
         [Fact]

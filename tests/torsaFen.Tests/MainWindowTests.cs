@@ -1,12 +1,15 @@
+using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using GMap.NET;
 using GMap.NET.MapProviders;
 using torsaFen.GDCommon;
 using torsaFen.GDCommon.Lic;
+using torsaFen.Forms.Docking;
 using Utilities;
 using Xunit;
 
@@ -74,6 +77,32 @@ namespace torsaFen.Tests
                 TestEnvironment.Close(view);
                 File.Delete(Path.Combine(TestEnvironment.UserData, "dockpanel.config"));
             }
+
+            // a window closed maximized was saved a little outside the screen, as Windows places it
+            Settings.Instance["MainLocX"] = Settings.Instance["MainLocY"] = "-8";
+            Settings.Instance["WindowState"] = "Maximized";
+            Settings.Instance.Save();
+            view = TestEnvironment.OpenMainView();
+            Assert.Equal(FormStartPosition.Manual, view.StartPosition);
+            TestEnvironment.Close(view);
+            Settings.Instance["WindowState"] = "Normal";
+            Settings.Instance.Save();
+        }
+
+        [Fact]
+        public void TheFollowShortcutsSwitchTheFollowMode()
+        {
+            var view = TestEnvironment.OpenMainView();
+            try
+            {
+                foreach (var (key, mode) in new[] { (Keys.C, DockMap.Follow_UAV.UavInCenter), (Keys.D, DockMap.Follow_UAV.FollowUav), (Keys.U, DockMap.Follow_UAV.NotFollow) })
+                {
+                    var press = Message.Create(view.Handle, 0x100, (IntPtr)(int)key, IntPtr.Zero);   // WM_KEYDOWN
+                    typeof(Form).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { press, key | Keys.Control | Keys.Alt });
+                    Assert.Equal(mode, MainView._dockMap.FollowUAV);
+                }
+            }
+            finally { TestEnvironment.Close(view); }
         }
 
         [Fact]

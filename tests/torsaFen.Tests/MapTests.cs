@@ -204,9 +204,12 @@ namespace torsaFen.Tests
                 TestEnvironment.Pump();
                 var box = map.GDMap.objectsoverlay.Markers.First(m => m.GetType().Name == "GMapMarkerCommand").LocalArea;
                 var command = map.MainMap.FromLocalToLatLng(box.X + box.Width / 2, box.Y + box.Height / 2);
+                var first = RightClick(map, command);
                 var menu = RightClick(map, command);
+                Assert.True(first.IsDisposed);   // the menu of the first right click is freed
                 Assert.Single(menu.Items);
                 menu.Items[0].PerformClick();
+                Assert.Equal(2, map.MapPlanningToolsMenu.Items.OfType<ToolStripSeparator>().Count());
                 Assert.Equal(7 + 7 - 1, MainView.Mission.WaypointCount);
 
                 int count = MainView.Mission.WaypointCount;
@@ -307,8 +310,9 @@ namespace torsaFen.Tests
             var map = OpenMap(out var view);
             try
             {
+                map.AddWPToMap(At(-0.005, 0).Lat, At(-0.005, 0).Lng, 0, Tool.RALLY);   // before any mission item
+                Assert.Equal(5100, MainView.Mission.GetRallyPoints().Single().Waypoint.id);
                 PlanFour(map);
-                map.AddWPToMap(At(-0.005, 0).Lat, At(-0.005, 0).Lng, 0, Tool.RALLY);
                 TestEnvironment.Pump();
                 Mouse(map, "MouseMove", Pos(2));
                 Assert.Equal(2, MainView.Mission.SelectedWaypoint);
@@ -354,6 +358,34 @@ namespace torsaFen.Tests
                     All(map.ITB_ChangeAirspeed).OfType<Button>().Single(b => b.Text == "+").PerformClick();
                     Assert.True(TestEnvironment.WaitFor(() => MainView._dockMessages.MessagesBox.Text.Contains("Mission airspeed")));
 
+                    // an in-flight camera point is added at the end of the mission and selected
+                    Answer("CoordinateInputDialog", "OK", "cam");
+                    Click(RightClick(map, target), "setCameraPointToolStripMenuItem");
+                    Assert.True(TestEnvironment.WaitFor(() => MainView.Mission.WaypointCount == 5));
+                    Assert.Equal(4, MainView.Mission.SelectedWaypoint);
+
+                    // A ridge 230 m to 400 m south of the aeroplane, no terrain data elsewhere (the hold point is
+                    // north of it): a flight beyond the ridge and a circle reaching it are warned of (answered No).
+                    Assert.True(MainView.MavConnection.GetInterface().DoCommand(3000, 4, 0, 0, 0, 0, 0, 0));
+                    Assert.True(TestEnvironment.WaitFor(() => (int)cs.VehicleVTOL_Status == 4, 15000));
+                    var hold = new PointLatLngAlt(cs.GuidedPositionLat, cs.GuidedPositionLon);
+                    var plane = new PointLatLngAlt(cs.VehiclePosition.Lat, cs.VehiclePosition.Lng);
+                    string folder = Path.Combine(TestEnvironment.UserData, "srtm");
+                    WriteTile(folder, "N50E030.hgt", (row, col) => 51 - row / 1200.0 < plane.newpos(180, 230).Lat && 51 - row / 1200.0 > plane.newpos(180, 400).Lat ? (short)3000 : (short)0);
+                    srtm.StopRunner();
+                    try
+                    {
+                        Answer("ConfirmationDialog", "No", null, null);
+                        Click(RightClick(map, plane.newpos(180, 700).ToPointLatLng()), "flyHereAndLoiterToolStripMenuItem1");
+                        TestEnvironment.Pump(3000);
+                        Assert.Equal(hold.Lat, cs.GuidedPositionLat, 5);
+                        map.ITB_ChangeLoiterRadius.Value = ((int)hold.GetDistance(new PointLatLngAlt(plane.newpos(180, 315).Lat, hold.Lng))).ToString();
+                        map.ITB_ChangeLoiterRadius.TriggerValueChanged();
+                        TestEnvironment.Pump(1500);
+                        Assert.Equal(80, cs.GuidedPositionRadius);
+                    }
+                    finally { Directory.Delete(folder, true); srtm.StopRunner(); }
+
                     // clicking waypoint 3 makes it the next one and goes on with the mission
                     Answer("ConfirmationDialog", "Yes", null, null);
                     Mouse(map, "MouseMove", Pos(2));
@@ -373,6 +405,10 @@ namespace torsaFen.Tests
                     TestEnvironment.FindItem(view, "BTN_UavInCenter").PerformClick();
                     map.MainMap.Position = Centre;
                     Assert.True(TestEnvironment.WaitFor(() => Math.Abs(map.MainMap.Position.Lat - cs.VehiclePosition.Lat) < 1e-4 && Math.Abs(map.MainMap.Position.Lng - cs.VehiclePosition.Lng) < 1e-4));
+                    // dragging the map stops the following, and the menu shows it
+                    Drag(map, map.MainMap.FromLocalToLatLng(40, 40), map.MainMap.FromLocalToLatLng(90, 60));
+                    Assert.Equal(DockMap.Follow_UAV.NotFollow, map.FollowUAV);
+                    Assert.StartsWith("✅", TestEnvironment.FindItem(view, "BTN_NotFollow").Text);
                 }
                 finally { TestEnvironment.Close(view); }
             }
@@ -402,6 +438,12 @@ namespace torsaFen.Tests
                         Assert.True(TestEnvironment.WaitFor(() => string.Join(" ", buttons.Where(b => Shown(map, b))) == mode[1]), mode[0]);
                     }
                     Assert.True(TestEnvironment.WaitFor(() => Warnings(map).Contains("WARNING: MANUAL POSCTL MODE!")));
+                    // the speed box goes with the disarm and comes back with the arm in the same mode
+                    Assert.True(TestEnvironment.WaitFor(() => map.ITB_ChangeAirspeed.Visible));
+                    conn.GetInterface().DoCommand(400, 0, 0, 0, 0, 0, 0, 0);
+                    Assert.True(TestEnvironment.WaitFor(() => !map.ITB_ChangeAirspeed.Visible));
+                    conn.GetInterface().DoCommand(400, 1, 0, 0, 0, 0, 0, 0);
+                    Assert.True(TestEnvironment.WaitFor(() => map.ITB_ChangeAirspeed.Visible));
 
                     v.Pause();
                     Assert.True(TestEnvironment.WaitFor(() => Warnings(map).Any(w => w.StartsWith("Telemetry lost"))));

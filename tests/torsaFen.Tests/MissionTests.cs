@@ -183,6 +183,12 @@ namespace torsaFen.Tests
             finally { Close(view); }
         }
 
+        // A plug-in's hotkey handler that takes Ctrl+Z.
+        class Hotkey : IHotkeyHandler
+        {
+            public bool HandleKeyEvent(KeyEventArgs e) => e.KeyData == (Keys.Control | Keys.Z);
+        }
+
         [Fact]
         public void CtrlZAndCtrlYUndoAndRedoAnEdit()
         {
@@ -191,6 +197,11 @@ namespace torsaFen.Tests
             {
                 AddWP(50.45, 30.52);
                 AddWP(50.46, 30.53);
+                var plugin = new Hotkey();
+                view.RegisterHotkeyHandler(plugin);
+                Key(view, Keys.Control | Keys.Z);   // a registered handler takes it: no undo
+                Assert.Equal(2, M.WaypointCount);
+                view.UnregisterHotkeyHandler(plugin);
                 Key(view, Keys.Control | Keys.Z);
                 Assert.Equal(1, M.WaypointCount);
                 Key(view, Keys.Control | Keys.Y);
@@ -259,6 +270,8 @@ namespace torsaFen.Tests
                     Assert.True(TestEnvironment.WaitFor(() => !M.SyncInProgress, 1800));   // rather than after 5 s of retries
                     vehicle.Resume();
                     Assert.Equal(1, M.WaypointCount);
+                    TestEnvironment.Pump(500);
+                    Assert.True(M.IsDirty);   // still not what the vehicle has
 
                     var mav = MainView.MavConnection.GetInterface();
                     Assert.True(mav.DoCommand((ushort)MAVLink.MAV_CMD.COMPONENT_ARM_DISARM, 1, 0, 0, 0, 0, 0, 0));

@@ -324,6 +324,7 @@ namespace torsaFen.Tests
             public uint LogSize;
             public Func<int, bool> LoseFirstTime = i => false;   // chunk or entry index lost the first time it is sent
             public Func<int, bool> Repeat = i => false;          // sent twice
+            public Func<int, bool> LoseAlways = i => false;      // never arrives
             readonly HashSet<int> lost = new HashSet<int>();
             readonly MAVLink.MAVLinkParser parser = new MAVLink.MAVLinkParser();
             readonly List<byte> toRead = new List<byte>();
@@ -348,7 +349,7 @@ namespace torsaFen.Tests
                 }
             }
 
-            bool Lose(int index) => LoseFirstTime(index) && lost.Add(index);
+            bool Lose(int index) => LoseAlways(index) || LoseFirstTime(index) && lost.Add(index);
 
             // Packets take 20 ms to arrive, as over a radio link.
             readonly Queue<KeyValuePair<DateTime, byte[]>> inFlight = new Queue<KeyValuePair<DateTime, byte[]>>();
@@ -401,6 +402,7 @@ namespace torsaFen.Tests
         {
             public event EventHandler Aborted;
             public void UpdateStatus(string status) { }
+            public void Abort() => Aborted?.Invoke(this, EventArgs.Empty);
         }
 
         // A link reading the lossy vehicle on its own thread, as the connection thread does.
@@ -447,6 +449,24 @@ namespace torsaFen.Tests
                 Assert.True(done.Join(20000));
             });
             Assert.Equal(Enumerable.Range(0, (int)size).Select(n => LogByte(7, n)), File.ReadAllBytes(file));
+        }
+
+        [Fact]
+        public void AChunkThatNeverComesEndsTheDownloadOnAbortOrAfterFiveSilentSeconds()
+        {
+            foreach (bool abort in new[] { true, false })
+            {
+                var vehicle = new LossyVehicle { LogSize = 3017, LoseAlways = i => i == 5 };
+                var reporter = new Reporter();
+                WithLink(vehicle, link =>
+                {
+                    var done = new Thread(() => new LogDownloadController(link).DownloadToFile(reporter, 7, Path.Combine(TestEnvironment.UserData, "lost.ulg"), 3017));
+                    done.Start();
+                    Thread.Sleep(1000);
+                    if (abort) reporter.Abort();
+                    Assert.True(done.Join(abort ? 1000 : 10000));
+                });
+            }
         }
         #endregion
     }

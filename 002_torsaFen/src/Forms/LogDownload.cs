@@ -222,14 +222,7 @@ namespace torsaFen.Forms
                         if (aborted)
                             break;
                         string path = Path.Combine(folder, LogFileName(log));
-                        try
-                        {
-                            new LogDownloadController(link).DownloadToFile(this, log.id, path, log.size);
-                        }
-                        catch (ObjectDisposedException)
-                        {
-                            // Abort closes the file under the downloader.
-                        }
+                        new LogDownloadController(link).DownloadToFile(this, log.id, path, log.size);
                         if (!aborted && new FileInfo(path).Length == log.size)
                             done++;
                     }

@@ -251,12 +251,6 @@ namespace torsaFen.GDMavlink
             }
         }
 
-        /// <summary> Guided target at the vehicle's position. </summary>
-        public void SetTargetGlobalInt(double radius, double yaw)
-        {
-            SetTargetGlobalInt(VehicleLatitude, VehicleLongitude, VehicleAltitudeAMSL, radius, yaw);
-        }
-
         /// <summary> Guided target as commanded; a NaN altitude keeps the one known. </summary>
         public void SetTargetGlobalInt(double lat, double lon, double alt, double radius, double yaw)
         {

@@ -396,11 +396,11 @@ namespace torsaFen.Forms.Docking
         }
 
         /// <summary>
-        /// Main update loop
+        /// Main update loop; it ends when stopped, or when a reconnect started another one.
         /// </summary>
         private void mainloop()
         {
-            while (UI_UpdateThreadRun)
+            while (UI_UpdateThreadRun && UI_UpdateThread == Thread.CurrentThread)
             {
                 // While undocked, the loop idles at 1 s intervals instead of pushing updates.
                 if (!IsOnDock)

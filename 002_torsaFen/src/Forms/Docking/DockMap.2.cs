@@ -471,10 +471,10 @@ namespace torsaFen.Forms.Docking
                 case Follow_UAV.NotFollow:
                     break;
                 case Follow_UAV.UavInCenter:
-                    // The map is recentred only when the aircraft has moved more than 0.00005
-                    // degrees in either axis, so small jitter does not make it redraw.
-                    if ((Math.Abs(current.Lat - previousLocation.Lat) > 0.00005) ||
-                        (Math.Abs(current.Lng - previousLocation.Lng) > 0.00005))
+                    // The map is recentred only when the aircraft is more than 0.00005 degrees
+                    // off the map centre in either axis, so small jitter does not make it redraw.
+                    if ((Math.Abs(current.Lat - MainMap.Position.Lat) > 0.00005) ||
+                        (Math.Abs(current.Lng - MainMap.Position.Lng) > 0.00005))
                     {
                         MainMap.Position = current;
                     }
@@ -618,9 +618,9 @@ namespace torsaFen.Forms.Docking
                                     MainView.MavConnection.CurrentState.VehicleVTOL_Status == MavVtolState.FW ? MainView.MavConnection.CurrentState.GuidedPositionRadius : 0,
                                     MainView.MavConnection.CurrentState.GuidedPositionYaw,
                                     string.Format("Altitude({0}): {1} \nAGL({2}): {3} \nRadius({4}): {5}",
-                                    MainView.UnitsConverter.GetDistanceUnits, (int)MainView.MavConnection.CurrentState.GuidedPositionRelativeAlt,
-                                    MainView.UnitsConverter.GetDistanceUnits, alt,
-                                    MainView.UnitsConverter.GetDistanceUnits, MainView.MavConnection.CurrentState.GuidedPositionRadius));
+                                    MainView.UnitsConverter.GetDistanceUnits, (int)MainView.UnitsConverter.AltitudeToDisplayUnits(MainView.MavConnection.CurrentState.GuidedPositionRelativeAlt),
+                                    MainView.UnitsConverter.GetDistanceUnits, (int)MainView.UnitsConverter.AltitudeToDisplayUnits(alt),
+                                    MainView.UnitsConverter.GetDistanceUnits, (int)MainView.UnitsConverter.DistanceToDisplayUnits(MainView.MavConnection.CurrentState.GuidedPositionRadius)));
                 }
             }
             else

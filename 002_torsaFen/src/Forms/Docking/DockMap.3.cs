@@ -205,7 +205,8 @@ namespace torsaFen.Forms.Docking
                     double lat = inputDialog.Latitude;
                     double lon = inputDialog.Longitude;
 
-                    MainView.Mission.SelectedWaypoint = 5;
+                    // The new point is appended, so it becomes the selected one.
+                    MainView.Mission.SelectedWaypoint = MainView.Mission.WaypointCount;
                     Task.Run(() =>
                     {
                         try
@@ -246,6 +247,9 @@ namespace torsaFen.Forms.Docking
 
         private void toggleContextMenu()
         {
+            // The one-item Delete menu made by the last call is replaced below, so it is freed here.
+            if (MainMap.ContextMenuStrip != null && MainMap.ContextMenuStrip != MapActionsMenu && MainMap.ContextMenuStrip != MapPlanningToolsMenu)
+                MainMap.ContextMenuStrip.Dispose();
             if (MainView.MavConnection != null)
             {
                 // While armed, the in-flight actions menu is used whatever the tool mode or
@@ -464,7 +468,7 @@ namespace torsaFen.Forms.Docking
                         {
                             if (!string.IsNullOrEmpty(selectedConnection))
                             {
-                                lock (MainView.GetInstance().ActiveConnection)
+                                lock (MainView.GetInstance())
                                 {
                                     MainView.GetInstance().ActiveConnection = selectedConnection;
                                 }

@@ -212,9 +212,10 @@ public partial class DockMap
                 break;
         }
         // The first item of an empty mission is always forced into a VTOL takeoff at 35 m,
-        // whatever tool was picked. A takeoff placed into a mission that already has items becomes
-        // a plain waypoint.
-        if (tool != GdPlannerTools.TAKEOFF && MainView.Mission.WaypointCount == 0)
+        // whatever mission tool was picked; fences and rally points are not mission items. A
+        // takeoff placed into a mission that already has items becomes a plain waypoint.
+        if (tool != GdPlannerTools.TAKEOFF && tool != GdPlannerTools.RALLY && tool != GdPlannerTools.GEOFENCE
+            && tool != GdPlannerTools.GEOFENCE_CIRCLE && MainView.Mission.WaypointCount == 0)
         {
             temp.id = (ushort)MAVLink.MAV_CMD.VTOL_TAKEOFF;
             temp.alt = 35;

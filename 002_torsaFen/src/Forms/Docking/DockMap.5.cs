@@ -52,10 +52,9 @@ namespace torsaFen.Forms.Docking
                 float pointAlt = (float)Utilities.srtm.getAltitude(vehiclePosition.Lat + i * latDelta, vehiclePosition.Lng + i * lonDelta).alt;
 
                 // Return TRUE if part of the terrain is as tall or taller than the vehicle altitude
-                if (pointAlt <= 0) return false; // Invalid terrain altitude
-                // A sample of zero or below ends the whole check with false, even if later samples
-                // would have collided. Terrain at or below sea level is treated the same way as
-                // missing data.
+                // A sample of zero or below (no data, or sea level) is skipped; the later samples
+                // are still checked.
+                if (pointAlt <= 0) continue; // Invalid terrain altitude
                 if (pointAlt + minHeight >= currentVehicleAlt)
                 {
                     return true;
@@ -82,7 +81,7 @@ namespace torsaFen.Forms.Docking
                 float pointAlt = (float)Utilities.srtm.getAltitude(radiusPosition.Lat, radiusPosition.Lng).alt;
 
                 // Return TRUE if part of the terrain is as tall or taller than the vehicle altitude
-                if (pointAlt <= 0) return false; // Invalid terrain altitude
+                if (pointAlt <= 0) continue; // Invalid terrain altitude, the other samples still count
                 // The margin is inclusive. With minHeight 50, terrain at 450 flags a collision for
                 // an altitude of exactly 500.
                 if (pointAlt + minHeight >= currentVehicleAlt)
@@ -162,10 +161,8 @@ namespace torsaFen.Forms.Docking
             // Get loiter location and set it
             if (MainView.MavConnection.ParamList["NAV_LOITER_RAD"] != null) loiterRadius = MainView.MavConnection.ParamList["NAV_LOITER_RAD"].GetValue();
 
-            // lat and lng are not passed on. The radius fills the first argument and NaN the
-            // second, which picks a different SetTargetGlobalInt overload from the five-argument
-            // call used elsewhere.
-            MainView.MavConnection.CurrentState.SetTargetGlobalInt(loiterRadius, double.NaN);
+            // The hold point is the given position at the vehicle's altitude, with no yaw.
+            MainView.MavConnection.CurrentState.SetTargetGlobalInt(lat, lng, MainView.MavConnection.CurrentState.VehicleAltitudeAMSL, loiterRadius, double.NaN);
         }
 
         /// <summary>
@@ -232,12 +229,15 @@ namespace torsaFen.Forms.Docking
                         MessageColorManager.AddMessage("Loiter radius is invalid.", "GCS", "", "DockMessages");
                         return;
                     }
+                    // Convert to Ardupilot scale
+                    newRadius = (float)MainView.UnitsConverter.DistanceToApUnits(newRadius);
                 }
                 else return;
             }
             else
             {
-                // In multirotor yaw+radius mode, we don't want to set a loiter radius (even if 0 is included in mavlink cmd, it ignores it), so we create a non-zero value
+                // In multirotor yaw+radius mode, we don't want to set a loiter radius (even if 0 is included in mavlink cmd, it ignores it), so we create a non-zero value.
+                // GuidedPositionRadius is already in autopilot units.
                 if (newRadius == 0)
                 {
                     // Radii below 80 are raised to 80. The following line only replaces a result
@@ -247,10 +247,8 @@ namespace torsaFen.Forms.Docking
                 }      
             }
 
-            // Convert to Ardupilot scale
-            newRadius = (float)MainView.UnitsConverter.DistanceToApUnits(newRadius);
-            // This flag controls whether an explicit altitude goes out with the command. Without a
-            // risk, NaN is sent and the vehicle keeps its altitude.
+            // This flag, or an altitude given by the caller, sends an explicit altitude with the
+            // command. Otherwise NaN is sent and the vehicle keeps its altitude.
             bool groundCollisionRiskDetected = false;
 
             // Check terrain collision for vehicle's current position to the new position AND radius of the new position
@@ -323,9 +321,9 @@ namespace torsaFen.Forms.Docking
                 {  
                     // Prepare guided altitude if terrain collision is detected
                     float guidedAlt = float.NaN;
-                    // Passes the altitude only when a terrain risk was found. Otherwise NaN leaves
-                    // altitude to the autopilot, and newLocationAlt from the inputs is not sent.
-                    if (groundCollisionRiskDetected) guidedAlt = (float)newLocationAlt;
+                    // Passes the altitude when a terrain risk was found or the caller gave one.
+                    // Otherwise NaN leaves altitude to the autopilot.
+                    if (groundCollisionRiskDetected || !float.IsNaN(newAltitude)) guidedAlt = (float)newLocationAlt;
 
                     // Send "Loiter" command
                     bool result = MainView.MavConnection.DoCommand(MavCmd.MAV_CMD_DO_REPOSITION, -1, 1, newRadius, (float)newLocationYaw, (float)newLocationLat, (float)newLocationLng, guidedAlt);
@@ -356,7 +354,7 @@ namespace torsaFen.Forms.Docking
                     {
                         if (double.IsNaN(newLocationYaw)) ITB_ChangeLoiterYaw.Value = "NaN";
                         else ITB_ChangeLoiterYaw.Value = ((int)newLocationYaw).ToString();
-                        ITB_ChangeLoiterRadius.Value = ((int)MainView.MavConnection.CurrentState.GuidedPositionRadius).ToString();
+                        ITB_ChangeLoiterRadius.Value = ((int)MainView.UnitsConverter.DistanceToDisplayUnits(MainView.MavConnection.CurrentState.GuidedPositionRadius)).ToString();
                     }));
                 }
                 catch
@@ -404,8 +402,8 @@ namespace torsaFen.Forms.Docking
                     if (newLoiterYaw < 0)
                         newLoiterYaw += 360;
 
-                    // Get radius
-                    double loiterRadius = double.Parse(ITB_ChangeLoiterRadius.Value);
+                    // Get radius, shown in display units
+                    double loiterRadius = MainView.UnitsConverter.DistanceToApUnits(double.Parse(ITB_ChangeLoiterRadius.Value));
                     // The radius is raised to at least 80 to match the minimum enforced elsewhere.
                     loiterRadius = (loiterRadius < 80 ? 80 : loiterRadius);
 
@@ -417,9 +415,6 @@ namespace torsaFen.Forms.Docking
                     {
                         MessageColorManager.AddMessage("Loiter yaw disabled", "GCS", "", "DockMessages");
 
-                        // These icon assignments run on the worker thread. Any exception they
-                        // throw is reported as a failed yaw command, even though DoCommand may
-                        // already have been sent.
                         ITB_ChangeLoiterYaw.resetImageBlack = Resources.infinity_black_23;
                         ITB_ChangeLoiterYaw.resetImageWhite = Resources.infinity_white_23;
                     }
@@ -430,7 +425,8 @@ namespace torsaFen.Forms.Docking
                         ITB_ChangeLoiterYaw.resetImageBlack = Resources.loiter_b_23;
                         ITB_ChangeLoiterYaw.resetImageWhite = Resources.loiter_23;
                     }
-                    ITB_ChangeLoiterYaw.SwitchIcons(!MainView.isDayMode);
+                    // The button image is a control property, so it is set on the UI thread.
+                    MainView.InvokeIfRequired(this, () => ITB_ChangeLoiterYaw.SwitchIcons(!MainView.isDayMode));
                 }
                 catch
                 {
@@ -561,8 +557,8 @@ namespace torsaFen.Forms.Docking
                     // NaN lat/lon keeps the current position and only altitude changes. The radius
                     // is raised to 80 as elsewhere.
                     MainView.MavConnection.DoCommand(MavCmd.MAV_CMD_DO_REPOSITION, -1, 1, (Math.Abs(MainView.MavConnection.CurrentState.GuidedPositionRadius) < 80d ? 80f : (float)MainView.MavConnection.CurrentState.GuidedPositionRadius), (float)MainView.MavConnection.CurrentState.GuidedPositionYaw, float.NaN, float.NaN, newAlt);
-                    // The stored target keeps the old GuidedPositionAlt, not newAlt.
-                    MainView.MavConnection.CurrentState.SetTargetGlobalInt(MainView.MavConnection.CurrentState.GuidedPositionLat, MainView.MavConnection.CurrentState.GuidedPositionLon, MainView.MavConnection.CurrentState.GuidedPositionAlt, (Math.Abs(MainView.MavConnection.CurrentState.GuidedPositionRadius) < 80d ? 80f : (float)MainView.MavConnection.CurrentState.GuidedPositionRadius), MainView.MavConnection.CurrentState.GuidedPositionYaw);
+                    // The stored target takes the new altitude.
+                    MainView.MavConnection.CurrentState.SetTargetGlobalInt(MainView.MavConnection.CurrentState.GuidedPositionLat, MainView.MavConnection.CurrentState.GuidedPositionLon, newAlt, (Math.Abs(MainView.MavConnection.CurrentState.GuidedPositionRadius) < 80d ? 80f : (float)MainView.MavConnection.CurrentState.GuidedPositionRadius), MainView.MavConnection.CurrentState.GuidedPositionYaw);
 
                     // Set special mode flags
                     MainView.isGuidedModeSet = true;
@@ -782,8 +778,8 @@ namespace torsaFen.Forms.Docking
                     && MainView.GetInstance().IsConnected)
                 {
                     // Visibility changes only on a mode change, which saves redrawing on every
-                    // call. Disarming hides all controls but leaves the cached mode unchanged, so
-                    // the controls stay hidden after re-arming in the same mode.
+                    // call. Disarming hides all controls and forgets the mode, so re-arming in the
+                    // same mode shows them again.
                     if (_flightModeQuickControls != flightMode)
                     {
                         ITB_ChangeAirspeed.Visible = true;
@@ -810,6 +806,7 @@ namespace torsaFen.Forms.Docking
                     ITB_ChangeAltitude.Visible = false;
                     ITB_ChangeLoiterRadius.Visible = false;
                     ITB_ChangeLoiterYaw.Visible = false;
+                    _flightModeQuickControls = "";
                 }
             }));
         }

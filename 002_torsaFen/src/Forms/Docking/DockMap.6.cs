@@ -31,6 +31,7 @@ namespace torsaFen.Forms.Docking
             this.deleteSelectedWaypointToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.setAltitudeOverTerrainToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
+            this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
             this.insertWaypointBeforeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.insertWaypointAfterToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.insertPTCAfterToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -102,7 +103,7 @@ namespace torsaFen.Forms.Docking
             this.insertWaypointBeforeToolStripMenuItem,
             this.insertWaypointAfterToolStripMenuItem,
             this.insertPTCAfterToolStripMenuItem,
-            this.toolStripSeparator1,
+            this.toolStripSeparator2,
             this.setAsCurrentWaypointToolStripMenuItem});
             this.MapPlanningToolsMenu.Name = "MapPlanningToolsMenu";
             this.MapPlanningToolsMenu.Size = new System.Drawing.Size(198, 172);
@@ -144,6 +145,13 @@ namespace torsaFen.Forms.Docking
             this.toolStripSeparator1.Margin = new System.Windows.Forms.Padding(0, 0, 0, 1);
             this.toolStripSeparator1.Name = "toolStripSeparator1";
             this.toolStripSeparator1.Size = new System.Drawing.Size(194, 6);
+            // 
+            // toolStripSeparator2
+            // 
+            this.toolStripSeparator2.ForeColor = System.Drawing.Color.FromArgb(220, 220, 220);
+            this.toolStripSeparator2.Margin = new System.Windows.Forms.Padding(0, 0, 0, 1);
+            this.toolStripSeparator2.Name = "toolStripSeparator2";
+            this.toolStripSeparator2.Size = new System.Drawing.Size(194, 6);
             // 
             // insertWaypointBeforeToolStripMenuItem
             // 

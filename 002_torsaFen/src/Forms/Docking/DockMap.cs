@@ -101,6 +101,7 @@ namespace torsaFen.Forms.Docking
         public DarkLabel LBL_zoom;
         private ToolStripMenuItem setAltitudeOverTerrainToolStripMenuItem;
         private ToolStripSeparator toolStripSeparator1;
+        private ToolStripSeparator toolStripSeparator2;
         private ToolStripMenuItem insertWaypointBeforeToolStripMenuItem;
         private ToolStripMenuItem insertWaypointAfterToolStripMenuItem;
         private ToolStripMenuItem insertPTCAfterToolStripMenuItem;
@@ -636,6 +637,8 @@ namespace torsaFen.Forms.Docking
                 Interval = 5000  // Every 5 sec
             };
             geolocation_timer.Tick += (sender, e) => updateLaptopMarker();
+            // The timer goes with the map window.
+            Disposed += (sender, e) => geolocation_timer.Dispose();
         }
 
         private void updateLaptopMarker()

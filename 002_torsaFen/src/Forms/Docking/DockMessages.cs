@@ -59,7 +59,7 @@ namespace torsaFen.Forms.Docking
 
         /// <summary>
         /// Guards against starting a second loop; StopThread only clears this flag, and the loop
-        /// exits after its current one-second sleep.
+        /// exits after its current one-second sleep, or when a reconnect replaced it meanwhile.
         /// </summary>
         private bool UI_UpdateThreadRun = false;
         Thread UI_UpdateThread;
@@ -82,7 +82,7 @@ namespace torsaFen.Forms.Docking
         {
             int messagecount = 0;
 
-            while (UI_UpdateThreadRun)
+            while (UI_UpdateThreadRun && UI_UpdateThread == Thread.CurrentThread)
             {
                 int messagecount_new = 0;
                 if (MessageColorManager.GetMessages() != null)
@@ -187,12 +187,13 @@ namespace torsaFen.Forms.Docking
             string[] lines = box.Lines;
             if (lines.Length > maxLines)
             {
-                // Keep only the first 'maxLines' lines and trim the rest
-                string[] trimmedLines = lines.Take(maxLines - (maxLines/10)).ToArray();
-                // Reassigning Lines rebuilds the text, which can move the caret, so the view is
-                // scrolled back to the newest line.
-                box.Lines = trimmedLines;
+                // Keep only the first 'maxLines' lines and trim the rest: the text from the end of
+                // the last kept line is removed, so the kept lines keep their colours.
+                int cut = box.GetFirstCharIndexFromLine(maxLines - (maxLines/10)) - 1;
+                box.Select(cut, box.TextLength - cut);
+                box.SelectedText = "";
 
+                // Removing the text moves the caret, so the view is scrolled back to the newest line.
                 box.SelectionStart = 0;  // Ensure the caret stays at the top
                 box.ScrollToCaret();
             }

@@ -295,8 +295,8 @@ namespace torsaFen.Forms.Docking
         void mainloop()
         {
             // StopThread only clears this flag, so the loop ends at its next check, up to one
-            // sleep later.
-            while (UI_UpdateThreadRun) // Loop until thread is aborted or click disconnect
+            // sleep later; a loop that a reconnect replaced within that sleep ends too.
+            while (UI_UpdateThreadRun && UI_UpdateThread == Thread.CurrentThread) // Loop until thread is aborted or click disconnect
             {
                 // While the panel is hidden or undocked, the loop only polls once a second.
                 // Otherwise it updates every 400 ms.
@@ -756,8 +756,10 @@ namespace torsaFen.Forms.Docking
 
                 Dialog.Controls.Add(chk_box_quickview);
             }
-            // Modal; checking a box applies the choice and closes the dialog.
+            // Modal; checking a box applies the choice and closes the dialog, which a closed modal
+            // form does not free, so it is disposed here.
             Dialog.ShowDialog(this);
+            Dialog.Dispose();
         }
 
         private void setTM(TelemetryModule tm)
