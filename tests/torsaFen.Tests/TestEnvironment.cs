@@ -26,6 +26,8 @@ namespace torsaFen.Tests
             MainView.Mission = new torsaFen.MissionStorage.Mission();
             foreach (var name in new[] { "Connected", "Disconnected", "ColorModeSwitched" })
                 typeof(MainView).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            // A window closed while connected never heard the disconnect and still takes the messages.
+            typeof(Translate.MessageColorManager).GetField("OnMessageAdd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             var view = new MainView(false, true, args);
             view.Show();
             Pump();
