@@ -112,9 +112,7 @@ namespace torsaFen
                         // chunk index has been seen.
                         if (logsize == ms.Length &&
                             !(chunk_table.Count < ((logsize / 90) + 1))) {
-                            // stop
-                            ms.Close();
-                            mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
+                            // stop; the finally below closes the file and detaches the handler
                             return;
                         } else {
                             // request missing data packets
@@ -151,8 +149,6 @@ namespace torsaFen
                                     }
                                     progress_sender.UpdateStatus(string.Format("Fetching chunks: {0} / {1}", packetno, logsize / 90 + 1));
                                 }
-                                ms.Close();
-                                mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
                                 return;
                             }
                         }
@@ -160,7 +156,7 @@ namespace torsaFen
                     }
                 }
             } finally {
-                // Also after an exception: the file is closed and the handler detached.
+                // On every way out, an exception too: the file is closed and the handler detached.
                 ms.Close();
                 mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
             }
