@@ -28,6 +28,9 @@ namespace torsaFen.Tests
                 typeof(MainView).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             // A window closed while connected never heard the disconnect and still takes the messages.
             typeof(Translate.MessageColorManager).GetField("OnMessageAdd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            // Each connect fills the messages box with all messages so far; a new process starts with none.
+            var messages = (System.Collections.IList)typeof(Translate.MessageColorManager).GetField("messages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            lock (messages) messages.Clear();
             var view = new MainView(false, true, args);
             view.Show();
             Pump();
