@@ -66,8 +66,8 @@ namespace torsaFen
             // A count of uint.MaxValue asks the vehicle to stream everything from offset onward.
             RequestLogData(this.logID, offset, uint.MaxValue);
 
-            // The abort only flags: the loop below sees it and closes the file itself, so it never
-            // reads a stream closed under it.
+            // The abort stops taking packets and flags: the loop below sees it and closes the file
+            // itself, so it never reads a stream closed under it.
             progress_sender.Aborted += (s, e) => {
                     mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
                     isAborted = true;
