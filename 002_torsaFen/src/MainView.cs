@@ -91,7 +91,7 @@ namespace torsaFen
 
 
         public static UnitsConverter UnitsConverter;
-        public static int untisTypeIndex;
+        public static int unitsTypeIndex;
 
         public static float MissionMinAirspeed = 16f;
 
@@ -440,7 +440,7 @@ namespace torsaFen
                             { UnitsConverter.Initialize(UNITS_TYPE.IMPERIAL); }
                             break;
                     }
-                untisTypeIndex = UnitsConverter.unitsTypeIndex;
+                unitsTypeIndex = UnitsConverter.unitsTypeIndex;
                 }
             }
 
@@ -757,8 +757,8 @@ namespace torsaFen
         private void ReadPlugins()
         {
             StringBuilder sb = new StringBuilder();
-            PluginLoader.DeletePengingPlugins(ref sb);
-            PluginLoader.ExtractPengingPlugins(ref sb);
+            PluginLoader.DeletePendingPlugins(ref sb);
+            PluginLoader.ExtractPendingPlugins(ref sb);
             var plugins = PluginLoader.LoadPlugins(ref sb);
             if (plugins == null)
                 return;

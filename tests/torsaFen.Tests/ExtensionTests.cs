@@ -247,7 +247,7 @@ namespace torsaFen.Tests
                 File.Copy(typeof(DarkUI.Controls.DarkButton).Assembly.Location, Path.Combine(Plugins, "DarkUI.dll"));
                 File.WriteAllLines(DeleteList, new[] { "TrimPlugin", "", "NotInstalled" });
                 var report = new StringBuilder();
-                PluginLoader.DeletePengingPlugins(ref report);
+                PluginLoader.DeletePendingPlugins(ref report);
                 Assert.Equal(new[] { "DarkUI.dll" }, Directory.GetFiles(Plugins).Select(Path.GetFileName));
                 Assert.False(File.Exists(DeleteList));
                 Assert.Equal("", report.ToString());
@@ -267,7 +267,7 @@ namespace torsaFen.Tests
                 Directory.CreateDirectory(Plugins);
                 File.WriteAllText(Path.Combine(Plugins, "native.dll"), "not an assembly");
                 var report = new StringBuilder();
-                PluginLoader.ExtractPengingPlugins(ref report);
+                PluginLoader.ExtractPendingPlugins(ref report);
                 List<IPlugin> plugins = PluginLoader.LoadPlugins(ref report);
 
                 Assert.True(File.Exists(Path.Combine(Plugins, "TrimPlugin.dll")));

@@ -57,7 +57,7 @@ namespace torsaFen.GDMavlink
             public double Lon { get; set; }
             public double Alt { get; set; }
             public double Radius { get; set; }
-            public float YawRate { get; set; } = float.NaN;
+            public float Yaw { get; set; } = float.NaN;
         }
 
         /// <summary> PX4 flight modes by name: custom_mode = main mode &lt;&lt; 16 | sub mode &lt;&lt; 24. </summary>
@@ -238,7 +238,7 @@ namespace torsaFen.GDMavlink
         public double GuidedPositionAlt => PositionTargetGlobalInt.Alt;
         public double GuidedPositionRelativeAlt => PositionTargetGlobalInt.Alt - VehicleHomeAltitude;
         public double GuidedPositionRadius => PositionTargetGlobalInt.Radius;
-        public double GuidedPositionYaw => PositionTargetGlobalInt.YawRate;
+        public double GuidedPositionYaw => PositionTargetGlobalInt.Yaw;
 
         /// <summary> True once after the guided target changed (reading clears it). </summary>
         public bool TargetGlobalIntUpdated
@@ -260,7 +260,7 @@ namespace torsaFen.GDMavlink
                 Lon = lon,
                 Alt = double.IsNaN(alt) ? (PositionTargetGlobalInt.Alt != 0 ? PositionTargetGlobalInt.Alt : VehicleAltitudeAMSL) : alt,
                 Radius = radius,
-                YawRate = (float)yaw
+                Yaw = (float)yaw
             };
             targetUpdated = true;
         }
@@ -443,7 +443,7 @@ namespace torsaFen.GDMavlink
                         double alt = t.coordinate_frame == (byte)MAVLink.MAV_FRAME.GLOBAL_RELATIVE_ALT_INT ? t.alt + VehicleHomeAltitude : t.alt;
                         var old = PositionTargetGlobalInt;
                         if (old.Lat != t.lat_int / 1e7 || old.Lon != t.lon_int / 1e7 || old.Alt != alt)
-                            SetTargetGlobalInt(t.lat_int / 1e7, t.lon_int / 1e7, alt, old.Radius, old.YawRate);
+                            SetTargetGlobalInt(t.lat_int / 1e7, t.lon_int / 1e7, alt, old.Radius, old.Yaw);
                         break;
                     }
                 case MAVLink.MAVLINK_MSG_ID.DISTANCE_SENSOR:

@@ -17,13 +17,13 @@ namespace GDPlugin
     /// </summary>
     public static class PluginLoader
     {
-        // Where ModuleControlUI.DownloadModuleAndExtract puts the packages (zip) to install.
+        // Where ModuleControlUI.DownloadModule puts the packages (zip) to install.
         public static string PendingDirectory
         {
             get { return Path.Combine(Settings.GetUserDataDirectory(), "pending_plugins"); }
         }
 
-        public static void DeletePengingPlugins(ref StringBuilder report)
+        public static void DeletePendingPlugins(ref StringBuilder report)
         {
             string listFile = Path.Combine(Settings.GetUserDataDirectory(), "to_be_deleted.txt");
             if (!File.Exists(listFile))
@@ -48,7 +48,7 @@ namespace GDPlugin
             File.Delete(listFile);
         }
 
-        public static void ExtractPengingPlugins(ref StringBuilder report)
+        public static void ExtractPendingPlugins(ref StringBuilder report)
         {
             if (!Directory.Exists(PendingDirectory))
                 return;

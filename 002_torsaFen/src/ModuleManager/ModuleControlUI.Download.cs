@@ -10,7 +10,7 @@ namespace torsaFen.ModuleManager
         // Copies the module package (a zip) from ModulePathRemote (a file or http address) into
         // PluginLoader.PendingDirectory; PluginLoader unpacks it into the plug-ins folder at the
         // next start. True when the package was stored.
-        public bool DownloadModuleAndExtract()
+        public bool DownloadModule()
         {
             if (String.IsNullOrEmpty(ModulePathRemote))
                 return false;

@@ -121,7 +121,7 @@ namespace torsaFen.ModuleManager
         private void BTN_Update_Click(object sender, EventArgs e)
         {
             // A failed update keeps the button, so the user can retry.
-            if (DownloadModuleAndExtract())
+            if (DownloadModule())
                 BTN_Update.Visible = false;
             else
                 DarkMessageBox.ShowError("Unable to download " + _title + ". Please retry.", "Module update");
@@ -131,7 +131,7 @@ namespace torsaFen.ModuleManager
         {            
             // IsInstalled is only set when the download reports success, but Update is hidden
             // either way.
-            if (DownloadModuleAndExtract())
+            if (DownloadModule())
                 IsInstalled = true;
             else
                 DarkMessageBox.ShowError("Unable to download " + _title + ". Please retry.", "Module install");

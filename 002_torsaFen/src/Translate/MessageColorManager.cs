@@ -39,7 +39,7 @@ namespace Translate
             MessageColor color;
             if (!MessageColors.TryGetValue(level ?? "", out color))
                 color = new MessageColor();
-            var message = new MessageColored { Text = text, Source = source, Level = level, Target = target, TextColor = color };
+            var message = new MessageColored { Text = text, Source = source, Level = level, Target = target, Colors = color };
             lock (messages)
                 messages.Add(message);
             if (speak)

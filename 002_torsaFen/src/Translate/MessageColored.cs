@@ -7,6 +7,6 @@ namespace Translate
         public string Source { get; set; }
         public string Level { get; set; }
         public string Target { get; set; }
-        public MessageColor TextColor { get; set; }
+        public MessageColor Colors { get; set; }
     }
 }

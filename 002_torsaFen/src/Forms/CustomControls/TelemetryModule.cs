@@ -96,7 +96,7 @@ namespace torsaFen.Forms.CustomControls
             MeasurementType = display.MeasurementType;
 
             string text = display.Text;
-            string unit = UnitsConverter.MeasurementTypeConvert[MeasurementType].Item1[MainView.untisTypeIndex];
+            string unit = UnitsConverter.MeasurementTypeConvert[MeasurementType].Item1[MainView.unitsTypeIndex];
             if (!string.IsNullOrEmpty(unit))
                 text += " (" + unit + ")";
             Description = new LanguageProvider(typeof(TelemetryModule)).GetResourceValue(text);

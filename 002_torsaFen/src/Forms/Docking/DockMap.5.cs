@@ -386,7 +386,7 @@ namespace torsaFen.Forms.Docking
             float newLoiterYaw = float.Parse(loiterYawString, CultureInfo.InvariantCulture);
 
             // Set internally the new yaw
-            MainView.MavConnection.CurrentState.PositionTargetGlobalInt.YawRate = newLoiterYaw;
+            MainView.MavConnection.CurrentState.PositionTargetGlobalInt.Yaw = newLoiterYaw;
             ChangeLoiterYaw(newLoiterYaw);
         }
 

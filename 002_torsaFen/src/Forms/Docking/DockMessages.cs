@@ -129,10 +129,10 @@ namespace torsaFen.Forms.Docking
 
             // An empty TextColor means no custom colour, and the text keeps the box's current
             // selection colour.
-            if(message.TextColor.TextColor != Color.Empty)
+            if(message.Colors.TextColor != Color.Empty)
             {
-                box.SelectionColor = message.TextColor.TextColor;
-                box.SelectionBackColor = message.TextColor.BackgroundColor;
+                box.SelectionColor = message.Colors.TextColor;
+                box.SelectionBackColor = message.Colors.BackgroundColor;
             }
 
             box.AppendText(message.Text + "\r\n");
@@ -164,10 +164,10 @@ namespace torsaFen.Forms.Docking
             box.SelectionLength = 0;  // No text selected
 
             // Apply color if specified, otherwise use the default color
-            box.SelectionColor = message.TextColor.TextColor != Color.Empty ? message.TextColor.TextColor : box.ForeColor;
+            box.SelectionColor = message.Colors.TextColor != Color.Empty ? message.Colors.TextColor : box.ForeColor;
             // Falls back to the box colours so an uncoloured message does not inherit the previous
             // selection's colours.
-            box.SelectionBackColor = message.TextColor.BackgroundColor != Color.Empty ? message.TextColor.BackgroundColor : box.BackColor;
+            box.SelectionBackColor = message.Colors.BackgroundColor != Color.Empty ? message.Colors.BackgroundColor : box.BackColor;
 
             // Insert the message text (with timestamp) at the current caret position
             box.SelectedText = fullMessage;

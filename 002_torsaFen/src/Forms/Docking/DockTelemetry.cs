@@ -388,7 +388,7 @@ namespace torsaFen.Forms.Docking
                                 setTM(t);
 
                             object val = t.ValueGetter(MainView.MavConnection.CurrentState);
-                            if (val is float f) val = (float)UnitsConverter.MeasurementTypeConvert[t.MeasurementType].Item2[MainView.untisTypeIndex](f); // to the unit shown
+                            if (val is float f) val = (float)UnitsConverter.MeasurementTypeConvert[t.MeasurementType].Item2[MainView.unitsTypeIndex](f); // to the unit shown
 
                             // The remaining-time estimate is computed only while some module shows
                             // missionTimeLeft.
@@ -425,8 +425,8 @@ namespace torsaFen.Forms.Docking
                             }
                             // The unit text comes from the converter table for the module's
                             // MeasurementType and the unit system selected by
-                            // MainView.untisTypeIndex.
-                            t.Number = t.Number + " " + UnitsConverter.MeasurementTypeConvert[t.MeasurementType].Item1[MainView.untisTypeIndex];
+                            // MainView.unitsTypeIndex.
+                            t.Number = t.Number + " " + UnitsConverter.MeasurementTypeConvert[t.MeasurementType].Item1[MainView.unitsTypeIndex];
                         }
                     }));
 
