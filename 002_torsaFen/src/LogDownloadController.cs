@@ -20,7 +20,7 @@ namespace torsaFen
         private const int MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN = 90;
 
         private MAVLinkInterface mavInterface = null;
-        private FileStream ms;
+        private FileStream logFile;
         private ushort logID;
         private uint offset;
 
@@ -55,7 +55,7 @@ namespace torsaFen
         /// </summary>
         public void DownloadToFile(IProgressReporterDialog progress_sender, ushort logID, string fullPath, uint logsize = 0) {
             chunk_table = new Hashtable();
-            ms = new FileStream(fullPath, FileMode.Create, FileAccess.Write);
+            logFile = new FileStream(fullPath, FileMode.Create, FileAccess.Write);
             this.logID = logID;
             offset = 0;
             isFinished = false;
@@ -74,17 +74,17 @@ namespace torsaFen
                     isFinished = true;
                  };
 
-            uint seconbackup1 = 0;
-            uint bytescountsec = 0;
+            uint bytesLastSecond = 0;
+            uint bytesAtLastCheck = 0;
             DateTime lasttimecheck = DateTime.Now;
             try {
                 while (!isFinished) {
 
-                    // Once a second, seconbackup1 becomes the bytes received in the last second.
+                    // Once a second, bytesLastSecond becomes the bytes received in the last second.
                     // Multiplying by 0.008 gives kbit/s; for example, 5000 B gives 40 kbps.
                     if (DateTime.Now > lasttimecheck.AddSeconds(1)) {
-                        seconbackup1 = totalBytesDownloaded - bytescountsec;
-                        bytescountsec = totalBytesDownloaded;
+                        bytesLastSecond = totalBytesDownloaded - bytesAtLastCheck;
+                        bytesAtLastCheck = totalBytesDownloaded;
                         lasttimecheck = DateTime.Now;
                     }
 
@@ -101,7 +101,7 @@ namespace torsaFen
                     progress_sender.UpdateStatus(string.Format("Downloading: {0} kb / {1} kb ({2} kbps)",
                                 Math.Round((float)totalBytesDownloaded/1024, 2),
                                 Math.Round((float)logsize/1024),
-                                Math.Round((double)seconbackup1*0.008, 2)
+                                Math.Round(bytesLastSecond*0.008, 2)
                     ));
 
 
@@ -110,8 +110,8 @@ namespace torsaFen
                     if (isFinished && !isAborted) {
                         // The download is done only when the file length equals logsize and every
                         // chunk index has been seen.
-                        if (logsize == ms.Length &&
-                            !(chunk_table.Count < ((logsize / 90) + 1))) {
+                        if (logsize == logFile.Length &&
+                            chunk_table.Count >= ((logsize / MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN) + 1)) {
                             // stop; the finally below closes the file and detaches the handler
                             return;
                         } else {
@@ -119,7 +119,7 @@ namespace torsaFen
                             var startindex = -1;
                             var missingpackets = 0;
                             // Counts the gaps and records the byte offset of the first missing chunk.
-                            for (int a = 0; a < ((logsize / 90) + 1); a++) {
+                            for (int a = 0; a < ((logsize / MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN) + 1); a++) {
                                 if (!chunk_table.ContainsKey(a.ToString())) {
                                     missingpackets++;
                                     if (startindex < 0)
@@ -141,13 +141,12 @@ namespace torsaFen
                                 // With few gaps, each missing chunk is requested as 90 bytes and
                                 // polled every 100 ms until the handler records it, the user aborts,
                                 // or the vehicle has sent nothing for 5 s.
-                                for (int packetno = 0; packetno < ((logsize / 90) + 1); packetno++) {
+                                for (int packetno = 0; packetno < ((logsize / MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN) + 1); packetno++) {
                                     while (!chunk_table.ContainsKey(packetno.ToString()) && !isAborted && DateTime.Now < timeOutCounter.AddSeconds(5)) {
-                                        var xx = 90u;
-                                        RequestLogData(this.logID, (uint)(packetno * MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN), xx);
+                                        RequestLogData(this.logID, (uint)(packetno * MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN), MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN);
                                         System.Threading.Thread.Sleep(100);
                                     }
-                                    progress_sender.UpdateStatus(string.Format("Fetching chunks: {0} / {1}", packetno, logsize / 90 + 1));
+                                    progress_sender.UpdateStatus(string.Format("Fetching chunks: {0} / {1}", packetno, logsize / MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN + 1));
                                 }
                                 return;
                             }
@@ -157,7 +156,7 @@ namespace torsaFen
                 }
             } finally {
                 // On every way out, an exception too: the file is closed and the handler detached.
-                ms.Close();
+                logFile.Close();
                 mavInterface.MAV.OnPacketReceived -= MAV_OnPacketReceived;
             }
         }
@@ -173,7 +172,7 @@ namespace torsaFen
             req.ofs = offset;
             req.count = count;
 
-            mavInterface.generatePacket((byte)MAVLink.MAVLINK_MSG_ID.LOG_REQUEST_DATA, req, this.mavInterface.MAV.sysid, this.mavInterface.MAV.compid);
+            mavInterface.generatePacket((uint)MAVLink.MAVLINK_MSG_ID.LOG_REQUEST_DATA, req, this.mavInterface.MAV.sysid, this.mavInterface.MAV.compid);
         }
 
         void MAV_OnPacketReceived(object sender, MAVLink.MAVLinkMessage message)
@@ -198,9 +197,9 @@ namespace torsaFen
                     chunk_table[(logpacket.ofs / MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN).ToString()] = 1;
                     // Seeking to the packet offset lets out-of-order or refetched chunks land in
                     // place. Writing past the end extends the file.
-                    if (ms.Position != logpacket.ofs)
-                        ms.Seek(logpacket.ofs, SeekOrigin.Begin);
-                    ms.Write(logpacket.data, 0, logpacket.count);
+                    if (logFile.Position != logpacket.ofs)
+                        logFile.Seek(logpacket.ofs, SeekOrigin.Begin);
+                    logFile.Write(logpacket.data, 0, logpacket.count);
                     totalBytesDownloaded += logpacket.count;
                 }
 

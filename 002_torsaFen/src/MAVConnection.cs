@@ -95,14 +95,14 @@ namespace torsaFen
                     }
                 case CONNECTION_TYPE.UDP:
                     {
-                        string pwdHash = string.Empty;
+                        string keyBase64 = string.Empty;
                         // The optional fourth field is base64; invalid text throws from
                         // FromBase64String.
                         if (conndetails.Length == 4) {
-                            pwdHash = conndetails[3];
+                            keyBase64 = conndetails[3];
                         }
 
-                        Communication.CommUdp udpPort = new Communication.CommUdp(Convert.FromBase64String(pwdHash));
+                        Communication.CommUdp udpPort = new Communication.CommUdp(Convert.FromBase64String(keyBase64));
                         udpPort.DestIP = conndetails[0];
                         udpPort.DestPort = conndetails[1];
                         if (conndetails.Length > 2)

@@ -12,41 +12,41 @@ namespace torsaFen {
 
         private List<MAVConnection> connections = new List<MAVConnection>();
 
-        public bool AddConnection(MAVConnection connectionInterface) {
+        public bool AddConnection(MAVConnection connection) {
             // A connection whose constructor failed has an empty name and is rejected here.
-            if (string.IsNullOrEmpty(connectionInterface.ConnectionName))
+            if (string.IsNullOrEmpty(connection.ConnectionName))
                 return false;
 
             lock (connections)
             {
-                var removeIf = connections.Find(x => x.ConnectionName.Equals(connectionInterface.ConnectionName));
+                var existing = connections.Find(x => x.ConnectionName.Equals(connection.ConnectionName));
 
                 // With the same name, the new connection is started and added before the old one is
                 // stopped and removed.
-                if (removeIf != null) {
-                    connectionInterface.StartConnectionThread();
-                    connections.Add(connectionInterface);
+                if (existing != null) {
+                    connection.StartConnectionThread();
+                    connections.Add(connection);
 
-                    removeIf.StopConnectionThread();
-                    connections.Remove(removeIf);
+                    existing.StopConnectionThread();
+                    connections.Remove(existing);
 
                     return true;
                 }
 
-                connectionInterface.StartConnectionThread();
-                connections.Add(connectionInterface);
+                connection.StartConnectionThread();
+                connections.Add(connection);
 
                 return true;
             }
         }
 
-        public bool RemoveConnection(MAVConnection connectionInterface) {
+        public bool RemoveConnection(MAVConnection connection) {
             lock (connections)
             {
-                if (connections.Contains(connectionInterface))
+                if (connections.Contains(connection))
                 {
-                    connectionInterface.StopConnectionThread();
-                    connections.Remove(connectionInterface);
+                    connection.StopConnectionThread();
+                    connections.Remove(connection);
 
                     return true;
                 }
@@ -58,11 +58,11 @@ namespace torsaFen {
         public bool RemoveConnectionByName(string name) {
             lock (connections)
             {
-                var removeIf = connections.Find(x => x.ConnectionName.Equals(name));
+                var existing = connections.Find(x => x.ConnectionName.Equals(name));
 
-                if (removeIf != null) {
-                    removeIf.StopConnectionThread();
-                    connections.Remove(removeIf);
+                if (existing != null) {
+                    existing.StopConnectionThread();
+                    connections.Remove(existing);
 
                     return true;
                 }

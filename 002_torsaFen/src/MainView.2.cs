@@ -19,7 +19,7 @@ namespace torsaFen
             // A key a handler took is not handled again here.
             if (!e.Handled)
             {
-                if (e.Modifiers == (Keys.Control))
+                if (e.Modifiers == Keys.Control)
                 {
                     switch (e.KeyCode)
                     {
@@ -49,14 +49,14 @@ namespace torsaFen
                             break;
                     }
                 }
-                else if (e.Modifiers == (Keys.None))
+                else if (e.Modifiers == Keys.None)
                 {
-                    switch ((e.KeyCode))
+                    switch (e.KeyCode)
                     {
-                        case (Keys.PageUp):
+                        case Keys.PageUp:
                             _dockMap.MainMap.Zoom++;
                             break;
-                        case (Keys.PageDown):
+                        case Keys.PageDown:
                             _dockMap.MainMap.Zoom--;
                             break;
                     }

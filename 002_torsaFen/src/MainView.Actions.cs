@@ -64,7 +64,7 @@ namespace torsaFen
                     break;
             }
 
-            if (_dockMap.FollowUAV != 0)
+            if (_dockMap.FollowUAV != DockMap.Follow_UAV.NotFollow)
                 BTN_FollowUAV.Image = isDayMode ? Resources.folowEnabled : Resources.folowEnabled_b;
             else
                 BTN_FollowUAV.Image = isDayMode ? Resources.folowDisabled : Resources.folowDisabled_b;
@@ -293,7 +293,7 @@ namespace torsaFen
                 }
                 if (MavConnection.CurrentState.EstimatorStatus.IsValid)
                 {
-                    ushort flags = (ushort)MavConnection.CurrentState.EstimatorStatus.Flags;
+                    ushort flags = MavConnection.CurrentState.EstimatorStatus.Flags;
                     healthText.AppendLine("Velocity HV: " + Helpers.GetBitDigit(flags, 1) + " " + Helpers.GetBitDigit(flags, 2));
                     healthText.AppendLine("Rel.Pos.H: " + Helpers.GetBitDigit(flags, 3));
                     healthText.AppendLine("Abs.Pos.HV: " + Helpers.GetBitDigit(flags, 4) + " " + Helpers.GetBitDigit(flags, 5));

@@ -233,7 +233,7 @@ namespace torsaFen
             googleHybridToolStripMenuItem.ForeColor = Color.FromArgb(220, 220, 220);
             googleHybridToolStripMenuItem.Image = (Image)resources.GetObject("googleHybridToolStripMenuItem.Image");
             googleHybridToolStripMenuItem.Name = "googleHybridToolStripMenuItem";
-            googleHybridToolStripMenuItem.ShortcutKeys = Keys.LButton | Keys.ShiftKey | Keys.Space | Keys.Alt;
+            googleHybridToolStripMenuItem.ShortcutKeys = Keys.D1 | Keys.Alt;
             googleHybridToolStripMenuItem.Size = new System.Drawing.Size(257, 26);
             googleHybridToolStripMenuItem.Text = "Google Hybrid Map";
             googleHybridToolStripMenuItem.Click += googleHybridToolStripMenuItem_Click;
@@ -242,7 +242,7 @@ namespace torsaFen
             // 
             hybridTerrainToolStripMenuItem.ForeColor = Color.FromArgb(220, 220, 220);
             hybridTerrainToolStripMenuItem.Name = "hybridTerrainToolStripMenuItem";
-            hybridTerrainToolStripMenuItem.ShortcutKeys = Keys.RButton | Keys.ShiftKey | Keys.Space | Keys.Alt;
+            hybridTerrainToolStripMenuItem.ShortcutKeys = Keys.D2 | Keys.Alt;
             hybridTerrainToolStripMenuItem.Size = new System.Drawing.Size(257, 26);
             hybridTerrainToolStripMenuItem.Text = "Google Terrain Map";
             hybridTerrainToolStripMenuItem.Click += hybridTerrainToolStripMenuItem_Click;
@@ -251,7 +251,7 @@ namespace torsaFen
             // 
             openStreetMapToolStripMenuItem.ForeColor = Color.FromArgb(220, 220, 220);
             openStreetMapToolStripMenuItem.Name = "openStreetMapToolStripMenuItem";
-            openStreetMapToolStripMenuItem.ShortcutKeys = Keys.LButton | Keys.RButton | Keys.ShiftKey | Keys.Space | Keys.Alt;
+            openStreetMapToolStripMenuItem.ShortcutKeys = Keys.D3 | Keys.Alt;
             openStreetMapToolStripMenuItem.Size = new System.Drawing.Size(257, 26);
             openStreetMapToolStripMenuItem.Text = "Open Street Map";
             openStreetMapToolStripMenuItem.Click += openStreetMapToolStripMenuItem_Click;

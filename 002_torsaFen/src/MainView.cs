@@ -852,7 +852,7 @@ namespace torsaFen
                         if (plugin.MenuPath.Split('/').Length > 1)
                         {
                             string[] path = plugin.MenuPath.Split('/');
-                            bool haveToAddInRoot = false;
+                            bool itemPlaced = false;
                             foreach (object item in TopMenuToolStrip.Items)
                             {
                                 ToolStripDropDownButton ptr = item as ToolStripDropDownButton;
@@ -860,7 +860,7 @@ namespace torsaFen
                                 {
                                     if (ptr.Text.Equals(path[0]))
                                     {
-                                        haveToAddInRoot = true;
+                                        itemPlaced = true;
                                         ptr.DropDownItems.Add(newItem);
                                         break;
                                     }
@@ -873,7 +873,7 @@ namespace torsaFen
                                         {
                                             if (plugin.InsertAfter == ptrItem.Name)
                                             {
-                                                haveToAddInRoot = true;
+                                                itemPlaced = true;
                                                 ToolStripDropDownButton rootItem = new ToolStripDropDownButton() { Text = path[0] };
                                                 rootItem.DropDownItems.Add(newItem);
                                                 var atIndex = TopMenuToolStrip.Items.IndexOf(ptrItem);
@@ -888,7 +888,7 @@ namespace torsaFen
                                     }
                                 }
                             }
-                            if (!haveToAddInRoot)
+                            if (!itemPlaced)
                             {
                                 ToolStripDropDownButton rootItem = new ToolStripDropDownButton() { Text = path[0] };
                                 rootItem.DropDownItems.Add(newItem);
@@ -1545,7 +1545,7 @@ namespace torsaFen
             var keywords = new ValueInputDialog("Navigate To","");
             if(keywords.Result == DialogResult.OK)
             {
-                GeoCoderStatusCode status = _dockMap.MainMap.SetPositionByKeywords(keywords.Value);
+                _dockMap.MainMap.SetPositionByKeywords(keywords.Value);
             }
         }
         
@@ -1600,7 +1600,7 @@ namespace torsaFen
             if(Mission.WaypointCount > 0)
             {
                 try {
-                    if (_dockMap.IsHandleCreated == true)
+                    if (_dockMap.IsHandleCreated)
                     {
                         _dockMap.BeginInvoke((MethodInvoker)delegate ()
                         {
@@ -1662,7 +1662,7 @@ namespace torsaFen
             using (OpenFileDialog fd = new OpenFileDialog())
             {
                 fd.Filter = "Mission File|*.plan";
-                DialogResult result = fd.ShowDialog();
+                fd.ShowDialog();
                 var file = fd.FileName;
 
                 if (File.Exists(file))
@@ -1680,7 +1680,7 @@ namespace torsaFen
             using (OpenFileDialog fd = new OpenFileDialog())
             {
                 fd.Filter = "Mission File|*.plan";
-                DialogResult result = fd.ShowDialog();
+                fd.ShowDialog();
                 var file = fd.FileName;
 
                 if (File.Exists(file))
@@ -1760,8 +1760,8 @@ namespace torsaFen
                 item.Checked = DockPanel.ContainsContent(tool);
                 item.Click += (object sender, EventArgs e) => {
                     ToggleToolWindow(tool as DarkToolWindow);
-                    ToolStripMenuItem tst = sender as ToolStripMenuItem;
-                    tst.Checked = DockPanel.Contains(tool);
+                    ToolStripMenuItem clickedItem = sender as ToolStripMenuItem;
+                    clickedItem.Checked = DockPanel.Contains(tool);
                 };
                 Menu_View.DropDownItems.Add(item);
             }
@@ -1821,7 +1821,7 @@ namespace torsaFen
             if (MavConnection != null && MavConnection.IsConnected
                 && MavConnection.CurrentState.GpsRawInt.IsValid)
             {
-                homePosition = (PointLatLng)MavConnection.CurrentState.VehiclePositionAlt;
+                homePosition = MavConnection.CurrentState.VehiclePositionAlt;
                 takeoffLand_bearing_deg = MavConnection.CurrentState.VehicleYaw;
                 simpleLoiterWizard_proceed();
             }
@@ -2034,8 +2034,8 @@ namespace torsaFen
             }
             catch { }
             // Map cache engine settings.
-            GMap.NET.Singleton<GMaps>.Instance.CacheOnIdleRead = false;
-            GMap.NET.Singleton<GMaps>.Instance.BoostCacheEngine = true;
+            GMaps.Instance.CacheOnIdleRead = false;
+            GMaps.Instance.BoostCacheEngine = true;
 
             // Save last map state
             Settings.Instance["MainHeight"] = this.Height.ToString();
@@ -2132,7 +2132,7 @@ namespace torsaFen
                     {
                         fd.Filter = "tLog file |*.tlog";
                         fd.InitialDirectory = Settings.Instance.LogDir;
-                        DialogResult result = fd.ShowDialog();
+                        fd.ShowDialog();
                         var file = fd.FileName;
                         if (File.Exists(file))
                             connectionArgs = new string[] { "TLOG_FILE", file, string.Empty, "main" };
