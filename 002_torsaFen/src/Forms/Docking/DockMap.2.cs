@@ -45,7 +45,7 @@ namespace torsaFen.Forms.Docking
             {
                 // Two decimals are used, with any comma turned into a point, so the text parses
                 // the same way under any culture.
-                ITB_ChangeAirspeed.Value = MainView.UnitsConverter.SpeedToDisplayUnits((double)MainView.MavConnection.CurrentState.VehicleAirSpeed).ToString("0.00").Replace(',', '.');
+                ITB_ChangeAirspeed.Value = MainView.UnitsConverter.SpeedToDisplayUnits(MainView.MavConnection.CurrentState.VehicleAirSpeed).ToString("0.00").Replace(',', '.');
             };
             ITB_ChangeAirspeed.OnValueChanged += (sender, e) => BTN_ChangeAirspeed_Click(sender, e);
             ITB_ChangeAirspeed.OnIncreaseClicked += (sender, e) =>
@@ -107,10 +107,10 @@ namespace torsaFen.Forms.Docking
 
         void SetLoiterYawValue()
         {
-            double val = MainView.MavConnection.CurrentState.GuidedPositionYaw;
+            double guidedYaw = MainView.MavConnection.CurrentState.GuidedPositionYaw;
             // With no yaw target (NaN), the box shows 0. Otherwise the yaw is rounded to whole
             // degrees.
-            ITB_ChangeLoiterYaw.Value = double.IsNaN(val) ? "0" : ((int)Math.Round(val)).ToString();
+            ITB_ChangeLoiterYaw.Value = double.IsNaN(guidedYaw) ? "0" : ((int)Math.Round(guidedYaw)).ToString();
             eightShapeRadius();
         }
 
@@ -385,7 +385,7 @@ namespace torsaFen.Forms.Docking
                 // The GPS warning is raised when there are 3 or fewer satellites, the fix type is
                 // below 3, or the raw GPS data is invalid. The branches below then pick the most
                 // specific label.
-                if (MainView.GetInstance().IsConnected && ((MainView.MavConnection.CurrentState.VehicleGPS_Count <= 3 || (byte)MainView.MavConnection.CurrentState.GpsRawInt.FixType < 3) || !MainView.MavConnection.CurrentState.GpsRawInt.IsValid))
+                if (MainView.GetInstance().IsConnected && ((MainView.MavConnection.CurrentState.VehicleGPS_Count <= 3 || MainView.MavConnection.CurrentState.GpsRawInt.FixType < GpsFixType.Fix3D) || !MainView.MavConnection.CurrentState.GpsRawInt.IsValid))
                 {
                     MainMap.ShowWarningOverlay = true;
                     // Once GPS OFF has been reported, isGpsOffForced stays set, so later passes
@@ -483,11 +483,9 @@ namespace torsaFen.Forms.Docking
                     var localPosition = MainMap.FromLatLngToLocal(current);
                     // The map is moved only when the aircraft comes within the border (in pixels)
                     // of the map edge.
-                    if (localPosition.X >= border && localPosition.X <= MainMap.Width - border &&
+                    if (!(localPosition.X >= border && localPosition.X <= MainMap.Width - border &&
                         localPosition.Y >= border &&
-                        localPosition.Y <= MainMap.Height - border)
-                    { }
-                    else
+                        localPosition.Y <= MainMap.Height - border))
                     {
                         MainMap.Position = current;
                     }
@@ -513,7 +511,7 @@ namespace torsaFen.Forms.Docking
                         // because the check reads the waypoint two places back.
                         if (index > 2)
                         {
-                            if (MainView.Mission.GetWaypoint(index - 2).Waypoint.id == 189)
+                            if (MainView.Mission.GetWaypoint(index - 2).Waypoint.id == (ushort)MAVLink.MAV_CMD.DO_LAND_START)
                                 setFenceReturn = false;
                             else
                                 setFenceReturn = true;
@@ -565,8 +563,7 @@ namespace torsaFen.Forms.Docking
             // accuracy circle comes from the active connection for all of them.
             if (MainView.MavManagerCapacity > 0)
             {
-                var tup = MainView.GetPlanesPositions();
-                foreach (var p in tup)
+                foreach (var p in MainView.GetPlanesPositions())
                 {
                     var con = MainView.GetConnectionByName(p.Item3);
                     var vtol = MavVtolState.UNDEFINED;
@@ -611,7 +608,7 @@ namespace torsaFen.Forms.Docking
                     this.GDMap.guidedoverlay.Markers.Clear();
                     // The AGL label is the target altitude minus the terrain height from srtm at
                     // the target point.
-                    int alt = (int)Math.Floor(MainView.MavConnection.CurrentState.GuidedPositionAlt - srtm.getAltitude(MainView.MavConnection.CurrentState.GuidedPositionLat, MainView.MavConnection.CurrentState.GuidedPositionLon, 16.0).alt);
+                    int agl = (int)Math.Floor(MainView.MavConnection.CurrentState.GuidedPositionAlt - srtm.getAltitude(MainView.MavConnection.CurrentState.GuidedPositionLat, MainView.MavConnection.CurrentState.GuidedPositionLon, 16.0).alt);
                     this.GDMap.addGotoHereMarker(-1,
                                     MainView.MavConnection.CurrentState.GuidedPositionLon,
                                     MainView.MavConnection.CurrentState.GuidedPositionLat,
@@ -619,7 +616,7 @@ namespace torsaFen.Forms.Docking
                                     MainView.MavConnection.CurrentState.GuidedPositionYaw,
                                     string.Format("Altitude({0}): {1} \nAGL({2}): {3} \nRadius({4}): {5}",
                                     MainView.UnitsConverter.GetDistanceUnits, (int)MainView.UnitsConverter.AltitudeToDisplayUnits(MainView.MavConnection.CurrentState.GuidedPositionRelativeAlt),
-                                    MainView.UnitsConverter.GetDistanceUnits, (int)MainView.UnitsConverter.AltitudeToDisplayUnits(alt),
+                                    MainView.UnitsConverter.GetDistanceUnits, (int)MainView.UnitsConverter.AltitudeToDisplayUnits(agl),
                                     MainView.UnitsConverter.GetDistanceUnits, (int)MainView.UnitsConverter.DistanceToDisplayUnits(MainView.MavConnection.CurrentState.GuidedPositionRadius)));
                 }
             }

@@ -52,14 +52,14 @@ namespace torsaFen.Forms.Docking
                             // The extra confirmation is only for items with id 21 or 85 while in
                             // fixed-wing flight or a transition. Answering No cancels the whole
                             // action.
-                            if (gotoWP.Waypoint.id == 21 || gotoWP.Waypoint.id == 85)
+                            if (gotoWP.Waypoint.id == (ushort)MAVLink.MAV_CMD.LAND || gotoWP.Waypoint.id == (ushort)MAVLink.MAV_CMD.VTOL_LAND)
                             {
                                 if (MainView.MavConnection.CurrentState.VehicleVTOL_Status == MavLinkNet.MavVtolState.MAV_VTOL_STATE_FW ||
                                     MainView.MavConnection.CurrentState.VehicleVTOL_Status == MavLinkNet.MavVtolState.MAV_VTOL_STATE_TRANSITION_TO_FW ||
                                     MainView.MavConnection.CurrentState.VehicleVTOL_Status == MavLinkNet.MavVtolState.MAV_VTOL_STATE_TRANSITION_TO_MC)
                                 {
-                                    ConfirmationDialog dialog2 = new ConfirmationDialog(L.GetResourceValue("NEXT WAYPOINT"), L.GetResourceValue("Set next waypoint to LAND?"), L.GetResourceValue("Yes"), L.GetResourceValue("No"));
-                                    if (dialog2.Result == System.Windows.Forms.DialogResult.Abort) return;
+                                    ConfirmationDialog landDialog = new ConfirmationDialog(L.GetResourceValue("NEXT WAYPOINT"), L.GetResourceValue("Set next waypoint to LAND?"), L.GetResourceValue("Yes"), L.GetResourceValue("No"));
+                                    if (landDialog.Result == System.Windows.Forms.DialogResult.Abort) return;
                                 }
                             }
 
@@ -112,8 +112,8 @@ namespace torsaFen.Forms.Docking
                             // already in it.
                             if (!MainView.MavConnection.CurrentState.VehicleFlightMode.Equals("MISSION"))
                             {
-                                ConfirmationDialog dialog1 = new ConfirmationDialog(L.GetResourceValue("CONTINUE MISSION"), L.GetResourceValue("Switch flight mode to mission?"), L.GetResourceValue("Yes"), L.GetResourceValue("No"));
-                                if (dialog1.Result == DialogResult.Yes)
+                                ConfirmationDialog missionModeDialog = new ConfirmationDialog(L.GetResourceValue("CONTINUE MISSION"), L.GetResourceValue("Switch flight mode to mission?"), L.GetResourceValue("Yes"), L.GetResourceValue("No"));
+                                if (missionModeDialog.Result == DialogResult.Yes)
                                 {
                                     Task.Run(() =>
                                     {
@@ -237,8 +237,7 @@ namespace torsaFen.Forms.Docking
                 return;
             }
 
-            var mission = MainView.Mission;
-            using (CameraPOIList cameraPOIs = new CameraPOIList("CameraPOI list", mission))
+            using (CameraPOIList cameraPOIs = new CameraPOIList("CameraPOI list", MainView.Mission))
             {
                 // Shown modal and owned by this form. It is disposed when closed.
                 cameraPOIs.ShowDialog(this);
@@ -274,14 +273,14 @@ namespace torsaFen.Forms.Docking
                     // items below are still enabled for the next time that menu is shown.
                     if (!isSelectedPointIsNavigation)
                     {
-                        DarkContextMenu darkName = new DarkContextMenu();
+                        DarkContextMenu deleteOnlyMenu = new DarkContextMenu();
                         ToolStripMenuItem menuitem = new ToolStripMenuItem
                         {
                             Text = L.GetResourceValue("Delete waypoint")
                         };
                         menuitem.Click += deleteSelectedWaypointToolStripMenuItem_Click;
-                        darkName.Items.AddRange(new ToolStripItem[] { menuitem });
-                        MainMap.ContextMenuStrip = darkName;
+                        deleteOnlyMenu.Items.AddRange(new ToolStripItem[] { menuitem });
+                        MainMap.ContextMenuStrip = deleteOnlyMenu;
                     }
                     // Find(...).First() throws if no item has this name, so these strings must
                     // match the designer item names.
@@ -336,35 +335,35 @@ namespace torsaFen.Forms.Docking
                 {
                     if (marker is GMapMarkerFence)
                     {
-                        GMapMarkerFence rectMarker = marker as GMapMarkerFence;
+                        GMapMarkerFence fenceMarker = marker as GMapMarkerFence;
                         // Pick tests use pixel offsets from the map centre with a 15 pixel
                         // tolerance. Example: on an 800 pixel wide map, a click at x=500 gives
                         // 100. The last argument is true only for a right click on an unlocked
                         // mission.
-                        bool isSelectedRect = rectMarker.BoundsPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), (int)15, (e.Button == MouseButtons.Right && !MainView.MissionLocked));
+                        fenceMarker.BoundsPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), 15, (e.Button == MouseButtons.Right && !MainView.MissionLocked));
 
                         if (!MainView.MissionLocked)
                         {
-                            rectMarker.MidpointsPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), (int)e.X, (int)e.Y, (int)15);
+                            fenceMarker.MidpointsPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), e.X, e.Y, 15);
 
-                            if (rectMarker.m_selectedIndex >= 0)
-                                GDMap.CurrentFenceMarker = rectMarker;
+                            if (fenceMarker.m_selectedIndex >= 0)
+                                GDMap.CurrentFenceMarker = fenceMarker;
                         }
                     }
                     if (marker is GMapMarkerFenceCircle)
                     {
-                        GMapMarkerFenceCircle rallyMarker = marker as GMapMarkerFenceCircle;
+                        GMapMarkerFenceCircle fenceCircleMarker = marker as GMapMarkerFenceCircle;
 
                         // An inactive fence circle can be picked even when the mission is locked.
                         // An active one can be picked only when unlocked.
-                        bool isSelectedRally = !rallyMarker.isActive;
-                        if (!MainView.MissionLocked || isSelectedRally)
+                        bool isInactive = !fenceCircleMarker.isActive;
+                        if (!MainView.MissionLocked || isInactive)
                         {
-                            bool isSelectedFenceCircle = rallyMarker.RadiusPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), (int)15);
+                            bool isSelectedFenceCircle = fenceCircleMarker.RadiusPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), 15);
 
                             if (isSelectedFenceCircle)
                             {
-                                GDMap.CurrentFenceMarkerCircle = rallyMarker;
+                                GDMap.CurrentFenceMarkerCircle = fenceCircleMarker;
                             }
                         }
                     }
@@ -373,7 +372,7 @@ namespace torsaFen.Forms.Docking
                         GMapMarkerLoiter loiterPoint = marker as GMapMarkerLoiter;
                         if (!MainView.MissionLocked && _toolsMode == DockWaypointManager.ToolsMode.MISSION)
                         {
-                            bool isSelectedLoiterRadius = loiterPoint.RadiusPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), (int)15);
+                            bool isSelectedLoiterRadius = loiterPoint.RadiusPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), 15);
                             if (isSelectedLoiterRadius)
                                 GDMap.CurrentLoiterMarker = loiterPoint;
                         }
@@ -382,19 +381,18 @@ namespace torsaFen.Forms.Docking
 
                     if (marker is GMapMarkerSurvey)
                     {
-                        bool isSurveySelected = (MainView.Mission.GetCurrentWaypoint().Waypoint.id == 50000);
-                        GMapMarkerSurvey rectMarker = marker as GMapMarkerSurvey;
+                        GMapMarkerSurvey surveyMarker = marker as GMapMarkerSurvey;
 
                         // The id stays 0 if the tag is null or not a number. The surrounding catch
                         // swallows the null case.
                         int id = 0;
                         try
                         {
-                            int.TryParse(rectMarker.Tag.ToString(), out id);
+                            int.TryParse(surveyMarker.Tag.ToString(), out id);
                         }
                         catch { }
 
-                        bool bound = rectMarker.BoundsPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), (int)15, (e.Button == MouseButtons.Right && !MainView.MissionLocked));
+                        bool bound = surveyMarker.BoundsPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), 15, (e.Button == MouseButtons.Right && !MainView.MissionLocked));
                         // A right click on a survey bound removes the map context menu for this
                         // click.
                         if (bound && e.Button == MouseButtons.Right)
@@ -403,10 +401,10 @@ namespace torsaFen.Forms.Docking
                         if (!MainView.MissionLocked && _toolsMode == DockWaypointManager.ToolsMode.MISSION)
                         {
 
-                            rectMarker.MidpointsPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), (int)e.X, (int)e.Y, (int)15);
+                            surveyMarker.MidpointsPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), e.X, e.Y, 15);
 
-                            if (rectMarker.m_selectedIndex >= 0)
-                                GDMap.CurrentSurveyMarker = rectMarker;
+                            if (surveyMarker.m_selectedIndex >= 0)
+                                GDMap.CurrentSurveyMarker = surveyMarker;
                         }
 
                         // Each survey or corridor that is scanned overwrites
@@ -419,29 +417,28 @@ namespace torsaFen.Forms.Docking
                     }
                     if (marker is GMapMarkerCoridor)
                     {
-                        bool isCoridorSelected = (MainView.Mission.GetCurrentWaypoint().Waypoint.id == 50001);
-                        GMapMarkerCoridor rectMarker = marker as GMapMarkerCoridor;
+                        GMapMarkerCoridor corridorMarker = marker as GMapMarkerCoridor;
 
 
                         int id = 0;
                         try
                         {
-                            int.TryParse(rectMarker.Tag.ToString(), out id);
+                            int.TryParse(corridorMarker.Tag.ToString(), out id);
                         }
                         catch { }
 
-                        bool bound = rectMarker.BoundsPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), (int)15, (e.Button == MouseButtons.Right && !MainView.MissionLocked));
+                        bool bound = corridorMarker.BoundsPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), 15, (e.Button == MouseButtons.Right && !MainView.MissionLocked));
                         if (bound && e.Button == MouseButtons.Right)
                             disableContextMenu();
 
                         if (!MainView.MissionLocked && _toolsMode == DockWaypointManager.ToolsMode.MISSION)
                         {
 
-                            rectMarker.MidpointsPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), (int)e.X, (int)e.Y, (int)15);
+                            corridorMarker.MidpointsPicker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), e.X, e.Y, 15);
 
                         }
-                        if (rectMarker.m_selectedIndex >= 0)
-                            GDMap.CurrentCoridorMarker = rectMarker;
+                        if (corridorMarker.m_selectedIndex >= 0)
+                            GDMap.CurrentCoridorMarker = corridorMarker;
 
                         pickedPolygonToRedraw = new Tuple<bool, int>(true, id);
                         if (bound)
@@ -459,12 +456,12 @@ namespace torsaFen.Forms.Docking
                 {
                     if (marker is GMapMarkerPlane)
                     {
-                        GMapMarkerPlane pitem = marker as GMapMarkerPlane;
+                        GMapMarkerPlane planeMarker = marker as GMapMarkerPlane;
 
                         string selectedConnection = "";
                         // Picking a plane icon makes its connection the active one. An empty
                         // connection name changes nothing.
-                        if (pitem.PickMarker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), ref selectedConnection))
+                        if (planeMarker.PickMarker((int)(e.X - MainMap.Width * 0.5), (int)(e.Y - MainMap.Height * 0.5), ref selectedConnection))
                         {
                             if (!string.IsNullOrEmpty(selectedConnection))
                             {
@@ -531,8 +528,8 @@ namespace torsaFen.Forms.Docking
                             GDMap.CurrentLoiterMarker = null;
                             return;
                         }
-                        PointLatLng p2 = MainMap.FromLocalToLatLng(e.X, e.Y);
-                        GDMap.CurrentLoiterMarker.DragRadius(p2);
+                        PointLatLng point = MainMap.FromLocalToLatLng(e.X, e.Y);
+                        GDMap.CurrentLoiterMarker.DragRadius(point);
                     }
                     else if (GDMap.CurrentFenceMarkerCircle != null)
                     {
@@ -544,8 +541,8 @@ namespace torsaFen.Forms.Docking
                             return;
                         }
 
-                        PointLatLng p2 = MainMap.FromLocalToLatLng(e.X, e.Y);
-                        GDMap.CurrentFenceMarkerCircle.DragRadius(p2);
+                        PointLatLng point = MainMap.FromLocalToLatLng(e.X, e.Y);
+                        GDMap.CurrentFenceMarkerCircle.DragRadius(point);
                     }
                     else if (GDMap.CurrentFenceMarker != null)
                     {
@@ -653,7 +650,7 @@ namespace torsaFen.Forms.Docking
 
                         if (GDMap.MapControl.IsZoomChanged)
                         {
-                            PointF beforCenter = new PointF((float)(GDMap.MapControl.Width / 2), (float)(GDMap.MapControl.Height / 2));
+                            PointF beforCenter = new PointF(GDMap.MapControl.Width / 2, GDMap.MapControl.Height / 2);
                             GDMap.MapControl.Position = GDMap.MapControl.FromLocalToLatLng((int)beforCenter.X, (int)beforCenter.Y);
                             GDMap.MapControl.IsZoomChanged = false;
                         }

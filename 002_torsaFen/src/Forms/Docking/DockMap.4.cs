@@ -43,11 +43,11 @@ public partial class DockMap
             }
             else if (GDMap.CurrentRectMarker.InnerMarker is GMapMarkerFenceCircle)
             {
-                var p1 = 0;
+                var fenceIndex = 0;
 
                 try
                 {
-                    int.TryParse(GDMap.CurrentRectMarker.Tag.ToString(), out p1);
+                    int.TryParse(GDMap.CurrentRectMarker.Tag.ToString(), out fenceIndex);
                 }
                 catch
                 {
@@ -55,7 +55,7 @@ public partial class DockMap
 
                 try
                 {
-                    MainView.Mission.ModifyFencePosition(p1,
+                    MainView.Mission.ModifyFencePosition(fenceIndex,
                         new PointLatLngAlt(GDMap.MouseDownEnd.Lat, GDMap.MouseDownEnd.Lng, 0));
                 }
                 catch
@@ -102,7 +102,7 @@ public partial class DockMap
 
         // Points are added only with the left button, while the mission is unlocked and no sync is
         // running.
-        if (!(!MainView.MissionLocked && e.Button == MouseButtons.Left) || MainView.Mission.SyncInProgress) return;
+        if (MainView.MissionLocked || e.Button != MouseButtons.Left || MainView.Mission.SyncInProgress) return;
 
         var alt = 60;
 
@@ -121,7 +121,7 @@ public partial class DockMap
             currenttype = WPType.CAMERAPOI;
         }
 
-        var temp = new Locationwp()
+        var wp = new Locationwp()
         {
             lat = lat,
             lng = lng,
@@ -129,39 +129,37 @@ public partial class DockMap
             name = name
         };
 
-        temp.wpType = currenttype;
-        temp.frame = (byte)MAVLink.MAV_FRAME.GLOBAL_RELATIVE_ALT;
+        wp.wpType = currenttype;
+        wp.frame = (byte)MAVLink.MAV_FRAME.GLOBAL_RELATIVE_ALT;
         switch (tool)
         {
             case GdPlannerTools.LAND:
-                temp.id = (ushort)MAVLink.MAV_CMD.VTOL_LAND;
-                temp.alt = 0;
-                temp.p4 = float.NaN;
-                temp.p2 = 1;
+                wp.id = (ushort)MAVLink.MAV_CMD.VTOL_LAND;
+                wp.alt = 0;
+                wp.p4 = float.NaN;
+                wp.p2 = 1;
                 break;
             case GdPlannerTools.TAKEOFF:
-                temp.id = (ushort)MAVLink.MAV_CMD.VTOL_TAKEOFF;
-                temp.alt = 35;
-                temp.p4 = float.NaN; // yaw
+                wp.id = (ushort)MAVLink.MAV_CMD.VTOL_TAKEOFF;
+                wp.alt = 35;
+                wp.p4 = float.NaN; // yaw
                 break;
             case GdPlannerTools.LOITER:
-                temp.id = (ushort)MAVLink.MAV_CMD.LOITER_TIME;
-                temp.alt = alt;
+                wp.id = (ushort)MAVLink.MAV_CMD.LOITER_TIME;
+                wp.alt = alt;
                 if (param1 != null)
-                    temp.p1 = (float)param1;
+                    wp.p1 = (float)param1;
                 else
-                    temp.p1 = 60;
+                    wp.p1 = 60;
                 if (param3 != null)
-                    temp.p3 = (float)param3;
+                    wp.p3 = (float)param3;
                 else
-                    temp.p3 = 100;
-                {
-                    temp.p4 = float.NaN; // yaw
-                }
+                    wp.p3 = 100;
+                wp.p4 = float.NaN; // yaw
                 break;
             case GdPlannerTools.SURVEY_GRID_PATTERN:
-                temp.id = (ushort)MAV_MISSION_CUSTOM.SURVEY_GRID;
-                temp.alt = 100;
+                wp.id = (ushort)MAV_MISSION_CUSTOM.SURVEY_GRID;
+                wp.alt = 100;
                 break;
             case GdPlannerTools.CORRIDOR_PATTERN:
                 // Clicking while the last item is a corridor grid adds a vertex to that corridor
@@ -175,40 +173,40 @@ public partial class DockMap
                     GenerateFlightRoute();
                     return;
                 }
-                temp.id = (ushort)MAV_MISSION_CUSTOM.CORRIDOR_GRID;
-                temp.alt = 100;
+                wp.id = (ushort)MAV_MISSION_CUSTOM.CORRIDOR_GRID;
+                wp.alt = 100;
                 break;
             case GdPlannerTools.GEOFENCE:
-                temp.id = (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION;
-                temp.alt = 35;
+                wp.id = (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION;
+                wp.alt = 35;
                 break;
             case GdPlannerTools.GEOFENCE_CIRCLE:
-                temp.id = (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION;
-                temp.alt = 35;
-                temp.p1 = 100; // in meters
+                wp.id = (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION;
+                wp.alt = 35;
+                wp.p1 = 100; // in meters
                 // A circle added while the mission is locked is tagged "Inactive" with altitude 0.
                 // It is passed to AddFence with the active flag cleared.
                 if (MainView.MissionLocked)
                 {
-                    temp.Tag = "Inactive";
-                    temp.alt = 0;
+                    wp.Tag = "Inactive";
+                    wp.alt = 0;
                 }
                 break;
             case GdPlannerTools.POI:
-                temp.id = (ushort)MAVLink.MAV_CMD.DO_SET_ROI_LOCATION;
-                temp.alt = (float)srtm.getAltitude(temp.lat, temp.lng, 16).alt;
+                wp.id = (ushort)MAVLink.MAV_CMD.DO_SET_ROI_LOCATION;
+                wp.alt = (float)srtm.getAltitude(wp.lat, wp.lng, 16).alt;
                 // This only changes a plain waypoint into a POI, so a CAMERAPOI type set from the
                 // name prefix is kept.
-                if (temp.wpType == 0) temp.wpType = WPType.POI;
-                if (string.IsNullOrEmpty(temp.name)) temp.name = "Camera ROI";
+                if (wp.wpType == WPType.WAYPOINT) wp.wpType = WPType.POI;
+                if (string.IsNullOrEmpty(wp.name)) wp.name = "Camera ROI";
                 break;
             case GdPlannerTools.RALLY:
-                temp.id = (ushort)MAVLink.MAV_CMD.RALLY_POINT;
-                temp.alt = (float)srtm.getAltitude(temp.lat, temp.lng, 16).alt;
+                wp.id = (ushort)MAVLink.MAV_CMD.RALLY_POINT;
+                wp.alt = (float)srtm.getAltitude(wp.lat, wp.lng, 16).alt;
                 break;
             case GdPlannerTools.WAYPOINT:
             default:
-                temp.id = (ushort)MAVLink.MAV_CMD.WAYPOINT;
+                wp.id = (ushort)MAVLink.MAV_CMD.WAYPOINT;
                 break;
         }
         // The first item of an empty mission is always forced into a VTOL takeoff at 35 m,
@@ -217,13 +215,13 @@ public partial class DockMap
         if (tool != GdPlannerTools.TAKEOFF && tool != GdPlannerTools.RALLY && tool != GdPlannerTools.GEOFENCE
             && tool != GdPlannerTools.GEOFENCE_CIRCLE && MainView.Mission.WaypointCount == 0)
         {
-            temp.id = (ushort)MAVLink.MAV_CMD.VTOL_TAKEOFF;
-            temp.alt = 35;
+            wp.id = (ushort)MAVLink.MAV_CMD.VTOL_TAKEOFF;
+            wp.alt = 35;
         }
         else if (tool == GdPlannerTools.TAKEOFF && MainView.Mission.WaypointCount > 0)
         {
-            temp.id = (ushort)MAVLink.MAV_CMD.WAYPOINT;
-            temp.p4 = 0;
+            wp.id = (ushort)MAVLink.MAV_CMD.WAYPOINT;
+            wp.p4 = 0;
         }
 
         // The item is routed to the fence, rally or mission list. POIs go into the mission list
@@ -231,21 +229,21 @@ public partial class DockMap
         switch (tool)
         {
             case GdPlannerTools.GEOFENCE:
-                temp.id = (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION;
-                MainView.Mission.AddFence(temp, !MainView.MissionLocked);
+                wp.id = (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION;
+                MainView.Mission.AddFence(wp, !MainView.MissionLocked);
                 break;
             case GdPlannerTools.GEOFENCE_CIRCLE:
-                temp.id = (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION;
-                MainView.Mission.AddFence(temp, !MainView.MissionLocked);
+                wp.id = (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION;
+                MainView.Mission.AddFence(wp, !MainView.MissionLocked);
                 break;
             case GdPlannerTools.RALLY:
-                MainView.Mission.AddRally(temp);
+                MainView.Mission.AddRally(wp);
                 break;
             case GdPlannerTools.POI:
-                MainView.Mission.AddWP(temp, false);
+                MainView.Mission.AddWP(wp, false);
                 break;
             default:
-                MainView.Mission.AddWP(temp, true);
+                MainView.Mission.AddWP(wp, true);
                 break;
         }
     }
@@ -278,7 +276,7 @@ public partial class DockMap
         }
 
         var lastpnt = new PointLatLngAlt(0, 0, 0);
-        var groundaltt = 0; // line interval counter
+        var stackOffset = 0; // command marker stacking counter
 
         var homealt = mission.HomePosition.alt;
 
@@ -308,12 +306,12 @@ public partial class DockMap
                     // AGL is the height above the terrain: the home altitude, plus the relative
                     // altitude, minus the SRTM ground height at the point. Example: home 100, alt
                     // 60 and ground 120 give 40.
-                    var ALG = (int)Math.Floor(homealt + alt - srtm.getAltitude(lat, lng, 16).alt);
+                    var agl = (int)Math.Floor(homealt + alt - srtm.getAltitude(lat, lng, 16).alt);
 
                     // In the GLOBAL frame the altitude is already above sea level, so the home
                     // altitude is not added.
                     if (item.Waypoint.frame == (int)MAVLink.MAV_FRAME.GLOBAL)
-                        ALG = (int)Math.Floor(alt - srtm.getAltitude(lat, lng, 16).alt);
+                        agl = (int)Math.Floor(alt - srtm.getAltitude(lat, lng, 16).alt);
 
                     alt = Math.Floor(alt);
 
@@ -324,72 +322,72 @@ public partial class DockMap
                     if (Common.isNavigationCommand(id))
                     {
                         lastpnt = new PointLatLngAlt(lat, lng, alt);
-                        groundaltt = 0;
+                        stackOffset = 0;
                     }
 
 
                     switch (id)
                     {
                         case (ushort)MAVLink.MAV_CMD.DO_DIGICAM_CONTROL:
-                            var stringco = L.GetResourceValue("Trigger onboard camera once.");
+                            var cameraText = L.GetResourceValue("Trigger onboard camera once.");
                             if( p1 == 2)
-                                stringco = p2 > 0 ? L.GetResourceValue("Record ON") : L.GetResourceValue("Record OFF");
+                                cameraText = p2 > 0 ? L.GetResourceValue("Record ON") : L.GetResourceValue("Record OFF");
                             else if (p1 == 3)
-                                stringco = p2 > 0 ? L.GetResourceValue("Camera mode: IR") : L.GetResourceValue("Camera mode: DAY");
+                                cameraText = p2 > 0 ? L.GetResourceValue("Camera mode: IR") : L.GetResourceValue("Camera mode: DAY");
                             else if (p1 == 26)
-                                stringco =  p2 < 0 ? L.GetResourceValue("Camera mode: PILOT") : L.GetResourceValue("Camera mode: STOW");
-                            groundaltt++;
+                                cameraText =  p2 < 0 ? L.GetResourceValue("Camera mode: PILOT") : L.GetResourceValue("Camera mode: STOW");
+                            stackOffset++;
                             // Zero is skipped so a command marker never shares offset zero with
                             // the navigation point it hangs from. Example: a count of -1 goes to
                             // 0, then to 1.
-                            if (groundaltt == 0) groundaltt++;
-                            GDMap.addCommandMarker(tag.ToString(), tag.ToString(), stringco, lastpnt.Lng, lastpnt.Lat, groundaltt);
+                            if (stackOffset == 0) stackOffset++;
+                            GDMap.addCommandMarker(tag.ToString(), tag.ToString(), cameraText, lastpnt.Lng, lastpnt.Lat, stackOffset);
                             break;
                         case (ushort)MAVLink.MAV_CMD.DO_JUMP:
-                            groundaltt++;
-                            if (groundaltt == 0) groundaltt++;
+                            stackOffset++;
+                            if (stackOffset == 0) stackOffset++;
                             GDMap.addCommandMarker(tag.ToString(), tag.ToString(), $"{L.GetResourceValue("Jump to waypoint:")}: {p1+1} " +
-                                $"\n{L.GetResourceValue("Repeat")} {p2} {L.GetResourceValue("times")}.", lastpnt.Lng, lastpnt.Lat, groundaltt);
+                                $"\n{L.GetResourceValue("Repeat")} {p2} {L.GetResourceValue("times")}.", lastpnt.Lng, lastpnt.Lat, stackOffset);
 
                             break;
                         case (ushort)MAVLink.MAV_CMD.CONDITION_DELAY:
 
-                            string s= "";
+                            string delayText = "";
                             if (p2 + p3 + p4 == 0)
-                                s = $"{L.GetResourceValue("Wait for")} {p1} {L.GetResourceValue("seconds")}";
+                                delayText = $"{L.GetResourceValue("Wait for")} {p1} {L.GetResourceValue("seconds")}";
                             else
-                                s = $"{L.GetResourceValue("Wait for (H:M:S)")} {p2}:{p3}:{p4}";
+                                delayText = $"{L.GetResourceValue("Wait for (H:M:S)")} {p2}:{p3}:{p4}";
 
-                            groundaltt++;
-                            if (groundaltt == 0) groundaltt++;
-                            GDMap.addCommandMarker(tag.ToString(), tag.ToString(), s, lastpnt.Lng, lastpnt.Lat, groundaltt);
+                            stackOffset++;
+                            if (stackOffset == 0) stackOffset++;
+                            GDMap.addCommandMarker(tag.ToString(), tag.ToString(), delayText, lastpnt.Lng, lastpnt.Lat, stackOffset);
 
                             break;
                         case (ushort)MAVLink.MAV_CMD.DO_VTOL_TRANSITION:
-                            var fwcop = L.GetResourceValue("Do transition to");
-                            fwcop += p1 == (int)MAVLink.MAV_VTOL_STATE.MC ? L.GetResourceValue("Copter") : L.GetResourceValue("Airplane");
+                            var transitionText = L.GetResourceValue("Do transition to");
+                            transitionText += p1 == (int)MAVLink.MAV_VTOL_STATE.MC ? L.GetResourceValue("Copter") : L.GetResourceValue("Airplane");
 
-                            groundaltt++;
-                            if (groundaltt == 0) groundaltt++;
-                            GDMap.addCommandMarker(tag.ToString(), tag.ToString(), fwcop, lastpnt.Lng, lastpnt.Lat, groundaltt);
+                            stackOffset++;
+                            if (stackOffset == 0) stackOffset++;
+                            GDMap.addCommandMarker(tag.ToString(), tag.ToString(), transitionText, lastpnt.Lng, lastpnt.Lat, stackOffset);
                             break;
 
                         case (ushort)MAVLink.MAV_CMD.DO_SET_CAM_TRIGG_DIST:
-                            groundaltt++;
-                            if (groundaltt == 0) groundaltt++;
+                            stackOffset++;
+                            if (stackOffset == 0) stackOffset++;
                             GDMap.addCommandMarker(tag.ToString(), tag.ToString(),
                                 p1 != 0 ? $"{L.GetResourceValue("Enable camera trigger")}\n{L.GetResourceValue("Distance")}: {MainView.UnitsConverter.DistanceToDisplayUnits(p1).ToString("0.00")} ({MainView.UnitsConverter.GetDistanceUnits})." 
-                                : L.GetResourceValue("Disable camera trigger"), lastpnt.Lng, lastpnt.Lat, groundaltt);
+                                : L.GetResourceValue("Disable camera trigger"), lastpnt.Lng, lastpnt.Lat, stackOffset);
                             break;
                         case (ushort)MAVLink.MAV_CMD.RETURN_TO_LAUNCH:
-                            groundaltt++;
-                            if (groundaltt == 0) groundaltt++;
-                            GDMap.addCommandMarker(tag.ToString(), tag.ToString(), L.GetResourceValue("Return to launch and land."), lastpnt.Lng, lastpnt.Lat, groundaltt);
+                            stackOffset++;
+                            if (stackOffset == 0) stackOffset++;
+                            GDMap.addCommandMarker(tag.ToString(), tag.ToString(), L.GetResourceValue("Return to launch and land."), lastpnt.Lng, lastpnt.Lat, stackOffset);
                             break;
                         case (ushort)MAVLink.MAV_CMD.DO_CHANGE_SPEED:
-                            groundaltt++;
-                            if (groundaltt == 0) groundaltt++;
-                            GDMap.addCommandMarker(tag.ToString(), tag.ToString(), $"{L.GetResourceValue("Change airspeed to")} {MainView.UnitsConverter.SpeedToDisplayUnits(p2).ToString("0.00")} ({MainView.UnitsConverter.GetSpeedUnits})", lastpnt.Lng, lastpnt.Lat, groundaltt);
+                            stackOffset++;
+                            if (stackOffset == 0) stackOffset++;
+                            GDMap.addCommandMarker(tag.ToString(), tag.ToString(), $"{L.GetResourceValue("Change airspeed to")} {MainView.UnitsConverter.SpeedToDisplayUnits(p2).ToString("0.00")} ({MainView.UnitsConverter.GetSpeedUnits})", lastpnt.Lng, lastpnt.Lat, stackOffset);
                             break;
                         case (ushort)MAVLink.MAV_CMD.DO_LAND_START:
 
@@ -397,38 +395,38 @@ public partial class DockMap
                             // The land start marker goes on the first valid navigation point at or
                             // after this item. If there is none, it falls back to the last
                             // navigation point.
-                            for (int a1 = a; a1 < mission.WaypointCount; a1++)
+                            for (int nextIndex = a; nextIndex < mission.WaypointCount; nextIndex++)
                             {
-                                var itema = mission.GetWaypoint(a1).Waypoint.id;
-                                if (Common.isNavigationCommand(itema)
-                                    && mission.GetWaypoint(a1).Waypoint.toLatLonAlt().isValid())
+                                var nextId = mission.GetWaypoint(nextIndex).Waypoint.id;
+                                if (Common.isNavigationCommand(nextId)
+                                    && mission.GetWaypoint(nextIndex).Waypoint.toLatLonAlt().isValid())
                                 {
-                                    var lata = mission.GetWaypoint(a1).Waypoint.lat;
-                                    var lnga = mission.GetWaypoint(a1).Waypoint.lng;
+                                    var landStartLat = mission.GetWaypoint(nextIndex).Waypoint.lat;
+                                    var landStartLng = mission.GetWaypoint(nextIndex).Waypoint.lng;
 
                                     // Command markers below a navigation point are stacked by this
                                     // counter. Land start counts downward and skips zero, so it
                                     // sits on the other side of the point from other commands.
                                     // Example: a count of 1 goes to 0, then to -1.
-                                    groundaltt--;
-                                    if (groundaltt == 0) groundaltt--;
-                                    GDMap.addCommandMarker(tag.ToString(), "LS", L.GetResourceValue("Land start"), lnga, lata, groundaltt);
+                                    stackOffset--;
+                                    if (stackOffset == 0) stackOffset--;
+                                    GDMap.addCommandMarker(tag.ToString(), "LS", L.GetResourceValue("Land start"), landStartLng, landStartLat, stackOffset);
                                     found = true;
                                     break;
                                 }
                             }
                             if (!found)
                             {
-                                groundaltt++;
-                                if (groundaltt == 0) groundaltt++;
-                                GDMap.addCommandMarker(tag.ToString(), "LS", L.GetResourceValue("Land start"), lastpnt.Lng, lastpnt.Lat, groundaltt);
+                                stackOffset++;
+                                if (stackOffset == 0) stackOffset++;
+                                GDMap.addCommandMarker(tag.ToString(), "LS", L.GetResourceValue("Land start"), lastpnt.Lng, lastpnt.Lat, stackOffset);
                             }
                             break;
 
                         case (ushort)MAVLink.MAV_CMD.TAKEOFF:
                         case (ushort)MAVLink.MAV_CMD.VTOL_TAKEOFF:
                             GDMap.addTakeoffMarker(tag, $"{L.GetResourceValue("Altitude")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(alt))} "
-                            + $"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(ALG))}", 
+                            + $"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(agl))}", 
                                 lng, lat);
                             break;
 
@@ -436,43 +434,43 @@ public partial class DockMap
                         case (ushort)MAVLink.MAV_CMD.VTOL_LAND:
                             string returnTakeoff = p2 > 0 ? "\nLand at Takeoff" : "";
                             GDMap.addLandMarker(tag, $"{L.GetResourceValue("Altitude")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(alt))} " 
-                            + $"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(ALG))} {returnTakeoff}",
+                            + $"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(agl))} {returnTakeoff}",
                                 lng, lat);
                             break;
 
                         case (ushort)MAVLink.MAV_CMD.LOITER_TO_ALT:
                             GDMap.addLoiterMarker(tag, $"{L.GetResourceValue("Target altitude")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(alt))} " 
-                            + $"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(ALG))} "
+                            + $"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(agl))} "
                             + $"\n{L.GetResourceValue("Radius")} ({MainView.UnitsConverter.GetDistanceUnits}): {((int)MainView.UnitsConverter.DistanceToDisplayUnits(p2))}",
                                 lng, lat, null, (int)p2, float.NaN);
                             break;
 
                         case (ushort)MAVLink.MAV_CMD.LOITER_TIME:
-                            string time = float.IsNaN(p4) ? "" : $"\nYaw: {(int)p4}";
+                            string loiterTimeYaw = float.IsNaN(p4) ? "" : $"\nYaw: {(int)p4}";
                             GDMap.addLoiterMarker(tag, $"{L.GetResourceValue("Altitude")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(alt))} " 
-                            + $"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(ALG))} "
+                            + $"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(agl))} "
                             + $"\n{L.GetResourceValue("Hold time (sec)")}: {p1} " 
                             +$"\n{L.GetResourceValue("Radius")} ({MainView.UnitsConverter.GetDistanceUnits}): {((int)MainView.UnitsConverter.DistanceToDisplayUnits(p3))} "
-                                +time,
+                                +loiterTimeYaw,
                                 lng, lat, null, (int)p3, p4);
                             break;
 
                         case (ushort)MAVLink.MAV_CMD.LOITER_TURNS:
-                            string loiter2 = float.IsNaN(p4) ? "" : $"\nYaw: {(int)p4}";
+                            string loiterTurnsYaw = float.IsNaN(p4) ? "" : $"\nYaw: {(int)p4}";
                             GDMap.addLoiterMarker(tag, $"{L.GetResourceValue("Altitude")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(alt))} " 
-                            + $"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(ALG))} "
+                            + $"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(agl))} "
                             + $"\n{L.GetResourceValue("Turns")} {p1} "
                            + $"\n{L.GetResourceValue("Radius")} ({MainView.UnitsConverter.GetDistanceUnits}): {((int)MainView.UnitsConverter.DistanceToDisplayUnits(p3))} "
-                                + loiter2,
+                                + loiterTurnsYaw,
                                 lng, lat, null, (int)p3, p4);
                             break;
 
                         case (ushort)MAVLink.MAV_CMD.LOITER_UNLIM:
-                            string loiter = float.IsNaN(p4) ? "" : $"\nYaw: {(int)p4}";
+                            string loiterUnlimYaw = float.IsNaN(p4) ? "" : $"\nYaw: {(int)p4}";
                             GDMap.addLoiterMarker(tag, $"{L.GetResourceValue("Altitude")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(alt))} " 
-                            + $"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(ALG))} "
+                            + $"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(agl))} "
                            + $"\n{L.GetResourceValue("Radius")} ({MainView.UnitsConverter.GetDistanceUnits}): {((int)MainView.UnitsConverter.DistanceToDisplayUnits(p3))} "
-                                + loiter,
+                                + loiterUnlimYaw,
                                 lng, lat, null, (int)p3, p4);
                             break;
 
@@ -484,8 +482,8 @@ public partial class DockMap
                             if (currentItem is SurveyMissionItem)
                             {
                                 var survey = currentItem as SurveyMissionItem;
-                                var areaCopy = (int)Math.Round(survey.AreaCoverage);
-                                areaString = $"{L.GetResourceValue("Area")}: {areaCopy/1000000.0:0.000} km²";
+                                var areaSquareMeters = (int)Math.Round(survey.AreaCoverage);
+                                areaString = $"{L.GetResourceValue("Area")}: {areaSquareMeters/1000000.0:0.000} km²";
                                 if (survey.ImagesCount > 0)
                                     areaString += $"\n{L.GetResourceValue("Photos count")}:{survey.ImagesCount}";
                                 areaString += $"\n{L.GetResourceValue("Overlap")}:{survey.Camera.Overlap}";
@@ -498,10 +496,10 @@ public partial class DockMap
                             
                             break;
                         case (ushort)MAV_MISSION_CUSTOM.CORRIDOR_GRID:
-                            var currentItem1 = MainView.Mission.GetWaypoint(a);
-                            currentItem1.Update();
-                            GDMap.addCoridorGridMarker(tag.ToString(), currentItem1.Bounds, currentItem1.CalibrationLocations, 
-                                currentItem1.Position, isnotmavlink);
+                            var corridorItem = MainView.Mission.GetWaypoint(a);
+                            corridorItem.Update();
+                            GDMap.addCoridorGridMarker(tag.ToString(), corridorItem.Bounds, corridorItem.CalibrationLocations, 
+                                corridorItem.Position, isnotmavlink);
                             break;
                         case (ushort)MAVLink.MAV_CMD.DO_SET_ROI_LOCATION:
                         {
@@ -513,7 +511,7 @@ public partial class DockMap
                         default:
                             GDMap.addWaypointMarker(tag,
                                 $"{L.GetResourceValue("Altitude")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(alt))} " 
-                            +$"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(ALG))}",
+                            +$"\n{L.GetResourceValue("AGL")} ({MainView.UnitsConverter.GetAltitudeUnits}): {((int)MainView.UnitsConverter.AltitudeToDisplayUnits(agl))}",
                                 lng, lat, null, true, MainView.drawAltitudeButtons && !MainView.MissionLocked);
                             break;
                     }
@@ -528,34 +526,34 @@ public partial class DockMap
         // The loop index is used as the fence tag and is compared with selectedGeofence. Bit 0
         // picks the first or second id of each pair, and bit 1 is set for an active fence.
         // Example: the second id of a pair, when active, gives type 3.
-        var ga = 0;
+        var fenceIndex = 0;
         foreach (var fitem in mission.GetGeoFences())
         {
-            var isCurrent = ga == selectedGeofence;
-            if (fitem.Waypoint.id == 0x1389 || fitem.Waypoint.id == 0x138a)
+            var isCurrent = fenceIndex == selectedGeofence;
+            if (fitem.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_INCLUSION || fitem.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION)
             {
-                var type = fitem.Waypoint.id == 0x1389 ? 0 : 1;
+                var type = fitem.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_INCLUSION ? 0 : 1;
                 if (fitem.active)
                     type |= 0x2;
-                GDMap.addGeoFenceMarker(ga.ToString(), fitem.Bounds, type, isCurrent);
+                GDMap.addGeoFenceMarker(fenceIndex.ToString(), fitem.Bounds, type, isCurrent);
             }
-            else if (fitem.Waypoint.id == 0x138b || fitem.Waypoint.id == 0x138c)
+            else if (fitem.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_INCLUSION || fitem.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION)
             {
-                var type = fitem.Waypoint.id == 0x138b ? 0 : 1;
+                var type = fitem.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_INCLUSION ? 0 : 1;
                 if (fitem.active)
                     type |= 0x2;
-                GDMap.addGeoFenceCircleMarker(ga.ToString(), fitem.Waypoint.lng, fitem.Waypoint.lat, fitem.Waypoint.p1, type, isCurrent);
+                GDMap.addGeoFenceCircleMarker(fenceIndex.ToString(), fitem.Waypoint.lng, fitem.Waypoint.lat, fitem.Waypoint.p1, type, isCurrent);
             }
 
-            ga++;
+            fenceIndex++;
         }
 
         // Rally markers are tagged with their index in the list.
-        var aaa = 0;
+        var rallyIndex = 0;
         foreach (RallyPoint rallyItem in mission.GetRallyPoints())
         {
-            GDMap.addRallyPointMarker(aaa.ToString(), rallyItem.Name, rallyItem.Waypoint.lng, rallyItem.Waypoint.lat);
-            aaa++;
+            GDMap.addRallyPointMarker(rallyIndex.ToString(), rallyItem.Name, rallyItem.Waypoint.lng, rallyItem.Waypoint.lat);
+            rallyIndex++;
         }
 
         GenerateFootprints();
@@ -573,8 +571,7 @@ public partial class DockMap
             var id = MainView.Mission.GetWaypoint(a).Waypoint.id;
             if (id == (int)MAV_MISSION_CUSTOM.SURVEY_GRID)
             {
-                var currentItem = MainView.Mission.GetWaypoint(a);
-                footprints.AddRange((currentItem as SurveyMissionItem).FootPrintPoints);
+                footprints.AddRange((MainView.Mission.GetWaypoint(a) as SurveyMissionItem).FootPrintPoints);
             }
         }
         try

@@ -39,8 +39,8 @@ namespace torsaFen.Forms.Docking
             if (numPoints == 0) return false;
             // Steps are linear in degrees, not along a great circle. At these short distances the
             // difference is small.
-            float latDelta = (float)(targetPosition.Lat - vehiclePosition.Lat) / (float)numPoints;
-            float lonDelta = (float)(targetPosition.Lng - vehiclePosition.Lng) / (float)numPoints;
+            float latDelta = (float)(targetPosition.Lat - vehiclePosition.Lat) / numPoints;
+            float lonDelta = (float)(targetPosition.Lng - vehiclePosition.Lng) / numPoints;
 
             // Calculate height profile
             float currentVehicleAlt = (float)vehiclePosition.Alt;
@@ -71,7 +71,7 @@ namespace torsaFen.Forms.Docking
         private bool checkTerrainRadiusCollision(PointLatLngAlt targetPosition, int radius, int minHeight = 50)
         {
             // Calculate height profile
-            float currentVehicleAlt = (float)targetPosition.Alt;
+            float targetAlt = (float)targetPosition.Alt;
             for (int angle = 0; angle < 360; angle += 10)
             {
                 // The circle point is projected from the target by bearing and distance, so radius
@@ -84,7 +84,7 @@ namespace torsaFen.Forms.Docking
                 if (pointAlt <= 0) continue; // Invalid terrain altitude, the other samples still count
                 // The margin is inclusive. With minHeight 50, terrain at 450 flags a collision for
                 // an altitude of exactly 500.
-                if (pointAlt + minHeight >= currentVehicleAlt)
+                if (pointAlt + minHeight >= targetAlt)
                 {
                     return true;
                 }
@@ -215,13 +215,13 @@ namespace torsaFen.Forms.Docking
                 // The dialog range is ±999 in display units. The real lower bound of 80 in
                 // magnitude is enforced after parsing. A negative radius is allowed because only
                 // its absolute value is checked.
-                ValueInputDialog ToProvideNewLoiterPositionARG3 = new ValueInputDialog(L.GetResourceValue("Enter loiter radius")  + " (" + MainView.UnitsConverter.GetDistanceUnits + "):", MainView.UnitsConverter.DistanceToDisplayUnits(MainView.MavConnection.CurrentState.GuidedPositionRadius).ToString("0.00"), (float)MainView.UnitsConverter.DistanceToDisplayUnits(-999), (float)MainView.UnitsConverter.DistanceToDisplayUnits(999), true, true, "Confirm", "Cancel");
-                if (ToProvideNewLoiterPositionARG3.Result == DialogResult.OK)
+                ValueInputDialog loiterRadiusDialog = new ValueInputDialog(L.GetResourceValue("Enter loiter radius")  + " (" + MainView.UnitsConverter.GetDistanceUnits + "):", MainView.UnitsConverter.DistanceToDisplayUnits(MainView.MavConnection.CurrentState.GuidedPositionRadius).ToString("0.00"), (float)MainView.UnitsConverter.DistanceToDisplayUnits(-999), (float)MainView.UnitsConverter.DistanceToDisplayUnits(999), true, true, "Confirm", "Cancel");
+                if (loiterRadiusDialog.Result == DialogResult.OK)
                 {
                     // A comma is accepted as the decimal separator so that the invariant-culture
                     // parse below works with either keyboard style.
-                    if (ToProvideNewLoiterPositionARG3.Value.Contains(",")) ToProvideNewLoiterPositionARG3.Value = ToProvideNewLoiterPositionARG3.Value.Replace(",", ".");
-                    newRadius = float.Parse(ToProvideNewLoiterPositionARG3.Value, CultureInfo.InvariantCulture);
+                    if (loiterRadiusDialog.Value.Contains(",")) loiterRadiusDialog.Value = loiterRadiusDialog.Value.Replace(",", ".");
+                    newRadius = float.Parse(loiterRadiusDialog.Value, CultureInfo.InvariantCulture);
                     // This check runs before the conversion to autopilot units, so 80 is compared
                     // against the value as displayed.
                     if (Math.Abs(newRadius) < 80f)
@@ -264,35 +264,35 @@ namespace torsaFen.Forms.Docking
                 if (MainView.MavConnection.CurrentState.VehicleVTOL_Status == MavVtolState.MAV_VTOL_STATE_FW)
                 {
                     // Inform user about profile collision
-                    ConfirmationDialog ToProvideNewLoiterPositionARG1 = new ConfirmationDialog(L.GetResourceValue("WARNING!"), L.GetResourceValue("Dangerous altitude! Proceed anyway?"), L.GetResourceValue("Yes"), L.GetResourceValue("No"));
-                    if (ToProvideNewLoiterPositionARG1.Result == DialogResult.Abort) return;
+                    ConfirmationDialog ConfirmLowAltitudeTarget = new ConfirmationDialog(L.GetResourceValue("WARNING!"), L.GetResourceValue("Dangerous altitude! Proceed anyway?"), L.GetResourceValue("Yes"), L.GetResourceValue("No"));
+                    if (ConfirmLowAltitudeTarget.Result == DialogResult.Abort) return;
                 }
 
-                // Terrain heights here are taken relative to the home terrain, so AltRel_CurLoc is
+                // Terrain heights here are taken relative to the home terrain, so targetGroundAboveHome is
                 // the target's ground height above home.
                 float HomeAlt = (float)Utilities.srtm.getAltitude(MainView.Mission.HomePosition.lat, MainView.Mission.HomePosition.lng).alt;
-                float AltAt_CurLoc = (float)Utilities.srtm.getAltitude(newLocationLat, newLocationLng).alt;
-                float AltRel_CurLoc = AltAt_CurLoc - HomeAlt;
+                float targetGroundAlt = (float)Utilities.srtm.getAltitude(newLocationLat, newLocationLng).alt;
+                float targetGroundAboveHome = targetGroundAlt - HomeAlt;
                 float CurHeight = MainView.MavConnection.CurrentState.VehicleAltitude;
                 // Asks for a new altitude when the target's ground is above home and the vehicle's
                 // height over it is under 35. Example: ground 120 above home and vehicle at 140
                 // gives 20, which is under 35, so it asks with a minimum of floor(120 + 35) = 155.
-                if (AltRel_CurLoc > 0 && (CurHeight - AltRel_CurLoc) < 35 && MainView.MavConnection.CurrentState.VehicleVTOL_Status == MavVtolState.MAV_VTOL_STATE_FW)
+                if (targetGroundAboveHome > 0 && (CurHeight - targetGroundAboveHome) < 35 && MainView.MavConnection.CurrentState.VehicleVTOL_Status == MavVtolState.MAV_VTOL_STATE_FW)
                 {
-                    int newAltCalc = (int)Math.Floor(AltRel_CurLoc + 35);
+                    int newAltCalc = (int)Math.Floor(targetGroundAboveHome + 35);
                     // The default is the larger of the required minimum and the current height, so
                     // accepting the default never goes below the minimum.
-                    ValueInputDialog ToProvideNewLoiterPositionARG2 = new ValueInputDialog(L.GetResourceValue("Enter new loiter altitude (meters):"), (CurHeight < newAltCalc) ? newAltCalc.ToString() : ((int)CurHeight).ToString(), newAltCalc, float.MaxValue, true, false, "Confirm", "Cancel");
-                    if (ToProvideNewLoiterPositionARG2.Result == DialogResult.OK)
+                    ValueInputDialog newAltitudeDialog = new ValueInputDialog(L.GetResourceValue("Enter new loiter altitude (meters):"), (CurHeight < newAltCalc) ? newAltCalc.ToString() : ((int)CurHeight).ToString(), newAltCalc, float.MaxValue, true, false, "Confirm", "Cancel");
+                    if (newAltitudeDialog.Result == DialogResult.OK)
                     {
-                        if (ToProvideNewLoiterPositionARG2.Value.Contains(",")) ToProvideNewLoiterPositionARG2.Value = ToProvideNewLoiterPositionARG2.Value.Replace(",", ".");
-                        newLocationAlt = float.Parse(ToProvideNewLoiterPositionARG2.Value, CultureInfo.InvariantCulture);
+                        if (newAltitudeDialog.Value.Contains(",")) newAltitudeDialog.Value = newAltitudeDialog.Value.Replace(",", ".");
+                        newLocationAlt = float.Parse(newAltitudeDialog.Value, CultureInfo.InvariantCulture);
 
                         // General altitude logic: Assume user selects a +XXm relative altitude, we want this altitude to remain constant at termination (aka to not change how he wants to do potential alt adjustments and not change current altitude unless user asks)
-                        float currentAltAMSL = MainView.MavConnection.CurrentState.VehicleAltitudeAMSL - CurHeight;
+                        float homeAltitudeAMSL = MainView.MavConnection.CurrentState.VehicleAltitudeAMSL - CurHeight;
                         // The entered height is relative to home. The home AMSL (vehicle AMSL
                         // minus height) is added so that the command carries AMSL.
-                        newLocationAlt = newLocationAlt + currentAltAMSL;
+                        newLocationAlt = newLocationAlt + homeAltitudeAMSL;
                     } 
                     else return;
                 }
@@ -682,7 +682,7 @@ namespace torsaFen.Forms.Docking
             ChangeAirspeed(newSpeed);
             // The box always shows a dot as the decimal separator, to match the parsing above.
             // "00.0" pads small speeds, for example 9.5 becomes "09.5".
-            ITB_ChangeAirspeed.Value = string.Format("{0:F}", newSpeed.ToString("00.0").Replace(',', '.'));
+            ITB_ChangeAirspeed.Value = newSpeed.ToString("00.0").Replace(',', '.');
         }
         private void BTN_DecreaseAirspeed_Click(object sender, EventArgs e)
         {
@@ -702,7 +702,7 @@ namespace torsaFen.Forms.Docking
             }
 
             ChangeAirspeed(newSpeed);
-            ITB_ChangeAirspeed.Value = string.Format("{0:F}", newSpeed.ToString("00.0").Replace(',', '.'));
+            ITB_ChangeAirspeed.Value = newSpeed.ToString("00.0").Replace(',', '.');
         }
 
         private void ChangeAirspeed(float newAirspeed)

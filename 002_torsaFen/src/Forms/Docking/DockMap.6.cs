@@ -476,7 +476,7 @@ namespace torsaFen.Forms.Docking
             this.LBL_amsl.ForeColor = System.Drawing.Color.FromArgb(220, 220, 220);
             this.LBL_amsl.Location = new System.Drawing.Point(117, 3);
             this.LBL_amsl.Name = "LBL_amsl";
-            this.LBL_amsl.Size = new System.Drawing.Size(DEFAULT_LOITER_RADIUS, 13);
+            this.LBL_amsl.Size = new System.Drawing.Size(80, 13);
             this.LBL_amsl.TabIndex = 2;
             this.LBL_amsl.Text = L.GetResourceValue("  AMSL:");
             // 
@@ -498,7 +498,7 @@ namespace torsaFen.Forms.Docking
             this.LBL_zoom.ForeColor = System.Drawing.Color.FromArgb(220, 220, 220);
             this.LBL_zoom.Location = new System.Drawing.Point(195, 3);
             this.LBL_zoom.Name = "LBL_zoom";
-            this.LBL_zoom.Size = new System.Drawing.Size(DEFAULT_LOITER_RADIUS, 13);
+            this.LBL_zoom.Size = new System.Drawing.Size(80, 13);
             this.LBL_zoom.TabIndex = 2;
             this.LBL_zoom.Text = L.GetResourceValue(" ZOOM:");
             // 

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Utilities;
-using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
 using Localization;
 
 namespace torsaFen.Forms.Docking

@@ -173,10 +173,7 @@ namespace torsaFen.Forms.Docking
 
                 // Unlike the mission and rally panels, the fence panel is shown whether or not a
                 // vehicle is connected or armed.
-                if (MainView.MavConnection == null)
-                    FenceToolsPanel.Visible = true;
-                else
-                    FenceToolsPanel.Visible = true;
+                FenceToolsPanel.Visible = true;
 
                 RallyToolsPanel.Visible = false;
             }
@@ -349,7 +346,7 @@ namespace torsaFen.Forms.Docking
 
         #region Docking framework
 
-        private bool IsOnDock { get { return Parent == null ? false : true; } }
+        private bool IsOnDock { get { return Parent != null; } }
 
         private Thread UI_UpdateThread;
         private bool UI_UpdateThreadRun = false;
@@ -647,7 +644,7 @@ namespace torsaFen.Forms.Docking
             {
                 // Weather is refreshed only while no vehicle is connected. A failure is logged as
                 // a warning, and the marker update below still runs.
-                if (MainView.GetInstance().IsConnected == false)
+                if (!MainView.GetInstance().IsConnected)
                 {
                     UpdateWeather();
                 }
