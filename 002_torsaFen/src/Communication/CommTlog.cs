@@ -85,10 +85,10 @@ namespace torsaFen.Communication
                 return;
             }
             int total;
-            if (stx == 0xFD)
+            if (stx == MAVLink.MAVLINK_STX)
             {
                 int incompat = f.ReadByte();
-                total = 12 + len + ((incompat & 1) != 0 ? 13 : 0);
+                total = 12 + len + ((incompat & MAVLink.MAVLINK_IFLAG_SIGNED) != 0 ? MAVLink.MAVLINK_SIGNATURE_BLOCK_LEN : 0);
                 packet = new byte[total];
                 packet[2] = (byte)incompat;
                 f.Read(packet, 3, total - 3);

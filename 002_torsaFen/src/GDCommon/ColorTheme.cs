@@ -51,13 +51,13 @@ namespace torsaFen.GDCommon
                 SwitchIcons(form.Controls, scheme == ColorScheme.Day);
         }
 
-        private static void SwitchIcons(Control.ControlCollection controls, bool value)
+        private static void SwitchIcons(Control.ControlCollection controls, bool useWhiteIcon)
         {
             foreach (Control control in controls)
             {
                 if (control is InteractiveTextBox box)
-                    box.SwitchIcons(value);
-                SwitchIcons(control.Controls, value);
+                    box.SwitchIcons(useWhiteIcon);
+                SwitchIcons(control.Controls, useWhiteIcon);
             }
         }
     }

@@ -140,15 +140,13 @@ namespace torsaFen.Maps
 
         public void addSurveyGridMarker(string tag, List<PointLatLngAlt> bounds, List<PointLatLngAlt> calibrationLocations, PointLatLngAlt position, string info, bool isnotmavlink)
         {
-            var survey = new GMapMarkerSurvey(position, bounds, calibrationLocations, isnotmavlink) { Tag = tag };
-            objectsoverlay.Markers.Add(survey);
+            objectsoverlay.Markers.Add(new GMapMarkerSurvey(position, bounds, calibrationLocations, isnotmavlink) { Tag = tag });
             AddWithRect(new GMapMarkerWP(position, int.Parse(tag), "S", Color.LimeGreen, false), tag, info);
         }
 
         public void addCoridorGridMarker(string tag, List<PointLatLngAlt> bounds, List<PointLatLngAlt> calibrationLocations, PointLatLngAlt position, bool isnotmavlink)
         {
-            var coridor = new GMapMarkerCoridor(position, bounds, calibrationLocations, isnotmavlink) { Tag = tag };
-            objectsoverlay.Markers.Add(coridor);
+            objectsoverlay.Markers.Add(new GMapMarkerCoridor(position, bounds, calibrationLocations, isnotmavlink) { Tag = tag });
             AddWithRect(new GMapMarkerWP(position, int.Parse(tag), "C", Color.Cyan, false), tag, null);
         }
 

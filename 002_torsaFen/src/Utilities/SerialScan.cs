@@ -60,9 +60,9 @@ namespace Utilities
         {
             for (int i = 0; i + 10 < count; i++)
             {
-                if (data[i] == 0xFE && data[i + 1] == 9 && data[i + 5] == 0)
+                if (data[i] == MAVLink.MAVLINK_STX_MAVLINK1 && data[i + 1] == 9 && data[i + 5] == 0)
                     return true;
-                if (data[i] == 0xFD && data[i + 1] == 9 && data[i + 7] == 0 && data[i + 8] == 0 && data[i + 9] == 0)
+                if (data[i] == MAVLink.MAVLINK_STX && data[i + 1] == 9 && data[i + 7] == 0 && data[i + 8] == 0 && data[i + 9] == 0)
                     return true;
             }
             return false;

@@ -238,7 +238,7 @@ namespace torsaFen.Forms.CustomControls
             }
 
             // home bearing marker, kept at the edge when out of view
-            float diff = (float)(((HomeBearing - Heading) % 360 + 540) % 360 - 180);
+            float diff = ((HomeBearing - Heading) % 360 + 540) % 360 - 180;
             float hx = mid + Math.Max(-44, Math.Min(44, diff)) * pxPerDeg;
             using (SolidBrush home = new SolidBrush(Home))
             {

@@ -199,19 +199,18 @@ namespace torsaFen.Forms.Docking
 
                 foreach (var file in files)
                 {
-                    string file_path = file;
                     // This strips everything up to and including the last backslash, which leaves
                     // only the file name for the pattern match.
-                    string replaceStr = file_path.Remove(0, file_path.LastIndexOf('\\') + Path.DirectorySeparatorChar.ToString().Length);
+                    string fileName = file.Remove(0, file.LastIndexOf('\\') + Path.DirectorySeparatorChar.ToString().Length);
                     // Regex.Split also returns the text of every capture group. For
                     // "batt_4S5000.csv" the pieces are "", "batt_4S", "5000", ".csv", "". The
                     // first piece that parses as a float is the capacity (5000 here), and the loop
                     // breaks after it.
-                    string[] battSubfolders = System.Text.RegularExpressions.Regex.Split(replaceStr, @"(batt_{1}[0-9]+S{1})([0-9]+)(.[a-zA-Z]+)", System.Text.RegularExpressions.RegexOptions.Singleline);
-                    foreach (var subfolder in battSubfolders)
+                    string[] nameParts = System.Text.RegularExpressions.Regex.Split(fileName, @"(batt_{1}[0-9]+S{1})([0-9]+)(.[a-zA-Z]+)", System.Text.RegularExpressions.RegexOptions.Singleline);
+                    foreach (var part in nameParts)
                     {
                         float cap;
-                        if (float.TryParse(subfolder, out cap))
+                        if (float.TryParse(part, out cap))
                         {
                             // Files are handled in sorted order, so when two files give the same
                             // capacity, only the first one adds a menu entry.
@@ -276,7 +275,7 @@ namespace torsaFen.Forms.Docking
                 MainView.log.Info("DockAHRS: Initbattery menu failed BAT_CAPACITY", e);
             }
 
-            bool custom_battery = false;
+            bool listedBatteryInUse = false;
             foreach (var entry in BatterySet)
             {
                 var menuItem = new ToolStripMenuItem(entry.Key);
@@ -287,7 +286,7 @@ namespace torsaFen.Forms.Docking
                     // unchecked.
                     if (MainView.MavConnection.ParamList["BAT_CAPACITY"].GetValue() == entry.Value)
                     {
-                        custom_battery = true;
+                        listedBatteryInUse = true;
                         menuItem.Checked = true;
                     }
                     else
@@ -303,8 +302,8 @@ namespace torsaFen.Forms.Docking
                 menuItem.Click += (sender, e) =>
                 {
                     UncheckAllBatteries();
-                    ToolStripMenuItem menuItem2 = sender as ToolStripMenuItem;
-                    menuItem2.Checked = true;
+                    ToolStripMenuItem clickedItem = sender as ToolStripMenuItem;
+                    clickedItem.Checked = true;
 
                     if (MainView.MavConnection != null)
                     {
@@ -312,7 +311,7 @@ namespace torsaFen.Forms.Docking
                         {
                             // Looked up by the item text, which is always the dictionary key the
                             // item was built from.
-                            float capacity = BatterySet[menuItem2.Text];
+                            float capacity = BatterySet[clickedItem.Text];
                             if ( MainView.MavConnection.SetParam("BAT_CAPACITY", capacity))
                             {
                                 MessageColorManager.AddMessage(String.Format("Aircraft battery capacity: {0} mAh", capacity), "GCS", "", "DockMessages", false);
@@ -335,7 +334,7 @@ namespace torsaFen.Forms.Docking
             }
 
             var otherBattery = new ToolStripMenuItem(L.GetResourceValue("Other value"));
-            if (!custom_battery)
+            if (!listedBatteryInUse)
                 otherBattery.Checked = true;
 
             otherBattery.Click += (sender, e) =>
@@ -444,17 +443,17 @@ namespace torsaFen.Forms.Docking
 
                         try
                         {
-                            int leftServoIndex = 0;
-                            float leftServoValue = MainView.MavConnection.CurrentState.ActuatorControlTargetFW.Controls[leftServoIndex];
+                            int rollIndex = 0;
+                            float rollControl = MainView.MavConnection.CurrentState.ActuatorControlTargetFW.Controls[rollIndex];
                             // A control range of -0.1 to 0.1 is mapped onto a deflection of -7 to
                             // 7. For example, 0.05 maps to 3.5, which rounds to 4. The left
                             // aileron shows the opposite sign.
-                            double val = (MathHelper.map(leftServoValue, -0.1, 0.1, -7, 7));
+                            double val = (MathHelper.map(rollControl, -0.1, 0.1, -7, 7));
 
-                            int leftRounded = (int)(Math.Round(val));
+                            int aileron = (int)(Math.Round(val));
 
-                            PFD.AileronLeft = -leftRounded;
-                            PFD.AileronRight = leftRounded;
+                            PFD.AileronLeft = -aileron;
+                            PFD.AileronRight = aileron;
                         }
                         catch
                         {
@@ -466,15 +465,14 @@ namespace torsaFen.Forms.Docking
 
                         try
                         {
-                            int rightServoIndex = 1;
-                            float rightServoValue = MainView.MavConnection.CurrentState.ActuatorControlTargetFW.Controls[rightServoIndex];
-                            double val = (MathHelper.map(rightServoValue, -0.1, 0.1, -7, 7));
+                            int pitchIndex = 1;
+                            float pitchControl = MainView.MavConnection.CurrentState.ActuatorControlTargetFW.Controls[pitchIndex];
+                            double val = (MathHelper.map(pitchControl, -0.1, 0.1, -7, 7));
 
                             int pitch = (int)(Math.Round(val));
-                            int rightRounded = (int)(Math.Round(val));
 
                             PFD.VtailLeft = -pitch;
-                            PFD.VtailRight = -rightRounded;
+                            PFD.VtailRight = -pitch;
                         }
                         catch
                         {
@@ -545,7 +543,7 @@ namespace torsaFen.Forms.Docking
 
                 // The named GPS states override the satellite count. Otherwise 12 or more
                 // satellites show green, 6 to 11 orange, and 5 or fewer red.
-                if (GPSstatus.Text.ToString() == "GPS OFF" || GPSstatus.Text.ToString() == "NO GPS")
+                if (GPSstatus.Text == "GPS OFF" || GPSstatus.Text == "NO GPS")
                 {
                     setSateliteHighlightColor(Color.Red);
                 }
@@ -583,12 +581,10 @@ namespace torsaFen.Forms.Docking
         private float CalculateHomeBearing()
         {
             // calc current heading to home
-            PointLatLngAlt homeLatLng = (PointLatLngAlt)MainView.MavConnection.CurrentState.VehiclePosition;
+            PointLatLngAlt vehiclePosition = MainView.MavConnection.CurrentState.VehiclePosition;
             // This is the bearing from the vehicle's position to home. Any failure is caught by
             // the caller, which then shows 0.
-            var cse = homeLatLng.GetBearing((PointLatLngAlt)MainView.MavConnection.CurrentState.VehicleHomeLatLon);
-
-            return (float)cse;
+            return (float)vehiclePosition.GetBearing(MainView.MavConnection.CurrentState.VehicleHomeLatLon);
         }
 
         #region Helpers

@@ -303,9 +303,8 @@ namespace torsaFen.Forms.Docking
         {
             if (e is GDMavlink.MAVCurrentState.TelemetryRecoverEventArgs args)
             {
-                int lostDurationSec = args.TelemetryLostSeconds;
                 // Log message with "Telemetry recovered"
-                MessageColorManager.AddMessage($"TELEMETRY REGAINED. {lostDurationSec}s", "GCS", "Warning", "DockMessages", false);
+                MessageColorManager.AddMessage($"TELEMETRY REGAINED. {args.TelemetryLostSeconds}s", "GCS", "Warning", "DockMessages", false);
 
 
                 // say alert

@@ -676,20 +676,20 @@ namespace torsaFen.Forms.Docking
             // null is skipped, since its type is read from the value.
             MAVCurrentState cs = new MAVCurrentState();
 
-            Type idynamicType = cs.GetType();
+            Type stateType = cs.GetType();
             int maxTextWidth = 0;
 
             List<string> variableNamesFilterd = new List<string>();
 
-            foreach (var prop in idynamicType.GetProperties())
+            foreach (var prop in stateType.GetProperties())
             {
-                object dynObj = prop.GetValue(cs, null);
-                if (dynObj == null)
+                object propValue = prop.GetValue(cs, null);
+                if (propValue == null)
                 {
                     continue;
                 }
 
-                TypeCode typeCode = Type.GetTypeCode(dynObj.GetType());
+                TypeCode typeCode = Type.GetTypeCode(propValue.GetType());
 
                 if (typeCode != TypeCode.Single
                     && typeCode != TypeCode.Double
@@ -715,8 +715,6 @@ namespace torsaFen.Forms.Docking
             maxTextWidth = maxTextWidth + 15;
             variableNamesFilterd.Sort();
 
-            int computerYCoordinate = 5;
-
             int columnCount = 5;
             // Ceiling division: 23 names over 5 columns gives 4 + 1 = 5 per column. An empty list
             // gives 0, but then the loop below never runs.
@@ -741,7 +739,7 @@ namespace torsaFen.Forms.Docking
                 // at x = 5 + maxTextWidth + 5 and y = 2 + 40.
                 CheckBox chk_box_quickview = new CheckBox()
                 {
-                    Checked = (tm.Tag != null && tm.Tag.ToString() == variableNamesFilterd[index]) ? true : false,
+                    Checked = tm.Tag != null && tm.Tag.ToString() == variableNamesFilterd[index],
                     Text = L.GetResourceValue(nameAndUnit),
                     Name = variableNamesFilterd[index],
                     Tag = tm,
@@ -752,7 +750,7 @@ namespace torsaFen.Forms.Docking
                 chk_box_quickview.CheckedChanged += chk_box_quickview_CheckedChanged;
 
                 if (chk_box_quickview.Checked)
-                    chk_box_quickview.BackColor = Color.Green; ;
+                    chk_box_quickview.BackColor = Color.Green;
 
                 Dialog.Controls.Add(chk_box_quickview);
             }
@@ -802,7 +800,7 @@ namespace torsaFen.Forms.Docking
             CheckBox chk_box = (CheckBox)sender;
 
             // Only checking a box has an effect; unchecking leaves the module as it is.
-            if (chk_box.Checked == true)
+            if (chk_box.Checked)
             {
                 ((TelemetryModule)chk_box.Tag).ValueGetter = null;
                 // Stored under the module's name and read back in the constructor.

@@ -87,7 +87,7 @@ namespace torsaFen.Forms.Docking
             ItemsList.Items.Clear();
             ItemsList.Columns.Clear();
             var units = MainView.UnitsConverter;
-            string number = "0.0000000";
+            string coordFormat = "0.0000000";
 
             if (mode == ToolsMode.MISSION)
             {
@@ -95,8 +95,8 @@ namespace torsaFen.Forms.Docking
                 for (int i = 0; i < MainView.Mission.WaypointCount; i++)
                 {
                     Locationwp wp = MainView.Mission.GetWaypoint(i).Waypoint;
-                    AddRow((i + 1).ToString(), CommandName(wp.id), wp.lat.ToString(number, CultureInfo.InvariantCulture),
-                        wp.lng.ToString(number, CultureInfo.InvariantCulture), ((int)units.AltitudeToDisplayUnits(wp.alt)).ToString());
+                    AddRow((i + 1).ToString(), CommandName(wp.id), wp.lat.ToString(coordFormat, CultureInfo.InvariantCulture),
+                        wp.lng.ToString(coordFormat, CultureInfo.InvariantCulture), ((int)units.AltitudeToDisplayUnits(wp.alt)).ToString());
                 }
             }
             else if (mode == ToolsMode.FENCE)
@@ -105,8 +105,8 @@ namespace torsaFen.Forms.Docking
                 int i = 0;
                 foreach (GeoFence fence in MainView.Mission.GetGeoFences())
                 {
-                    AddRow((++i).ToString(), CommandName(fence.Waypoint.id), fence.Waypoint.lat.ToString(number, CultureInfo.InvariantCulture),
-                        fence.Waypoint.lng.ToString(number, CultureInfo.InvariantCulture),
+                    AddRow((++i).ToString(), CommandName(fence.Waypoint.id), fence.Waypoint.lat.ToString(coordFormat, CultureInfo.InvariantCulture),
+                        fence.Waypoint.lng.ToString(coordFormat, CultureInfo.InvariantCulture),
                         fence.IsCircle ? ((int)units.DistanceToDisplayUnits(fence.Waypoint.p1)).ToString() : "", fence.active ? "Yes" : "No");
                 }
             }
@@ -115,8 +115,8 @@ namespace torsaFen.Forms.Docking
                 AddColumns("#", "Name", "Latitude", "Longitude");
                 int i = 0;
                 foreach (RallyPoint rally in MainView.Mission.GetRallyPoints())
-                    AddRow((++i).ToString(), rally.Name, rally.Waypoint.lat.ToString(number, CultureInfo.InvariantCulture),
-                        rally.Waypoint.lng.ToString(number, CultureInfo.InvariantCulture));
+                    AddRow((++i).ToString(), rally.Name, rally.Waypoint.lat.ToString(coordFormat, CultureInfo.InvariantCulture),
+                        rally.Waypoint.lng.ToString(coordFormat, CultureInfo.InvariantCulture));
             }
             ItemsList.EndUpdate();
             filling = false;
