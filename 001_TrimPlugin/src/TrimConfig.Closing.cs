@@ -17,7 +17,7 @@ namespace TrimPlugin
 
         // A closed page loses its window (Reboot, or another document replacing it, closes without
         // BTN_Close's clean-up), and the timer's ToggleTrimButtons would then Invoke on it. So the
-        // timer runs only while the window exists; TrimUI_HandleCreated starts it. The link's
+        // timer runs only while the window exists; TrimConfig_HandleCreated starts it. The link's
         // events let go of the page too.
         protected override void OnHandleDestroyed(EventArgs e)
         {

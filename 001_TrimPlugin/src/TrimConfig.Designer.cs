@@ -49,15 +49,6 @@ namespace TrimPlugin
 
         #region Methods
 
-        #region Public Methods
-
-        #endregion
-
-        #region Protected Methods
-
-
-        #endregion
-
         #region Private Methods
 
         private void InitializeComponent()

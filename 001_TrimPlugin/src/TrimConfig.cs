@@ -12,8 +12,8 @@ namespace TrimPlugin
 {
     internal partial class TrimConfig : DarkUI.Docking.DarkDocument
     {
-        private const float MIN_ALLOWED_ROLL = 2f;
-        private const float MIN_ALLOWED_PITCH = 2f;
+        private const float MAX_ALLOWED_ROLL = 2f;
+        private const float MAX_ALLOWED_PITCH = 2f;
 
         private float aileronLeft = 0.00f;
         private float aileronRight = 0.00f;
@@ -27,7 +27,7 @@ namespace TrimPlugin
         /// This holds the name of the parameter whose write confirmation is awaited. An empty
         /// string means no write is pending.
         /// </summary>
-        private string AWAIT_CURRENT_PARAM = "";
+        private string awaitedParam = "";
 
         public TrimConfig()
         {
@@ -41,16 +41,11 @@ namespace TrimPlugin
             // The size is reset on every call so the centring math always uses 500×250.
             ImageContainer.Width = 500;
             ImageContainer.Height = 250;
-            var imageWidth = ImageContainer.Width;
-            var imageHeight = ImageContainer.Height;
-
-            var parentWidth = ContentPanel.Width;
-            var parentHeight = ContentPanel.Height;
 
             // Example: ContentPanel 783×340 with a 500×250 box gives Left = round(391.5 − 250) =
             // 142 and Top = 170 − 125 = 45.
-            ImageContainer.Left = (int)Math.Round((double)(parentWidth * 0.5f - imageWidth * 0.5f));
-            ImageContainer.Top = (int)Math.Round((double)(parentHeight * 0.5f - imageHeight * 0.5f));
+            ImageContainer.Left = (int)Math.Round(ContentPanel.Width * 0.5f - ImageContainer.Width * 0.5f);
+            ImageContainer.Top = (int)Math.Round(ContentPanel.Height * 0.5f - ImageContainer.Height * 0.5f);
         }
 
         private void ToggleTrimButtons(bool enabled)
@@ -88,7 +83,7 @@ namespace TrimPlugin
         {
             BTN_Close.Click += BTN_Close_Click;
             BTN_Reboot.Click += BTN_Reboot_Click;
-            HandleCreated += TrimUI_HandleCreated;
+            HandleCreated += TrimConfig_HandleCreated;
             TelemetryUpdateTimer.Tick += TelemetryUpdateTimer_Tick;
             Resize += (object sender, EventArgs e) => { this.CenterImageContainer(); };
             MainView.ColorModeSwitched += (object sender, EventArgs e) => { this.ToggleColorMode(); };
@@ -182,23 +177,23 @@ namespace TrimPlugin
 
                 // The test is strictly greater than, so a reading of exactly 2.00 still counts as
                 // level.
-                LBL_RollValue.ForeColor = Math.Abs(roll) > MIN_ALLOWED_ROLL ? Color.Red : textForeColor;
-                LBL_PitchValue.ForeColor = Math.Abs(pitch) > MIN_ALLOWED_PITCH ? Color.Red : textForeColor;
+                LBL_RollValue.ForeColor = Math.Abs(roll) > MAX_ALLOWED_ROLL ? Color.Red : textForeColor;
+                LBL_PitchValue.ForeColor = Math.Abs(pitch) > MAX_ALLOWED_PITCH ? Color.Red : textForeColor;
 
                 // Runs on every tick (Interval 1000 ms). Buttons re-enable once roll and pitch are
                 // both back within limits and no write awaits its echo.
-                if(Math.Abs(roll)>MIN_ALLOWED_ROLL || Math.Abs(pitch) > MIN_ALLOWED_PITCH)
+                if(Math.Abs(roll)>MAX_ALLOWED_ROLL || Math.Abs(pitch) > MAX_ALLOWED_PITCH)
                 {
                     ToggleTrimButtons(false);
                 }
                 else
                 {
-                    ToggleTrimButtons(AWAIT_CURRENT_PARAM.Length == 0);
+                    ToggleTrimButtons(awaitedParam.Length == 0);
                 }
             }
         }
 
-        private void TrimUI_HandleCreated(object sender, EventArgs e)
+        private void TrimConfig_HandleCreated(object sender, EventArgs e)
         {
             // The parameter request comes before the timer starts. If that request stops on a
             // warning, the buttons are disabled, but the first timer tick can enable them again
@@ -347,13 +342,13 @@ namespace TrimPlugin
             // this name.
             ToggleTrimButtons(false);
             // Only one pending name is tracked, and the OnParameterSet handler is attached once.
-            AWAIT_CURRENT_PARAM = name;
+            awaitedParam = name;
             MainView.MavConnection.OnParameterSet -= MavInterface_OnParameterSet;
             MainView.MavConnection.OnParameterSet += MavInterface_OnParameterSet;
-            if (MainView.MavConnection.SetParam(name, (double)value))
+            if (MainView.MavConnection.SetParam(name, value))
                 return true;
             // No echo came, so none is awaited any more.
-            AWAIT_CURRENT_PARAM = "";
+            awaitedParam = "";
             MainView.MavConnection.OnParameterSet -= MavInterface_OnParameterSet;
             ToggleTrimButtons(true);
             return false;
@@ -363,9 +358,9 @@ namespace TrimPlugin
         {
             // Echoes for other parameters are ignored. Only the awaited name clears the wait,
             // detaches the handler and re-enables the buttons.
-            if (e.Name.Equals(AWAIT_CURRENT_PARAM))
+            if (e.Name.Equals(awaitedParam))
             {
-                AWAIT_CURRENT_PARAM = "";
+                awaitedParam = "";
                 MainView.MavConnection.OnParameterSet -= MavInterface_OnParameterSet;
                 ToggleTrimButtons(true);
             }
